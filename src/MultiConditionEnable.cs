@@ -1,0 +1,34 @@
+using UnityEngine;
+
+/// <summary>
+/// Activates its GameObject when at least threshold of the five flags are true. A threshold of 0 or
+/// less keeps it always active; above 5, it is never active.
+/// </summary>
+public class MultiConditionEnable : MonoBehaviour
+{
+    private bool v1, v2, v3, v4, v5;
+
+    public int threshold = 2;
+
+    private void Check()
+    {
+        int num = 0;
+        if (v1) ++num;
+        if (v2) ++num;
+        if (v3) ++num;
+        if (v4) ++num;
+        if (v5) ++num;
+
+        if( num >= threshold )
+            gameObject.SetActive( true );
+        else
+            gameObject.SetActive( false );
+
+
+    }
+    public void SetV1(bool v) { v1=v; Check(); }
+    public void SetV2(bool v) { v2 = v; Check(); }
+    public void SetV3(bool v) { v3 = v; Check(); }
+    public void SetV4(bool v) { v4 = v; Check(); }
+    public void SetV5(bool v) { v5 = v; Check(); }
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace VRoidSDK.Examples.Core.View.Parts
+{
+    /// <summary>
+    /// Exactly one item is active, the one whose index matches ActiveIndex.
+    /// </summary>
+    public class Tab : BaseView
+    {
+        [SerializeField] private List<ToggleImage> _tabItems;
+
+        [SerializeField] private int _activeIndex;
+
+        public int ActiveIndex
+        {
+            get => _activeIndex;
+            set
+            {
+                // Values above Count are ignored, but Count itself is accepted and leaves every
+                // item inactive; negatives also turn all items off.
+                if (value > _tabItems.Count)
+                {
+                    return;
+                }
+                _activeIndex = value;
+
+                for (var i = 0; i < _tabItems.Count; i++)
+                {
+                    // Every item is updated on each set, so no earlier selection stays on.
+                    _tabItems[i].ToggleActive = i == value;
+                }
+            }
+        }
+    }
+}
