@@ -22,22 +22,22 @@ public class OpenLogs : MonoBehaviour
         {
             // Uri.AbsoluteUri escapes the path, e.g. a space becomes %20, so OpenURL receives a
             // valid file URL.
-            Application.OpenURL(new System.Uri("file:///" + outputpath).AbsoluteUri);
+            Application.OpenURL(new System.Uri("file:///" + outputpath.TrimStart('/')).AbsoluteUri);
         }
 
         if (System.IO.File.Exists(errorpath))
         {
-            Application.OpenURL(new System.Uri("file:///" + errorpath).AbsoluteUri);
+            Application.OpenURL(new System.Uri("file:///" + errorpath.TrimStart('/')).AbsoluteUri);
         }
 
         if (System.IO.File.Exists(loggingpath))
         {
-            Application.OpenURL(new System.Uri("file:///" + loggingpath).AbsoluteUri);
+            Application.OpenURL(new System.Uri("file:///" + loggingpath.TrimStart('/')).AbsoluteUri);
         }
 
         if (System.IO.File.Exists(playerpath))
         {
-            Application.OpenURL(new System.Uri("file:///" + playerpath).AbsoluteUri);
+            Application.OpenURL(new System.Uri("file:///" + playerpath.TrimStart('/')).AbsoluteUri);
         }
 
     }

@@ -11,7 +11,7 @@ public class ShowLogFolder: MonoBehaviour
         {
             // Opens the persistent data folder as a file URI; nothing happens if it does not
             // exist.
-            Application.OpenURL(new Uri("file:///" + persistentPath).AbsoluteUri);
+            Application.OpenURL(new Uri("file:///" + persistentPath.TrimStart('/')).AbsoluteUri);
         }
     }
 }

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using Start;
+using UnityEngine;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>
+    /// The scene that the start builds, with its own persistent data folder and a captured console.
+    /// </summary>
+    public sealed class SceneFixture : IDisposable
+    {
+        public readonly string DataPath = Path.Combine(Path.GetTempPath(), "avatar-tests-" + Guid.NewGuid().ToString("N"));
+        public StringWriter Output = new StringWriter();
+
+        public SceneFixture(bool build = true)
+        {
+            Directory.CreateDirectory(DataPath);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            if (build) Restart();
+        }
+
+        /// <summary>A new start of the program on the same data folder.</summary>
+        public void Restart()
+        {
+            PlayerLoop.Reset();
+            Output = new StringWriter();
+            PlayerConsole.Out = Output;
+            SceneBuilder.Build();
+            Frames(2);
+        }
+
+        public void Frames(int n)
+        {
+            for (int i = 0; i < n; i++) PlayerLoop.Frame();
+        }
+
+        /// <summary>Runs console lines as a user types them, then one frame.</summary>
+        public string Run(params string[] lines)
+        {
+            int start = Output.ToString().Length;
+            foreach (var line in lines) PlayerConsole.Execute(line);
+            Frames(1);
+            return Output.ToString().Substring(start);
+        }
+
+        public GameObject Find(string path) { return PlayerConsole.Find(path); }
+        public T Get<T>(string path) { return Find(path).GetComponent<T>(); }
+        public string Settings { get { var p = Path.Combine(DataPath, "settings.ini"); return File.Exists(p) ? File.ReadAllText(p) : ""; } }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            try { Directory.Delete(DataPath, true); } catch (IOException) { }
+        }
+    }
+}
