@@ -29,7 +29,20 @@ public class InstanceManager : MonoBehaviour
 	/// copies into separate groups.
 	/// </summary>
 	static Mutex mutex = new Mutex(false, "VSeeFaceInstanceMutex"); // mutex for shared memory access
-	static MemoryMappedFile shmem = MemoryMappedFile.CreateOrOpen("VSeeFaceInstanceShmem", SHMEM_LEN); // shared memory
+	static MemoryMappedFile shmem = OperatingSystem.IsWindows() ? MemoryMappedFile.CreateOrOpen("VSeeFaceInstanceShmem", SHMEM_LEN) : OpenFileMap("VSeeFaceInstanceShmem"); // shared memory
+	/// <summary>
+	/// Other systems have no named maps: a file of that name and size under /dev/shm (or the temporary
+	/// folder) is mapped instead. As with a named map, it starts empty when no other copy has it open.
+	/// </summary>
+	static MemoryMappedFile OpenFileMap(string name)
+	{
+		string path = System.IO.Path.Combine(System.IO.Directory.Exists("/dev/shm") ? "/dev/shm" : System.IO.Path.GetTempPath(), name);
+		mutex.WaitOne(2000);
+		try { using (var alone = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.None)) alone.SetLength(0); } catch (System.IO.IOException) { }
+		var file = new System.IO.FileStream(path, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite);
+		mutex.ReleaseMutex();
+		return MemoryMappedFile.CreateFromFile(file, null, SHMEM_LEN, MemoryMappedFileAccess.ReadWrite, System.IO.HandleInheritability.None, false);
+	}
 	static MemoryMappedViewAccessor shmemView;
 	static bool initialized = false; // initialized?
 	static bool isLeader = true; // is leader?

@@ -26,6 +26,7 @@ namespace Start
             startScreen.SetActive(false);
             Button(startScreen.transform, "OpenSettings", "Settings").onClick.AddListener(() => settings.SetActive(true));
             BuildTutorial(canvas, new[] { startScreen });
+            BuildLocalization(canvas);
 
             var display = UI("SliderDisplay", canvas, typeof(SliderDisplay));
             var on = UI("On", display.transform);
@@ -190,6 +191,9 @@ namespace Start
         {
             var dropdown = UI(name, parent, typeof(Image), typeof(Dropdown)).GetComponent<Dropdown>();
             dropdown.captionText = Label(dropdown.transform, "Label", "");
+            dropdown.template = (RectTransform)UI("Template", dropdown.transform).transform;
+            dropdown.itemText = Label(dropdown.template, "Item Label", "");
+            dropdown.template.gameObject.SetActive(false);
             dropdown.AddOptions(new System.Collections.Generic.List<string>(options));
             dropdown.RefreshShownValue();
             return dropdown;

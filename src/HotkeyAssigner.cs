@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Marks a hotkey field; Localizer leaves the labels under it untranslated.
+/// </summary>
+public class HotkeyAssigner : MonoBehaviour
+{
+}
