@@ -37,6 +37,7 @@ namespace Start
             sliderDisplay.on = on;
             UI("MagicSliders", canvas, typeof(MagicSliders)).GetComponent<MagicSliders>().sliderDisplay = sliderDisplay;
             UI("TriggerInits", canvas, typeof(TriggerInits));
+            BuildTracking(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds requests from the UI; resetSkeleton asks the avatar to return its skeleton to the rest pose.
+/// </summary>
+public class WatchKeys : MonoBehaviour
+{
+    public bool resetSkeleton = false;
+}
