@@ -89,8 +89,9 @@ namespace Tests
             s.Run("click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/Drift on");
             for (int i = 0; i < 60; i++) Send(s, yaw: 30, frames: 10);
             Assert.InRange(Yaw(s), -3f, 3f);
-            s.Frames(70);
-            Assert.Contains("BlinkSensitivity=0.4", s.Settings);
+            s.Run("click Canvas/Settings/Tabs/Tracking");
+            s.Frames(90);
+            Assert.Contains("BlinkSensitivity=0.4\n", s.Settings);
             Assert.Contains("Smooth=0\n", s.Settings);
             Assert.Contains("Drift=1", s.Settings);
 
@@ -101,7 +102,8 @@ namespace Tests
             Assert.Equal(0.5f, s.Get<OpenSeeVRMDriver>("Driver").gazeCenter.x, 3);
             OpenTracking(s);
             var handle = "Canvas/Settings/Tracking/BlinkSensitivity/Handle Slide Area/Handle";
-            s.Run("click " + handle, "click " + handle);
+            s.Run("click " + handle);
+            s.Run("click " + handle);
             Assert.Equal(0.15f, s.Get<Slider>("Canvas/Settings/Tracking/BlinkSensitivity").value);
         }
 
