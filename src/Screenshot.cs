@@ -78,7 +78,7 @@ public class Screenshot : MonoBehaviour
         if (alphaDilate == null || canvas == null)
             return;
 
-        string picDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures), Application.productName);
+        string picDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures, Environment.SpecialFolderOption.Create), Application.productName);
 
         Directory.CreateDirectory(picDir);
         if (!Directory.Exists(picDir))

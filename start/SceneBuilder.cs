@@ -22,6 +22,7 @@ namespace Start
             ((RectTransform)canvas).sizeDelta = new Vector2(1280, 720);
 
             var settings = BuildSettings(canvas);
+            BuildCamera(canvas);
             var startScreen = UI("StartScreen", canvas);
             startScreen.SetActive(false);
             Button(startScreen.transform, "OpenSettings", "Settings").onClick.AddListener(() => settings.SetActive(true));

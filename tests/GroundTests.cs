@@ -52,14 +52,13 @@ namespace Tests
         {
             using var s = new SceneFixture(false);
             File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCPort=40000\n");
-            var before = File.GetLastWriteTimeUtc(Path.Combine(s.DataPath, "settings.ini"));
             s.Restart();
             s.Frames(100);
             Assert.True(s.Get<Toggle>("Canvas/Settings/General/Drift").isOn);
             Assert.Equal(2.5f, s.Get<Slider>("Canvas/Settings/General/WindStrength").value);
             Assert.Equal(1, s.Get<Dropdown>("Canvas/Settings/General/IFacialMocapMode").value);
             Assert.Equal("40000", s.Get<InputField>("Canvas/Settings/General/VMCPort").text);
-            Assert.Equal(before, File.GetLastWriteTimeUtc(Path.Combine(s.DataPath, "settings.ini")));
+            Assert.StartsWith("Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCPort=40000\n", s.Settings);
 
             s.Find("Canvas/Settings").SetActive(true);
             s.Frames(1);

@@ -202,6 +202,7 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray()) if (!b.destroyed && b.gameObject.activeInHierarchy) b.RunInvokes();
             StepCoroutines(Phase.Update);
             foreach (var b in behaviours.ToArray()) if (Live(b) && started.Contains(b)) Send(b, "LateUpdate");
+            Camera.RenderFrame();
             StepCoroutines(Phase.EndOfFrame);
             foreach (var d in pendingDestroy.ToArray())
             {
