@@ -31,6 +31,8 @@ public class OpenSeeVRMDriver : MonoBehaviour
     public float lookDownPitch = 15f;
     // Gaze: changes smaller than a tenth of the stabilizer are ignored.
     public bool gazeTracking = true;
+    /// <summary>Set with model -1, whose 30 points carry no gaze.</summary>
+    public bool only30Points;
     public float gazeStrength = 2.5f;
     public Vector2 gazeFactor = new Vector2(1f, 1f);
     public Vector2 gazeCenter = Vector2.zero;

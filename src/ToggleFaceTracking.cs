@@ -145,7 +145,8 @@ public class ToggleFaceTracking : MonoBehaviour
             }
         }
         bool state = manualValue;
-        if (!haveManual)
+        // With no source reported yet, the manual choice itself decides.
+        if (!haveManual && (haveVMC || haveIFM || haveExp))
         {
             // Needs VMC on plus either IFM or expression input; for example VMC true, IFM false,
             // exp true gives true.

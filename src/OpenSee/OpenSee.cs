@@ -84,17 +84,29 @@ namespace OpenSee
             return data != null && faceId >= 0 && faceId < data.Length ? data[faceId] : null;
         }
 
-        void Start()
+        void Start() { Listen(); }
+
+        /// <summary>
+        /// (Re)binds to listenAddress and listenPort. A port that another copy of the program holds is
+        /// replaced by a free one, written back to listenPort and registered with the InstanceManager,
+        /// so that the copy leading this camera forwards its packets here.
+        /// </summary>
+        public void Listen()
         {
+            Stop();
             try
             {
-                client = new UdpClient(new IPEndPoint(IPAddress.Parse(listenAddress), listenPort));
+                var address = IPAddress.Parse(listenAddress);
+                try { client = new UdpClient(new IPEndPoint(address, listenPort)); }
+                catch (SocketException) { client = new UdpClient(new IPEndPoint(address, 0)); }
+                listenPort = ((IPEndPoint)client.Client.LocalEndPoint).Port;
             }
             catch (Exception e)
             {
                 Debug.LogError("Tracking receiver could not listen on " + listenAddress + ":" + listenPort + ": " + e.Message);
                 return;
             }
+            InstanceManager.SetPort(listenPort);
             stopping = false;
             thread = new Thread(Receive) { IsBackground = true, Name = "OpenSee receiver" };
             thread.Start();
@@ -109,6 +121,10 @@ namespace OpenSee
                 try { packet = client.Receive(ref from); }
                 catch (SocketException) { continue; }
                 catch (ObjectDisposedException) { break; }
+                var followers = InstanceManager.GetPorts();
+                if (followers != null)
+                    foreach (var follower in followers)
+                        try { client.Client.SendTo(packet, follower); } catch (SocketException) { }
                 var d = OpenSeeData.Parse(packet);
                 if (d == null) { droppedPackets++; continue; }
                 var data = trackingData;

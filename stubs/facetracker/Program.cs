@@ -1,5 +1,5 @@
 // Stand-in for the external face-tracker program: sends a synthetic face to --ip/--port at --fps, in the
-// packet layout documented in src/OpenSee/OpenSee.cs.
+// packet layout documented in src/OpenSee/OpenSee.cs; with --benchmark 1 it prints per-model frame rates instead.
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -13,18 +13,23 @@ namespace FaceTracker
         public static int Main(string[] args)
         {
             string ip = "127.0.0.1";
-            int port = 11573, fps = 30, width = 640, height = 480;
+            int port = 11573, fps = 30, width = 640, height = 480, threads = 1;
+            bool benchmark = false;
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 switch (args[i])
                 {
                     case "--ip": ip = args[++i]; break;
                     case "--port": port = int.Parse(args[++i]); break;
-                    case "--fps": fps = Math.Max(1, int.Parse(args[++i])); break;
+                    case "--fps": case "-F": fps = Math.Max(1, int.Parse(args[++i])); break;
+                    case "--benchmark": benchmark = args[++i] != "0"; break;
+                    case "--max-threads": threads = Math.Max(1, int.Parse(args[++i])); break;
                     case "-W": width = int.Parse(args[++i]); break;
                     case "-H": height = int.Parse(args[++i]); break;
                 }
             }
+            if (benchmark) return Benchmark(threads);
+            Console.WriteLine("Face tracker options: " + string.Join(" ", args));
             Console.WriteLine("Sending a synthetic face to " + ip + ":" + port + " at " + fps + " fps");
             using var udp = new UdpClient();
             var clock = Stopwatch.StartNew();
@@ -36,6 +41,27 @@ namespace FaceTracker
                 int wait = (int)((frame + 1) * 1000 / fps - clock.ElapsedMilliseconds);
                 if (wait > 0) Thread.Sleep(wait);
             }
+        }
+
+        /// <summary>
+        /// Measures for models 3 down to -3 how many frames a second it gets through, a frame being
+        /// synthetic work that grows with the model (model -1 is the lightest, 30 points).
+        /// </summary>
+        static int Benchmark(int threads)
+        {
+            foreach (int model in new[] { 3, 2, 1, 0, -1, -2, -3 })
+            {
+                int work = 20000 * (model >= 0 ? model + 4 : -model * 2), frames = 0;
+                var clock = Stopwatch.StartNew();
+                double sink = 0;
+                while (clock.ElapsedMilliseconds < 200)
+                {
+                    System.Threading.Tasks.Parallel.For(0, threads, t => { double s = 0; for (int k = 0; k < work / threads; k++) s += Math.Sqrt(k + t); sink += s; });
+                    frames++;
+                }
+                Console.WriteLine(FormattableString.Invariant($"model {model} fps {frames / clock.Elapsed.TotalSeconds:0.##}"));
+            }
+            return 0;
         }
 
         /// <summary>A face that turns its head slowly, blinks every 3 s and opens its mouth every 5 s.</summary>
