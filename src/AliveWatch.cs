@@ -25,10 +25,10 @@ public class AliveWatch : MonoBehaviour {
         if (alphaDilateCommandBuffer != null && openSee != null && guardians != null && guardians.Length == 4) {
             OpenSee.OpenSee.OpenSeeData[] model = openSee.trackingData;
             // Cleared every frame so the counts show only the current frame; with no tracking data
-            // the guardian stays zero.
+            // the guardian stays zero and the guardians are hidden.
             alphaDilateCommandBuffer.guardian = new Vector4(0,0,0,0);
             if (model == null) {
-                return;
+                model = new OpenSee.OpenSee.OpenSeeData[0];
             }
             foreach (GameObject guardian in guardians) {
                 guardian.SetActive(false);

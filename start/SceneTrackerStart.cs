@@ -22,8 +22,11 @@ namespace Start
             var launcher = tracker.GetComponent<OpenSeeLauncher>();
             launcher.openSee = openSee;
             launcher.exePath = Application.streamingAssetsPath + "\\Binary\\facetracker.exe";
+            // Inactive while the fields are set, so that its Awake sees them, as with a loaded scene.
+            openSee.gameObject.SetActive(false);
             var network = openSee.gameObject.AddComponent<NetworkTracking>();
             network.openSee = openSee;
+            openSee.gameObject.SetActive(true);
 
             var start = canvas.Find("StartScreen");
             var camera = Dropdown(start, "Camera");
@@ -106,15 +109,15 @@ namespace Start
             var priority = Toggle(panel, "HighPriority", "High tracker priority");
             priority.gameObject.AddComponent<RetrieveToggleValue>().toggleValueProvider = new RetrieveToggleEvent();
             priority.GetComponent<RetrieveToggleValue>().toggleValueProvider.AddListener(options.RetrievePriority);
-            priority.onValueChanged.AddListener(v => { options.SetPriority(v); restart.Restart(); });
+            priority.onValueChanged.AddListener(v => { options.SetPriority(v); if (main.activeSelf) restart.Restart(); });
             var blackmagic = Toggle(panel, "Blackmagic", "Blackmagic capture cards");
             blackmagic.gameObject.AddComponent<RetrieveToggleValue>().toggleValueProvider = new RetrieveToggleEvent();
             blackmagic.GetComponent<RetrieveToggleValue>().toggleValueProvider.AddListener(options.RetrieveBlackmagic);
-            blackmagic.onValueChanged.AddListener(v => { options.SetBlackmagic(v); restart.Restart(); });
+            blackmagic.onValueChanged.AddListener(v => { options.SetBlackmagic(v); if (main.activeSelf) restart.Restart(); });
             var cameraCopy = Dropdown(panel, "Camera");
             cameraCopy.gameObject.AddComponent<RetrieveDropdownValue>().dropdownValueProvider = new RetrieveDropdownEvent();
             cameraCopy.GetComponent<RetrieveDropdownValue>().dropdownValueProvider.AddListener(options.RetrieveCameras);
-            cameraCopy.onValueChanged.AddListener(v => { options.SetCamera(v); restart.Restart(); });
+            cameraCopy.onValueChanged.AddListener(v => { options.SetCamera(v); if (main.activeSelf) restart.Restart(); });
 
             var linkBlinks = Toggle(panel, "LinkBlinks", "Link eye blinks", true);
             var smartWink = Toggle(panel, "SmartWink", "Smart wink", true);

@@ -98,7 +98,11 @@ namespace OpenSee
             {
                 var address = IPAddress.Parse(listenAddress);
                 try { client = new UdpClient(new IPEndPoint(address, listenPort)); }
-                catch (SocketException) { client = new UdpClient(new IPEndPoint(address, 0)); }
+                catch (SocketException e)
+                {
+                    client = new UdpClient(new IPEndPoint(address, 0));
+                    Debug.Log("Port " + listenPort + " is taken (" + e.Message + "), listening on " + ((IPEndPoint)client.Client.LocalEndPoint).Port);
+                }
                 listenPort = ((IPEndPoint)client.Client.LocalEndPoint).Port;
             }
             catch (Exception e)

@@ -24,6 +24,7 @@ namespace OpenSee
         readonly Dictionary<string, string> options = new Dictionary<string, string>();
         IntPtr process = IntPtr.Zero;
         bool following;
+        int registeredCamera = -2;
 
         public bool trackerAlive { get { return following || (process != IntPtr.Zero && OpenSeeProcessInterface.Alive(process)); } }
 
@@ -43,12 +44,14 @@ namespace OpenSee
         public bool StartTracker()
         {
             StopTracker();
-            if (cameraIndex < 0)
+            // Registering the same camera again would take a second slot in the InstanceManager.
+            if (cameraIndex != registeredCamera)
             {
-                InstanceManager.SetNetworkTracking();
-                return false;
+                if (cameraIndex < 0) InstanceManager.SetNetworkTracking();
+                else InstanceManager.SetCamera(cameraIndex);
+                registeredCamera = cameraIndex;
             }
-            InstanceManager.SetCamera(cameraIndex);
+            if (cameraIndex < 0) return false;
             if (!InstanceManager.IsLeader())
             {
                 Debug.Log("Camera " + cameraIndex + " is tracked by another copy, which forwards its data to port " + openSee.listenPort);

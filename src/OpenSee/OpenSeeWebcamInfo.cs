@@ -5,7 +5,7 @@ namespace OpenSee
 {
     public enum OpenSeeWebcamType { DirectShow, Blackmagic }
 
-    public class OpenSeeWebcamCapability
+    public struct OpenSeeWebcamCapability
     {
         /// <summary>The capture mode's number for the tracker's -D option; -1 is the camera's default.</summary>
         public int id;
