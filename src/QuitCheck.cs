@@ -10,7 +10,9 @@ public class QuitCheck : MonoBehaviour
     public SaveSelected saveSelected;
     public GameObject watchCam;
     public static ResolutionFixer resolutionFixer;
+#if ALIVE_WATCH
     public static AliveWatch aliveWatch;
+#endif
 
     [DllImport("user32.dll")]
     public static extern System.IntPtr GetActiveWindow();
@@ -24,7 +26,9 @@ public class QuitCheck : MonoBehaviour
     private void Start()
     {
         resolutionFixer = GetComponent<ResolutionFixer>();
+#if ALIVE_WATCH
         aliveWatch = watchCam.GetComponent<AliveWatch>();
+#endif
     }
     /// <summary>
     /// Phases: 0 idle, 1 quit requested, 2 asked or clean, 3 answered. The message box runs in
@@ -59,9 +63,11 @@ public class QuitCheck : MonoBehaviour
 
     static bool WantsToQuit()
     {
+#if ALIVE_WATCH
         if (aliveWatch != null) {
             aliveWatch.mustAlive = false;
         }
+#endif
 
         // The window size and resolution are reset only on the first quit attempt.
         if (once)

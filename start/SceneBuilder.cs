@@ -39,6 +39,7 @@ namespace Start
             UI("MagicSliders", canvas, typeof(MagicSliders)).GetComponent<MagicSliders>().sliderDisplay = sliderDisplay;
             UI("TriggerInits", canvas, typeof(TriggerInits));
             BuildTracking(canvas);
+            BuildSystem(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

@@ -32,3 +32,45 @@ int GetWindowTextA(void *hwnd, char *buffer, int size)
     buffer[size - 1] = 0;
     return (int)strlen(buffer);
 }
+
+/* ---- Message boxes (issue 6). The box asks on the console through a handler that the program
+   registers at start: it prints the prompt and returns the next input line (malloc'ed; freed here).
+   The low flag bits choose the buttons; the typed button gives the code Windows returns. */
+#include <stdio.h>
+#include <stdlib.h>
+#include <strings.h>
+
+typedef char *(*StandInAsk)(const char *prompt);
+static StandInAsk askHandler;
+
+void StandIn_SetMessageBoxHandler(StandInAsk handler) { askHandler = handler; }
+
+void *GetActiveWindow(void) { return (void *)1; }
+
+int MessageBox(void *hwnd, const char *text, const char *caption, unsigned int type)
+{
+    static const char *sets[][4] = { {"ok"}, {"ok", "cancel"}, {"abort", "retry", "ignore"},
+        {"yes", "no", "cancel"}, {"yes", "no"}, {"retry", "cancel"}, {"cancel", "try", "continue"} };
+    static const struct { const char *name; int code; } codes[] = { {"ok", 1}, {"cancel", 2},
+        {"abort", 3}, {"retry", 4}, {"ignore", 5}, {"yes", 6}, {"no", 7}, {"try", 10}, {"continue", 11} };
+    unsigned int set = type & 0xF;
+    if (set > 6 || askHandler == NULL)
+        return 0;
+    char prompt[4096];
+    int n = snprintf(prompt, sizeof prompt, "message box: %s\n  %s\n  buttons:", caption ? caption : "", text ? text : "");
+    for (int i = 0; i < 4 && sets[set][i] && n < (int)sizeof prompt; i++)
+        n += snprintf(prompt + n, sizeof prompt - n, " %s", sets[set][i]);
+    for (;;)
+    {
+        char *answer = askHandler(prompt);
+        int result = 0;
+        for (int i = 0; answer && i < 4 && sets[set][i]; i++)
+            if (strcasecmp(answer, sets[set][i]) == 0)
+                for (int c = 0; c < 9; c++)
+                    if (strcmp(codes[c].name, sets[set][i]) == 0)
+                        result = codes[c].code;
+        free(answer);
+        if (result)
+            return result;
+    }
+}

@@ -143,7 +143,7 @@ namespace UnityEngine
             if (path == "")
             {
                 var title = WindowTitle?.Invoke();
-                if (!string.IsNullOrEmpty(title)) sb.AppendLine("window: " + title);
+                sb.AppendLine("window: " + Screen.width + "x" + Screen.height + (string.IsNullOrEmpty(title) ? "" : " " + title));
                 foreach (var root in PlayerLoop.SceneRoots) TreeLine(sb, root.transform, 0);
             }
             else TreeLine(sb, Resolve(path).transform, 0);

@@ -42,6 +42,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             Application.ResetEvents();
+            MinimumWindowSize.Reset(); Screen.SetResolution(1280, 720, false); QualitySettings.vSyncCount = 1;
         }
 
         internal static void AddRoot(GameObject go)
@@ -182,6 +183,7 @@ namespace UnityEngine
         public static void Frame()
         {
             BeforeFrame?.Invoke();
+            if (Time.frameCount == 0) RuntimeInitializer.Run();
             Time.Advance();
             Input.BeginFrame();
             foreach (var b in behaviours.ToArray())
@@ -210,6 +212,7 @@ namespace UnityEngine
                 DestroyNow(d.Item1);
             }
             Input.EndFrame();
+            Profiling.Profiler.EndFrame();
         }
 
         static void StepCoroutines(Phase phase)

@@ -25,8 +25,8 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
 
-        /// <summary>Each frame lasts 1/targetFrameRate seconds (60 frames a second when unset).</summary>
-        public static float FrameLength { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60); } }
+        /// <summary>Each frame lasts 1/targetFrameRate seconds (60 frames a second when unset); with vsync on, vSyncCount refreshes of the screen.</summary>
+        public static float FrameLength { get { return QualitySettings.vSyncCount > 0 ? QualitySettings.vSyncCount / (float)Screen.currentResolution.refreshRate : 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60); } }
 
         internal static void Advance()
         {
@@ -158,8 +158,9 @@ namespace UnityEngine
         public static float dpi { get { return 96f; } }
         public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; } }
         public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-        public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; fullScreen = fullscreen; }
-        public static void SetResolution(int w, int h, FullScreenMode mode) { width = w; height = h; fullScreenMode = mode; }
+        /// <summary>The window takes the size, but not below the minimum that MinimumWindowSize holds.</summary>
+        public static void SetResolution(int w, int h, bool fullscreen) { width = Math.Max(w, MinimumWindowSize.Width); height = Math.Max(h, MinimumWindowSize.Height); fullScreen = fullscreen; }
+        public static void SetResolution(int w, int h, FullScreenMode mode) { SetResolution(w, h, false); fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
     }
 
