@@ -204,6 +204,7 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray()) if (!b.destroyed && b.gameObject.activeInHierarchy) b.RunInvokes();
             StepCoroutines(Phase.Update);
             foreach (var b in behaviours.ToArray()) if (Live(b) && started.Contains(b)) Send(b, "LateUpdate");
+            Profiling.Profiler.EndFrame();
             StepCoroutines(Phase.EndOfFrame);
             foreach (var d in pendingDestroy.ToArray())
             {
@@ -212,7 +213,6 @@ namespace UnityEngine
                 DestroyNow(d.Item1);
             }
             Input.EndFrame();
-            Profiling.Profiler.EndFrame();
         }
 
         static void StepCoroutines(Phase phase)
