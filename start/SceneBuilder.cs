@@ -41,6 +41,7 @@ namespace Start
             UI("TriggerInits", canvas, typeof(TriggerInits));
             BuildTracking(canvas);
             BuildTrackerStart(canvas);
+            BuildSystem(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
