@@ -21,9 +21,7 @@ namespace Tests
         {
             var s = new SceneFixture(settings == null);
             if (settings != null) { File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), settings); s.Restart(); }
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Find("Canvas/Settings/Camera").SetActive(true);
-            s.Frames(2);
+            s.OpenSettings("Camera");
             return s;
         }
 
@@ -125,9 +123,7 @@ namespace Tests
             Assert.Equal(0.5f, RenderSettings.ambientIntensity);
             Assert.Equal(LightShadows.Soft, light.shadows);
             Assert.Equal(60f, s.Find("LightAnchor").transform.localEulerAngles.y, 1);
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Find("Canvas/Settings/Camera").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings("Camera");
             s.Run($"click {P}Light/Rotation/Reset");
             Assert.Equal(330f, s.Find("LightAnchor").transform.localEulerAngles.y, 1);
             Assert.Contains("LightRotationY=\n", s.Settings);
@@ -148,8 +144,7 @@ namespace Tests
             profile = s.Get<PostProcessVolume>("PostProcessing").sharedProfile;
             Assert.Equal(1.25f, profile.GetSetting<Bloom>().intensity.value);
             Assert.True(profile.GetSetting<Bloom>().active);
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Find("Canvas/Settings/Camera").SetActive(true);
+            s.OpenSettings("Camera");
             s.Run($"click {P}Image/PostProcessing/ResetBloom");
             Assert.Equal(0.5f, profile.GetSetting<Bloom>().intensity.value);
             Assert.Contains("PostProcessingSetup.bloomIntensity=0.5", s.Settings);

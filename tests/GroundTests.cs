@@ -36,9 +36,7 @@ namespace Tests
         public void TabsSwitchPanels()
         {
             using var s = new SceneFixture();
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
-            s.Run("click Canvas/Settings/Tabs/About");
+            s.OpenSettings("About");
             Assert.True(s.Find("Canvas/Settings/About").activeSelf);
             Assert.False(s.Find("Canvas/Settings/General").activeSelf);
             Assert.Equal(new Color(0.8f, 0.8f, 0.8f, 1f), s.Get<Image>("Canvas/Settings/Tabs/General").color);
@@ -60,8 +58,7 @@ namespace Tests
             Assert.Equal("40000", s.Get<InputField>("Canvas/Settings/General/VMCPort").text);
             Assert.StartsWith("Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCPort=40000\n", s.Settings);
 
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             s.Run("set Canvas/Settings/General/Drift off", "set Canvas/Settings/General/WindStrength 3",
                 "set Canvas/Settings/General/IFacialMocapMode 0", "set Canvas/Settings/General/VMCPort 39540");
             Assert.DoesNotContain("WindStrength=3", s.Settings);
@@ -81,8 +78,7 @@ namespace Tests
         public void DoubleClickResetsSliderAndDisplayFollowsValue()
         {
             using var s = new SceneFixture();
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             s.Run("set Canvas/Settings/General/WindStrength 4");
             Assert.Equal("4.00", s.Get<Text>("Canvas/SliderDisplay/On/Popup/Value").text);
             var handle = "Canvas/Settings/General/WindStrength/Handle Slide Area/Handle";
@@ -98,15 +94,12 @@ namespace Tests
         {
             using var s = new SceneFixture();
             File.WriteAllText(Path.Combine(s.DataPath, "output.txt"), "x");
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             s.Run("key Escape");
             s.Frames(1);
             Assert.False(s.Find("Canvas/Settings").activeSelf);
 
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
-            s.Run("click Canvas/Settings/Tabs/About");
+            s.OpenSettings("About");
             Assert.Contains("open https://", s.Run("click Canvas/Settings/About/Link"));
             var logs = s.Run("click Canvas/Settings/About/OpenLogs");
             Assert.Contains("open file:///", logs);

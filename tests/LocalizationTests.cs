@@ -29,8 +29,7 @@ namespace Tests
             Assert.Contains("Language=de", s.Settings);
 
             s.Restart();
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             Assert.Equal("Allgemein", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
             s.Run("set Canvas/Settings/General/Language 0");
             Assert.Equal("General", TextOf(s, "Canvas/Settings/Tabs/General/Text"));

@@ -21,19 +21,11 @@ namespace Tests
             Assert.Contains("PosZ=0.25\n", text);
             Assert.Contains("RotW=0.75\n", text);
             Assert.Contains("Flag=1\n", text);
-            Environment_Reload(s);
+            s.ForgetSettings();
             Assert.Equal("-2", VSFConfig.GetConfig("PosY", ""));
             Assert.True(VSFConfig.GetConfig("Flag", false));
             Assert.False(VSFConfig.GetConfig("Other", true));
             Assert.True(VSFConfig.GetConfig("Missing", true));
-        }
-
-        static void Environment_Reload(SceneFixture s)
-        {
-            // Another folder and back makes the store read the file again.
-            System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", s.DataPath + "-other");
-            VSFConfig.GetConfig("x", "");
-            System.Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", s.DataPath);
         }
 
         [Fact]
@@ -44,7 +36,6 @@ namespace Tests
             s.Restart();
             Assert.Equal(5f, s.Get<Slider>("Canvas/Settings/General/WindStrength").value);
             File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "WindStrength=abc\n");
-            Environment_Reload(s);
             s.Restart();
             Assert.Equal(1f, s.Get<Slider>("Canvas/Settings/General/WindStrength").value);
         }

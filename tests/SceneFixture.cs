@@ -25,11 +25,26 @@ namespace Tests
         /// <summary>A new start of the program on the same data folder.</summary>
         public void Restart()
         {
+            ForgetSettings();
             PlayerLoop.Reset();
             Output = new StringWriter();
             PlayerConsole.Out = Output;
             SceneBuilder.Build();
             Frames(2);
+        }
+
+        /// <summary>Drops the settings store's copy in memory, so that settings.ini is read afresh as by a new process.</summary>
+        public void ForgetSettings()
+        {
+            typeof(VSFConfig).GetField("values", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, null);
+        }
+
+        /// <summary>Opens the settings window, and the tab given.</summary>
+        public void OpenSettings(string tab = null)
+        {
+            Find("Canvas/Settings").SetActive(true);
+            Frames(1);
+            if (tab != null) Run("click Canvas/Settings/Tabs/" + tab);
         }
 
         public void Frames(int n)

@@ -20,15 +20,8 @@ namespace Tests
             foreach (var (name, value) in new (string, object)[] { ("phase", 0), ("once", true), ("dirty", false) })
                 typeof(QuitCheck).GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
             var s = new SceneFixture();
-            Open(s, tab);
+            s.OpenSettings(tab);
             return s;
-        }
-
-        static void Open(SceneFixture s, string tab)
-        {
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
-            s.Run("click Canvas/Settings/Tabs/" + tab);
         }
 
         static OpenSeeExpression Detector(SceneFixture s) { return s.Get<OpenSeeExpression>("OpenSeeExpression"); }
@@ -78,7 +71,7 @@ namespace Tests
                 Assert.Contains("angry", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(file)));
 
                 s.Restart();
-                Open(s, "Expressions");
+                s.OpenSettings("Expressions");
                 Assert.Contains("open file: Load OpenSeeExpression model", Answer(s, "click " + Cal + "Load", file));
                 Assert.Equal(new[] { "neutral", "surprise", "angry" }, Detector(s).GetExpressions());
                 Assert.Contains("ModelFile=" + file, s.Settings);
@@ -127,8 +120,6 @@ namespace Tests
             Assert.True(PlayerLoop.QuitRequested);
             Assert.True(File.Exists(Path.Combine(s.DataPath, "settings.factoryreset")));
             Assert.True(File.Exists(Path.Combine(s.DataPath, "avatarList.factoryreset")));
-            // A new process reads the settings afresh.
-            typeof(VSFConfig).GetField("values", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             s.Restart();
             Assert.Equal(60, Application.targetFrameRate);
             Assert.Equal("60", s.Get<InputField>(Gen + "TargetFramerate").text);
@@ -151,7 +142,7 @@ namespace Tests
             Assert.Contains("ResizableWindow=0", s.Settings);
 
             s.Restart();
-            Open(s, "General");
+            s.OpenSettings("General");
             Assert.Equal((1700, 950), (Screen.width, Screen.height));
             Assert.False(s.Get<Toggle>(Gen + "Resizable").isOn);
             Assert.True(s.Get<Toggle>(Gen + "VSync/On").isOn);

@@ -155,8 +155,7 @@ namespace Tests
             Assert.True(s.Find("Canvas/Settings/Tracking/SmartWink").activeSelf);
             Assert.False(s.Get<Toggle>("Canvas/Settings/Tracking/LinkBlinks").isOn);
             Assert.True(driver.allowWinking);
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             s.Run("click Canvas/Settings/Tabs/Tracking", "set Canvas/Settings/Tracking/SmartWink off", "set Canvas/Settings/Tracking/LinkBlinks on");
             Assert.Contains("SmartWink=0", s.Settings);
             Assert.Contains("WinkEnabledModelLinkBlinks=1", s.Settings);
@@ -174,8 +173,7 @@ namespace Tests
             s.Run("set Canvas/StartScreen/Camera 1", "set Canvas/StartScreen/Model 5");
             Assert.Equal(-1, s.Get<SwitchTrackerOptions>("Tracker").modelValue);
             Assert.True(s.Get<OpenSeeShowPoints>("Tracker").only30Points);
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
+            s.OpenSettings();
             s.Run("click Canvas/Settings/Tabs/Tracking", "set Canvas/Settings/Tracking/HighPriority on", "click Canvas/StartScreen/Start");
             Assert.Contains("--model -1 --gaze-tracking 0", Log(s));
             Assert.Contains("--priority 3", Log(s));

@@ -27,13 +27,6 @@ namespace Tests
             s.Frames(frames);
         }
 
-        static void OpenTracking(SceneFixture s)
-        {
-            s.Find("Canvas/Settings").SetActive(true);
-            s.Frames(1);
-            s.Run("click Canvas/Settings/Tabs/Tracking");
-        }
-
         static float Weight(SceneFixture s, BlendShapePreset p) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(p)); }
         static float Yaw(SceneFixture s) { return Mathf.DeltaAngle(0, s.Find("IKTargetWrapper/IKTarget").transform.localEulerAngles.y); }
 
@@ -70,7 +63,7 @@ namespace Tests
         public void SlidersChangeSaveRestoreAndReset()
         {
             using var s = new SceneFixture();
-            OpenTracking(s);
+            s.OpenSettings("Tracking");
             Send(s, left: 0.6f, right: 0.6f, frames: 30);
             float halfOpen = Weight(s, BlendShapePreset.Blink);
             Assert.InRange(halfOpen, 0.4f, 0.6f);
@@ -100,7 +93,7 @@ namespace Tests
             Assert.Equal(0.65f, s.Get<OpenSeeVRMDriver>("Driver").eyeClosedThreshold, 3);
             Assert.True(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").driftBack);
             Assert.Equal(0.5f, s.Get<OpenSeeVRMDriver>("Driver").gazeCenter.x, 3);
-            OpenTracking(s);
+            s.OpenSettings("Tracking");
             var handle = "Canvas/Settings/Tracking/BlinkSensitivity/Handle Slide Area/Handle";
             s.Run("click " + handle);
             s.Run("click " + handle);

@@ -112,7 +112,7 @@ namespace UnityEngine
                 if (!root.activeSelf) continue;
                 foreach (var t in root.GetComponentsInChildren<Transform>())
                 {
-                    if (t.name == name || Utility_Path(t).EndsWith("/" + name.TrimStart('/')) && name.Contains('/')) return t.gameObject;
+                    if (t.name == name || ("/" + t.Path).EndsWith("/" + name.TrimStart('/')) && name.Contains('/')) return t.gameObject;
                 }
             }
             return null;
@@ -123,13 +123,6 @@ namespace UnityEngine
             return PlayerLoop.Roots.Where(r => r.activeSelf).SelectMany(r => r.GetComponentsInChildren<Transform>()).Select(t => t.gameObject).Where(g => g.tag == tag).ToArray();
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
-
-        static string Utility_Path(Transform t)
-        {
-            string path = t.name;
-            for (var p = t.parent; p != null; p = p.parent) path = p.name + "/" + path;
-            return "/" + path;
-        }
 
         public static GameObject CreatePrimitive(PrimitiveType type)
         {

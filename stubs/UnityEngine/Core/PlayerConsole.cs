@@ -190,7 +190,7 @@ namespace UnityEngine
         static void Inspect(GameObject go)
         {
             var sb = new StringBuilder();
-            sb.AppendLine(Utility_Path(go.transform) + (go.activeSelf ? "" : " (inactive)") + (go.activeInHierarchy ? "" : " not active in hierarchy"));
+            sb.AppendLine(go.transform.Path + (go.activeSelf ? "" : " (inactive)") + (go.activeInHierarchy ? "" : " not active in hierarchy"));
             var t = go.transform;
             sb.AppendLine("  position " + t.position + " rotation " + t.rotation.eulerAngles + " scale " + t.localScale);
             sb.AppendLine("  localPosition " + t.localPosition + " localRotation " + t.localRotation.eulerAngles);
@@ -233,37 +233,15 @@ namespace UnityEngine
             }
         }
 
-        static string Utility_Path(Transform t)
-        {
-            string path = t.name;
-            for (var p = t.parent; p != null; p = p.parent) path = p.name + "/" + path;
-            return path;
-        }
-
-        static GameObject Target<T>(GameObject go) where T : class, IEventSystemHandler
-        {
-            for (var t = go.transform; t != null; t = t.parent)
-                if (t.GetComponents<T>().Any(x => !(x is Behaviour b) || b.isActiveAndEnabled)) return t.gameObject;
-            return null;
-        }
-
-        static void Send<T>(GameObject go, PointerEventData data, Action<T, PointerEventData> call) where T : class, IEventSystemHandler
-        {
-            var target = Target<T>(go);
-            if (target == null) return;
-            foreach (var h in target.GetComponents<T>())
-                if (!(h is Behaviour b) || b.isActiveAndEnabled) call(h, data);
-        }
-
         /// <summary>A left click: pointer enter, down, up, click, on the object or its nearest parent that handles each.</summary>
         public static void Click(GameObject go)
         {
             if (!go.activeInHierarchy) { Print("not active: " + go.name); return; }
             var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = Input.mousePosition, pressPosition = Input.mousePosition, clickCount = 1, clickTime = Time.unscaledTime, pointerEnter = go, pointerPress = go, rawPointerPress = go, eligibleForClick = true };
-            Send<IPointerEnterHandler>(go, data, (h, d) => h.OnPointerEnter(d));
-            Send<IPointerDownHandler>(go, data, (h, d) => h.OnPointerDown(d));
-            Send<IPointerUpHandler>(go, data, (h, d) => h.OnPointerUp(d));
-            Send<IPointerClickHandler>(go, data, (h, d) => h.OnPointerClick(d));
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerEnterHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerUpHandler);
+            ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerClickHandler);
         }
 
         /// <summary>A user's edit of a control: Toggle on/off, Slider number, Dropdown index, InputField text then end of edit.</summary>

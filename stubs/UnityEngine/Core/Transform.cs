@@ -22,6 +22,8 @@ namespace UnityEngine
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
         public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
+        /// <summary>The slash path of names from the root, e.g. "Canvas/Settings".</summary>
+        internal string Path { get { return parentTransform == null ? name : parentTransform.Path + "/" + name; } }
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
