@@ -84,10 +84,13 @@ namespace UnityEngine
             }
         }
 
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
+
         static int Order(MonoBehaviour b)
         {
+            if (orders.TryGetValue(b.GetType(), out int order)) return order;
             var a = (DefaultExecutionOrder)Attribute.GetCustomAttribute(b.GetType(), typeof(DefaultExecutionOrder));
-            return a == null ? 0 : a.order;
+            return orders[b.GetType()] = a == null ? 0 : a.order;
         }
 
         /// <summary>Awake (and OnEnable) of a component added to an active object.</summary>

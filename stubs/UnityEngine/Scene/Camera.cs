@@ -13,6 +13,10 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
+        static readonly System.Collections.Generic.List<Camera> created = new System.Collections.Generic.List<Camera>();
+
+        public Camera() { created.Add(this); }
+
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
@@ -35,7 +39,8 @@ namespace UnityEngine
         internal static void RenderFrame()
         {
             Rendering.AsyncGPUReadback.Complete();
-            foreach (var cam in FindObjectsOfType<Camera>().OrderBy(c => c.depth))
+            created.RemoveAll(c => c == null);
+            foreach (var cam in created.Where(c => c.isActiveAndEnabled).OrderBy(c => c.depth).ToArray())
             {
                 Send(cam, "OnPreRender");
                 cam.Render();
