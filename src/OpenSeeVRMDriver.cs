@@ -8,7 +8,7 @@ using VRM;
 /// blendshape weights and eye-bone rotations. RunEarlyUpdates reads a new packet into targets;
 /// LateUpdate eases towards them and writes them.
 /// </summary>
-public class OpenSeeVRMDriver : MonoBehaviour
+public partial class OpenSeeVRMDriver : MonoBehaviour
 {
     public OpenSee.OpenSee openSee;
     public int faceId = 0;

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Glitchers
 {
-    public static class FindInterfaces
+    public static partial class FindInterfaces
     {
         public static List<T> Find<T>()
         {

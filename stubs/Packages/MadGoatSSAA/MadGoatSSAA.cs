@@ -9,7 +9,7 @@ namespace MadGoat.SSAA
     public enum ImageFormat { JPG, PNG, EXR }
 
     [RequireComponent(typeof(Camera))]
-    public class MadGoatSSAA : MonoBehaviour
+    public partial class MadGoatSSAA : MonoBehaviour
     {
         public ImageFormat screenshotFormat = ImageFormat.PNG;
 

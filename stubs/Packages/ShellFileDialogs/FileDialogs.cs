@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace ShellFileDialogs
 {
-    public class Filter
+    public partial class Filter
     {
         public string DisplayName;
         public string[] Extensions;
@@ -33,7 +33,7 @@ namespace ShellFileDialogs
         }
     }
 
-    public static class FileOpenDialog
+    public static partial class FileOpenDialog
     {
         public static string ShowSingleSelectDialog(IntPtr parentHWnd, string title, string initialDirectory, string defaultFileName, Filter[] filters, int selectedFilterIndex)
         {
@@ -41,7 +41,7 @@ namespace ShellFileDialogs
         }
     }
 
-    public static class FileSaveDialog
+    public static partial class FileSaveDialog
     {
         public static string ShowDialog(IntPtr parentHWnd, string title, string initialDirectory, string defaultFileName, Filter[] filters, int selectedFilterIndex)
         {

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public class Component : Object
+    public partial class Component : Object
     {
         internal GameObject gameObjectValue;
 
@@ -52,7 +52,7 @@ namespace UnityEngine
         public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
     }
 
-    public class Behaviour : Component
+    public partial class Behaviour : Component
     {
         internal bool enabledValue = true;
 
@@ -69,7 +69,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled { get { return enabledValue && gameObject != null && gameObject.activeInHierarchy; } }
     }
 
-    public class MonoBehaviour : Behaviour
+    public partial class MonoBehaviour : Behaviour
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         readonly List<Tuple<string, float, float>> invokes = new List<Tuple<string, float, float>>();

@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public sealed class GameObject : Object
+    public sealed partial class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
         internal bool activeSelfValue = true;

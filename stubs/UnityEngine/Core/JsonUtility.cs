@@ -3,7 +3,7 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-    public static class JsonUtility
+    public static partial class JsonUtility
     {
         static readonly JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true };
 

@@ -1,6 +1,6 @@
 // Stand-in for the MinimumWindowSize window plug-in: it holds the smallest size the window may take,
 // which the engine stand-in's Screen keeps to.
-public static class MinimumWindowSize
+public static partial class MinimumWindowSize
 {
     public static int Width { get; private set; }
     public static int Height { get; private set; }

@@ -13,7 +13,7 @@ using UnityEngine.UI;
 
 namespace UnityEngine
 {
-    public static class PlayerConsole
+    public static partial class PlayerConsole
     {
         static readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         static int waitFrames;

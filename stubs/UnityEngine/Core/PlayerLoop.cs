@@ -8,7 +8,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public static class PlayerLoop
+    public static partial class PlayerLoop
     {
         public enum Phase { Update, FixedUpdate, EndOfFrame }
 

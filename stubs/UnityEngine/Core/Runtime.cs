@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public static class Time
+    public static partial class Time
     {
         static float timeValue, delta;
         internal static bool inFixed;
@@ -40,7 +40,7 @@ namespace UnityEngine
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
-    public static class Debug
+    public static partial class Debug
     {
         static readonly object gate = new object();
         public static bool isDebugBuild { get { return false; } }
@@ -80,7 +80,7 @@ namespace UnityEngine
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
 
-    public static class Application
+    public static partial class Application
     {
         /// <summary>The per-user data folder; the environment variable UNITY_PERSISTENT_DATA_PATH points it elsewhere (tests).</summary>
         public static string persistentDataPath
@@ -139,7 +139,7 @@ namespace UnityEngine
 
     public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 43 }
 
-    public struct Resolution
+    public partial struct Resolution
     {
         public int width;
         public int height;
@@ -149,7 +149,7 @@ namespace UnityEngine
 
     public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
 
-    public static class Screen
+    public static partial class Screen
     {
         public static int width { get; private set; } = 1280;
         public static int height { get; private set; } = 720;
@@ -166,7 +166,7 @@ namespace UnityEngine
 
     public enum CursorLockMode { None, Locked, Confined }
 
-    public static class Cursor
+    public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
         public static CursorLockMode lockState { get; set; }
@@ -174,7 +174,7 @@ namespace UnityEngine
 
     public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
 
-    public static class QualitySettings
+    public static partial class QualitySettings
     {
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
@@ -183,7 +183,7 @@ namespace UnityEngine
         public static float shadowDistance { get; set; } = 50f;
     }
 
-    public static class SystemInfo
+    public static partial class SystemInfo
     {
         public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
         public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
@@ -192,7 +192,7 @@ namespace UnityEngine
         public static int systemMemorySize { get { return 24 * 1024; } }
     }
 
-    public static class LayerMask
+    public static partial class LayerMask
     {
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string name) { return names.IndexOf(name); }
@@ -214,7 +214,7 @@ namespace UnityEngine
     // SerializeField change what this stand-in does.
     [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public int order; public DefaultExecutionOrder(int order) { this.order = order; } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public sealed class RequireComponent : Attribute
+    public sealed partial class RequireComponent : Attribute
     {
         public Type m_Type0, m_Type1, m_Type2;
         public RequireComponent(Type t) { m_Type0 = t; }
@@ -224,14 +224,14 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public class PropertyAttribute : Attribute { }
-    public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-    public sealed class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
-    public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
-    public sealed class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
-    public sealed class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
-    public sealed class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
-    public sealed class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
+    public sealed partial class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+    public sealed partial class RangeAttribute : PropertyAttribute { public readonly float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
+    public sealed partial class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+    public sealed partial class SpaceAttribute : PropertyAttribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    public sealed partial class TextAreaAttribute : PropertyAttribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
+    public sealed partial class MultilineAttribute : PropertyAttribute { public MultilineAttribute() { } public MultilineAttribute(int lines) { } }
+    public sealed partial class ColorUsageAttribute : PropertyAttribute { public ColorUsageAttribute(bool showAlpha) { } public ColorUsageAttribute(bool showAlpha, bool hdr) { } }
+    public sealed partial class MinAttribute : PropertyAttribute { public MinAttribute(float min) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteAlways : Attribute { }
@@ -243,7 +243,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class ContextMenuItemAttribute : PropertyAttribute { public ContextMenuItemAttribute(string name, string function) { } }
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad, AfterAssembliesLoaded, BeforeSplashScreen, SubsystemRegistration }
     [AttributeUsage(AttributeTargets.Method)]
-    public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+    public sealed partial class RuntimeInitializeOnLoadMethodAttribute : Attribute
     {
         public RuntimeInitializeLoadType loadType { get; }
         public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
@@ -251,7 +251,7 @@ namespace UnityEngine
     }
 
     /// <summary>Plain: nothing is drawn.</summary>
-    public static class Gizmos
+    public static partial class Gizmos
     {
         public static Color color { get; set; }
         public static Matrix4x4 matrix { get; set; }

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable
+    public partial class Transform : Component, IEnumerable
     {
         internal List<Transform> children = new List<Transform>();
         internal Transform parentTransform;
@@ -159,7 +159,7 @@ namespace UnityEngine
         }
     }
 
-    public class RectTransform : Transform
+    public partial class RectTransform : Transform
     {
         public Vector2 anchorMin = new Vector2(0.5f, 0.5f);
         public Vector2 anchorMax = new Vector2(0.5f, 0.5f);

@@ -3,7 +3,7 @@ namespace UnityEngine.EventSystems
 {
     public enum MoveDirection { Left, Up, Right, Down, None }
 
-    public abstract class AbstractEventData
+    public abstract partial class AbstractEventData
     {
         protected bool m_Used;
 
@@ -12,7 +12,7 @@ namespace UnityEngine.EventSystems
         public virtual bool used { get { return m_Used; } }
     }
 
-    public class BaseEventData : AbstractEventData
+    public partial class BaseEventData : AbstractEventData
     {
         readonly EventSystem eventSystem;
 
@@ -26,7 +26,7 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public class AxisEventData : BaseEventData
+    public partial class AxisEventData : BaseEventData
     {
         public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
@@ -34,7 +34,7 @@ namespace UnityEngine.EventSystems
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
     }
 
-    public struct RaycastResult
+    public partial struct RaycastResult
     {
         public GameObject gameObject;
         public BaseRaycaster module;
@@ -53,7 +53,7 @@ namespace UnityEngine.EventSystems
         public override string ToString() { return "Name: " + gameObject + "\nscreenPosition: " + screenPosition + "\ndistance: " + distance; }
     }
 
-    public class PointerEventData : BaseEventData
+    public partial class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public enum FramePressState { Pressed, Released, PressedAndReleased, NotChanged }

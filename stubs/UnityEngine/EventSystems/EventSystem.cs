@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    public class EventSystem : UIBehaviour
+    public partial class EventSystem : UIBehaviour
     {
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
@@ -96,7 +96,7 @@ namespace UnityEngine.EventSystems
         public override string ToString() { return "<b>Selected:</b>" + currentSelectedGameObject; }
     }
 
-    public abstract class BaseInputModule : UIBehaviour
+    public abstract partial class BaseInputModule : UIBehaviour
     {
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
         public virtual void Process() { }
@@ -108,7 +108,7 @@ namespace UnityEngine.EventSystems
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
-    public abstract class PointerInputModule : BaseInputModule
+    public abstract partial class PointerInputModule : BaseInputModule
     {
         public const int kMouseLeftId = -1;
         public const int kMouseRightId = -2;
@@ -116,7 +116,7 @@ namespace UnityEngine.EventSystems
         public const int kFakeTouchesId = -4;
     }
 
-    public class StandaloneInputModule : PointerInputModule
+    public partial class StandaloneInputModule : PointerInputModule
     {
         public string horizontalAxis = "Horizontal";
         public string verticalAxis = "Vertical";
@@ -127,7 +127,7 @@ namespace UnityEngine.EventSystems
         public bool forceModuleActive;
     }
 
-    public abstract class BaseRaycaster : UIBehaviour
+    public abstract partial class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
         public virtual int sortOrderPriority { get { return int.MinValue; } }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
 {
-    public static class ExecuteEvents
+    public static partial class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 

@@ -1,7 +1,7 @@
 // Stand-in for the engine's UIBehaviour, the base of the UI components (UI).
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
+    public abstract partial class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>, IFormattable
+    public partial struct Bounds : IEquatable<Bounds>, IFormattable
     {
         private Vector3 m_Center;
         private Vector3 m_Extents;

@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color32 : IEquatable<Color32>, IFormattable
+    public partial struct Color32 : IEquatable<Color32>, IFormattable
     {
         public byte r;
         public byte g;

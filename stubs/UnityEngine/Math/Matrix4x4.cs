@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
+    public partial struct Matrix4x4 : IEquatable<Matrix4x4>, IFormattable
     {
         public float m00;
         public float m10;

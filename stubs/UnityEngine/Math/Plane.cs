@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Plane : IFormattable
+    public partial struct Plane : IFormattable
     {
         private Vector3 m_Normal;
         private float m_Distance;

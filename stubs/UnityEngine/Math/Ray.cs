@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Ray : IFormattable
+    public partial struct Ray : IFormattable
     {
         private Vector3 m_Origin;
         private Vector3 m_Direction;

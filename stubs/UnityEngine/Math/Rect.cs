@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Rect : IEquatable<Rect>, IFormattable
+    public partial struct Rect : IEquatable<Rect>, IFormattable
     {
         private float m_XMin;
         private float m_YMin;

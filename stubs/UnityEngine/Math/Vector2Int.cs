@@ -1,7 +1,7 @@
 // Stand-in for the engine's Vector2Int: a pair of whole numbers.
 namespace UnityEngine
 {
-    public struct Vector2Int
+    public partial struct Vector2Int
     {
         public int x, y;
         public Vector2Int(int x, int y) { this.x = x; this.y = y; }

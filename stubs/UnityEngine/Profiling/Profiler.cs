@@ -5,7 +5,7 @@ using System.IO;
 
 namespace UnityEngine.Profiling
 {
-    public static class Profiler
+    public static partial class Profiler
     {
         public static string logFile { get; set; } = "";
         public static bool enableBinaryLog { get; set; }

@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
-    public class RenderTexture : Texture
+    public partial class RenderTexture : Texture
     {
         public static RenderTexture active { get; set; }
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
@@ -16,7 +16,7 @@ namespace UnityEngine
         public static void ReleaseTemporary(RenderTexture temp) { if (temp != null) temp.pixels = null; }
     }
 
-    public static class Graphics
+    public static partial class Graphics
     {
         public static void Blit(Texture source, RenderTexture dest) { if (source != null && dest != null) dest.CopyScaled(source); }
     }
@@ -24,7 +24,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public struct AsyncGPUReadbackRequest
+    public partial struct AsyncGPUReadbackRequest
     {
         internal byte[] data;
         public bool hasError { get { return data == null; } }
@@ -33,7 +33,7 @@ namespace UnityEngine.Rendering
     }
 
     /// <summary>A request is read at once and answered when the next frame renders, as the GPU does a frame later.</summary>
-    public static class AsyncGPUReadback
+    public static partial class AsyncGPUReadback
     {
         static readonly List<Tuple<AsyncGPUReadbackRequest, Action<AsyncGPUReadbackRequest>>> pending = new List<Tuple<AsyncGPUReadbackRequest, Action<AsyncGPUReadbackRequest>>>();
 
@@ -56,7 +56,7 @@ namespace UnityEngine.Rendering
 namespace Unity.Collections
 {
     /// <summary>An array in pinned memory, so that native code can be given its address.</summary>
-    public struct NativeArray<T> : IDisposable where T : struct
+    public partial struct NativeArray<T> : IDisposable where T : struct
     {
         internal T[] array;
         public NativeArray(T[] source) { array = GC.AllocateUninitializedArray<T>(source.Length, true); source.CopyTo(array, 0); }

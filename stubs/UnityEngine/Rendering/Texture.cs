@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 
-    public class Texture : Object
+    public partial class Texture : Object
     {
         Color32[] data;
         public virtual int width { get; set; }
@@ -42,7 +42,7 @@ namespace UnityEngine
         }
     }
 
-    public class Texture2D : Texture
+    public partial class Texture2D : Texture
     {
         static Texture2D()
         {
@@ -95,7 +95,7 @@ namespace UnityEngine
         }
     }
 
-    public class Sprite : Object
+    public partial class Sprite : Object
     {
         public Texture2D texture;
         public Rect rect;

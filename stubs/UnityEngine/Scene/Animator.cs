@@ -19,19 +19,19 @@ namespace UnityEngine
     }
 
     /// <summary>A humanoid avatar: which transform name stands for which bone.</summary>
-    public class Avatar : Object
+    public partial class Avatar : Object
     {
         public readonly Dictionary<HumanBodyBones, string> boneNames = new Dictionary<HumanBodyBones, string>();
         public bool isHuman { get { return boneNames.Count > 0; } }
         public bool isValid { get { return true; } }
     }
 
-    public class RuntimeAnimatorController : Object { }
+    public partial class RuntimeAnimatorController : Object { }
 
     public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
     public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
-    public class Animator : Behaviour
+    public partial class Animator : Behaviour
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();

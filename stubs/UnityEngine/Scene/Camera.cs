@@ -11,7 +11,7 @@ namespace UnityEngine
     public enum StereoTargetEyeMask { None, Left, Right, Both }
     public enum LightShadows { None, Hard, Soft }
 
-    public class Camera : Behaviour
+    public partial class Camera : Behaviour
     {
         static readonly System.Collections.Generic.List<Camera> created = new System.Collections.Generic.List<Camera>();
 
@@ -55,20 +55,20 @@ namespace UnityEngine
         }
     }
 
-    public class Light : Behaviour
+    public partial class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
         public float intensity { get; set; } = 1f;
         public LightShadows shadows { get; set; }
     }
 
-    public static class RenderSettings
+    public static partial class RenderSettings
     {
         public static float ambientIntensity { get; set; } = 1f;
         public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
     }
 
-    public static class ColorUtility
+    public static partial class ColorUtility
     {
         /// <summary>Reads #RGB, #RGBA, #RRGGBB and #RRGGBBAA.</summary>
         public static bool TryParseHtmlString(string s, out Color color)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Material : Object
+    public partial class Material : Object
     {
         readonly Dictionary<string, object> properties = new Dictionary<string, object>();
         public Shader shader { get; set; }
@@ -33,7 +33,7 @@ namespace UnityEngine
         public bool IsKeywordEnabled(string keyword) { return properties.ContainsKey("keyword:" + keyword); }
     }
 
-    public class Shader : Object
+    public partial class Shader : Object
     {
         static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
         public static Shader Find(string name) { return new Shader { name = name }; }
@@ -43,7 +43,7 @@ namespace UnityEngine
         public bool isSupported { get { return true; } }
     }
 
-    public class Mesh : Object
+    public partial class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
@@ -69,13 +69,13 @@ namespace UnityEngine
         public void RecalculateNormals() { }
     }
 
-    public struct BoneWeight
+    public partial struct BoneWeight
     {
         public int boneIndex0, boneIndex1, boneIndex2, boneIndex3;
         public float weight0, weight1, weight2, weight3;
     }
 
-    public class MeshFilter : Component
+    public partial class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
         public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
@@ -83,7 +83,7 @@ namespace UnityEngine
 
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
 
-    public class Renderer : Component
+    public partial class Renderer : Component
     {
         bool enabledValue = true;
         public bool enabled { get { return enabledValue; } set { enabledValue = value; } }
@@ -97,7 +97,7 @@ namespace UnityEngine
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
-    public class MeshRenderer : Renderer
+    public partial class MeshRenderer : Renderer
     {
         public override Bounds bounds
         {
@@ -113,7 +113,7 @@ namespace UnityEngine
         }
     }
 
-    public class SkinnedMeshRenderer : Renderer
+    public partial class SkinnedMeshRenderer : Renderer
     {
         readonly Dictionary<int, float> weights = new Dictionary<int, float>();
         public Mesh sharedMesh { get; set; }

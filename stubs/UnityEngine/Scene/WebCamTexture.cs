@@ -1,13 +1,13 @@
 // Stand-in for the engine's webcam list: one camera with a few capture modes.
 namespace UnityEngine
 {
-    public struct WebCamDevice
+    public partial struct WebCamDevice
     {
         public string name { get; set; }
         public Resolution[] availableResolutions { get; set; }
     }
 
-    public class WebCamTexture : Texture
+    public partial class WebCamTexture : Texture
     {
         public static WebCamDevice[] devices
         {

@@ -19,12 +19,12 @@ namespace TMPro
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
     public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
 
-    public class TMP_FontAsset : UnityEngine.Object
+    public partial class TMP_FontAsset : UnityEngine.Object
     {
         public Material material;
     }
 
-    public class TMP_Text : MaskableGraphic
+    public partial class TMP_Text : MaskableGraphic
     {
         protected string m_text = "";
         float fontSizeValue = 36f;
@@ -120,10 +120,10 @@ namespace TMPro
         public virtual void UpdateMeshPadding() { }
     }
 
-    public class TextMeshProUGUI : TMP_Text { }
+    public partial class TextMeshProUGUI : TMP_Text { }
 
     /// <summary>The world-space text; it needs no canvas.</summary>
-    public class TextMeshPro : TMP_Text
+    public partial class TextMeshPro : TMP_Text
     {
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }

@@ -8,7 +8,7 @@ namespace UnityEngine
     public enum VerticalWrapMode { Truncate, Overflow }
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, Social = 9, Search = 10, DecimalPad = 11 }
 
-    public class Font : Object
+    public partial class Font : Object
     {
         public int fontSize { get; set; }
         public string[] fontNames { get; set; } = new string[0];
@@ -24,7 +24,7 @@ namespace UnityEngine
     }
 
     [System.Serializable]
-    public class RectOffset
+    public partial class RectOffset
     {
         public int left, right, top, bottom;
 
@@ -45,7 +45,7 @@ namespace UnityEngine
     }
 
     [RequireComponent(typeof(RectTransform))]
-    public sealed class Canvas : Behaviour
+    public sealed partial class Canvas : Behaviour
     {
         public delegate void WillRenderCanvases();
         public static event WillRenderCanvases willRenderCanvases;
@@ -88,7 +88,7 @@ namespace UnityEngine
         public static void ForceUpdateCanvases() { willRenderCanvases?.Invoke(); }
     }
 
-    public sealed class CanvasGroup : Behaviour
+    public sealed partial class CanvasGroup : Behaviour
     {
         float alphaValue = 1f;
 
@@ -98,7 +98,7 @@ namespace UnityEngine
         public bool ignoreParentGroups { get; set; }
     }
 
-    public sealed class CanvasRenderer : Component
+    public sealed partial class CanvasRenderer : Component
     {
         Color colorValue = Color.white;
 

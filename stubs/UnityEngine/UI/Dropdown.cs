@@ -7,10 +7,10 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
+    public partial class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler, ICancelHandler
     {
         [Serializable]
-        public class OptionData
+        public partial class OptionData
         {
             public string text { get; set; }
             public Sprite image { get; set; }
@@ -22,13 +22,13 @@ namespace UnityEngine.UI
         }
 
         [Serializable]
-        public class OptionDataList
+        public partial class OptionDataList
         {
             public List<OptionData> options { get; set; } = new List<OptionData>();
         }
 
         [Serializable]
-        public class DropdownEvent : UnityEvent<int> { }
+        public partial class DropdownEvent : UnityEvent<int> { }
 
         public RectTransform template;
         public Text captionText;

@@ -18,7 +18,7 @@ namespace UnityEngine.UI
 
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(CanvasRenderer))]
-    public abstract class Graphic : UIBehaviour, ICanvasElement
+    public abstract partial class Graphic : UIBehaviour, ICanvasElement
     {
         static Material defaultGraphicMaterialValue;
 
@@ -87,7 +87,7 @@ namespace UnityEngine.UI
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
     }
 
-    public abstract class MaskableGraphic : Graphic, IMaskable
+    public abstract partial class MaskableGraphic : Graphic, IMaskable
     {
         protected bool m_Maskable = true;
 
@@ -99,10 +99,10 @@ namespace UnityEngine.UI
         public virtual void RecalculateClipping() { }
         public virtual void SetClipRect(Rect clipRect, bool validRect) { }
 
-        public class CullStateChangedEvent : Events.UnityEvent<bool> { }
+        public partial class CullStateChangedEvent : Events.UnityEvent<bool> { }
     }
 
-    public class Image : MaskableGraphic
+    public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
@@ -155,7 +155,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
+    public partial class RawImage : MaskableGraphic
     {
         Texture textureValue;
 

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
+    public partial class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
     {
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
@@ -16,11 +16,11 @@ namespace UnityEngine.UI
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
 
         [Serializable]
-        public class SubmitEvent : UnityEvent<string> { }
+        public partial class SubmitEvent : UnityEvent<string> { }
         [Serializable]
-        public class EndEditEvent : UnityEvent<string> { }
+        public partial class EndEditEvent : UnityEvent<string> { }
         [Serializable]
-        public class OnChangeEvent : UnityEvent<string> { }
+        public partial class OnChangeEvent : UnityEvent<string> { }
 
         protected string m_Text = "";
         Text textComponentValue;

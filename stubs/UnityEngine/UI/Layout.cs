@@ -5,7 +5,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public abstract class LayoutGroup : UIBehaviour
+    public abstract partial class LayoutGroup : UIBehaviour
     {
         RectOffset paddingValue = new RectOffset();
         TextAnchor childAlignmentValue = TextAnchor.UpperLeft;
@@ -29,7 +29,7 @@ namespace UnityEngine.UI
         protected void SetDirty() { }
     }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
+    public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
         public bool childForceExpandWidth { get; set; } = true;
@@ -41,10 +41,10 @@ namespace UnityEngine.UI
         public bool reverseArrangement { get; set; }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public partial class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
-    public class GridLayoutGroup : LayoutGroup
+    public partial class GridLayoutGroup : LayoutGroup
     {
         public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
         public enum Axis { Horizontal, Vertical }
@@ -62,7 +62,7 @@ namespace UnityEngine.UI
 
     [RequireComponent(typeof(RectTransform))]
     [RequireComponent(typeof(Canvas))]
-    public class CanvasScaler : UIBehaviour
+    public partial class CanvasScaler : UIBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
@@ -106,7 +106,7 @@ namespace UnityEngine.UI
     }
 
     [RequireComponent(typeof(Canvas))]
-    public class GraphicRaycaster : BaseRaycaster
+    public partial class GraphicRaycaster : BaseRaycaster
     {
         public enum BlockingObjects { None, TwoD, ThreeD, All }
 

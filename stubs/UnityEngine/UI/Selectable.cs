@@ -7,7 +7,7 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [Serializable]
-    public struct ColorBlock : IEquatable<ColorBlock>
+    public partial struct ColorBlock : IEquatable<ColorBlock>
     {
         public Color normalColor;
         public Color highlightedColor;
@@ -46,7 +46,7 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public struct Navigation : IEquatable<Navigation>
+    public partial struct Navigation : IEquatable<Navigation>
     {
         [Flags]
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
@@ -67,7 +67,7 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public struct SpriteState
+    public partial struct SpriteState
     {
         public Sprite highlightedSprite { get; set; }
         public Sprite pressedSprite { get; set; }
@@ -76,7 +76,7 @@ namespace UnityEngine.UI
     }
 
     [Serializable]
-    public class AnimationTriggers
+    public partial class AnimationTriggers
     {
         public string normalTrigger { get; set; } = "Normal";
         public string highlightedTrigger { get; set; } = "Highlighted";
@@ -85,7 +85,7 @@ namespace UnityEngine.UI
         public string disabledTrigger { get; set; } = "Disabled";
     }
 
-    public class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public partial class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         public enum Transition { None, ColorTint, SpriteSwap, Animation }
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
@@ -264,10 +264,10 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
-        public class ButtonClickedEvent : UnityEvent { }
+        public partial class ButtonClickedEvent : UnityEvent { }
 
         ButtonClickedEvent onClickValue = new ButtonClickedEvent();
 

@@ -6,12 +6,12 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Slider : Selectable, IPointerDownHandler, IDragHandler, IInitializePotentialDragHandler
+    public partial class Slider : Selectable, IPointerDownHandler, IDragHandler, IInitializePotentialDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
 
         [Serializable]
-        public class SliderEvent : UnityEvent<float> { }
+        public partial class SliderEvent : UnityEvent<float> { }
 
         RectTransform fillRectValue, handleRectValue;
         Direction directionValue = Direction.LeftToRight;

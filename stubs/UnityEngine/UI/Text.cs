@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine.UI
 {
-    public class Text : MaskableGraphic
+    public partial class Text : MaskableGraphic
     {
         protected string m_Text = "";
         Font fontValue;

@@ -8,12 +8,12 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
     [RequireComponent(typeof(RectTransform))]
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public partial class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
         public enum ToggleTransition { None, Fade }
 
         [Serializable]
-        public class ToggleEvent : UnityEvent<bool> { }
+        public partial class ToggleEvent : UnityEvent<bool> { }
 
         public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
@@ -89,7 +89,7 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { InternalToggle(); }
     }
 
-    public class ToggleGroup : UIBehaviour
+    public partial class ToggleGroup : UIBehaviour
     {
         public bool allowSwitchOff;
 

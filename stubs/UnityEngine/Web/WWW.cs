@@ -30,7 +30,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction
+    public partial class WWW : CustomYieldInstruction
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         readonly Task<byte[]> request;

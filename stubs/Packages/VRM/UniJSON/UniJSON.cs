@@ -5,9 +5,9 @@ using System.Text.Json.Nodes;
 
 namespace UniJSON
 {
-    public struct JsonValue { }
+    public partial struct JsonValue { }
 
-    public struct ListTreeNode<T>
+    public partial struct ListTreeNode<T>
     {
         internal JsonNode Node;
         internal ListTreeNode(JsonNode node) { Node = node; }
@@ -24,7 +24,7 @@ namespace UniJSON
         }
     }
 
-    public static class JsonParser
+    public static partial class JsonParser
     {
         public static ListTreeNode<JsonValue> Parse(string json)
         {
@@ -32,7 +32,7 @@ namespace UniJSON
         }
     }
 
-    public static class IValueNodeObjectExtensions
+    public static partial class IValueNodeObjectExtensions
     {
         /// <summary>The members of an object node in file order, each name as a string node.</summary>
         public static IEnumerable<KeyValuePair<ListTreeNode<T>, ListTreeNode<T>>> ObjectItems<T>(this ListTreeNode<T> self)
@@ -44,7 +44,7 @@ namespace UniJSON
         }
     }
 
-    public static class ListTreeNodeExtensions
+    public static partial class ListTreeNodeExtensions
     {
         /// <summary>The string of a string node; null for a JSON null.</summary>
         public static string GetString<T>(this ListTreeNode<T> self)

@@ -11,7 +11,7 @@ namespace VRM
     }
 
     /// <summary>A preset, or a name for Unknown clips; names compare without case.</summary>
-    public struct BlendShapeKey : IEquatable<BlendShapeKey>
+    public partial struct BlendShapeKey : IEquatable<BlendShapeKey>
     {
         public readonly string Name;
         public readonly BlendShapePreset Preset;
@@ -34,14 +34,14 @@ namespace VRM
     }
 
     [Serializable]
-    public struct BlendShapeBinding
+    public partial struct BlendShapeBinding
     {
         public string RelativePath;
         public int Index;
         public float Weight;
     }
 
-    public class BlendShapeClip : ScriptableObject
+    public partial class BlendShapeClip : ScriptableObject
     {
         public string BlendShapeName = "";
         public BlendShapePreset Preset;
@@ -49,7 +49,7 @@ namespace VRM
         public bool IsBinary;
     }
 
-    public class BlendShapeAvatar : ScriptableObject
+    public partial class BlendShapeAvatar : ScriptableObject
     {
         public List<BlendShapeClip> Clips = new List<BlendShapeClip>();
 
@@ -60,7 +60,7 @@ namespace VRM
     }
 
     /// <summary>Keeps a weight per clip; Apply writes each clip's weight times its bindings to the renderers below.</summary>
-    public class VRMBlendShapeProxy : MonoBehaviour
+    public partial class VRMBlendShapeProxy : MonoBehaviour
     {
         public BlendShapeAvatar BlendShapeAvatar;
         readonly Dictionary<BlendShapeKey, float> values = new Dictionary<BlendShapeKey, float>();
