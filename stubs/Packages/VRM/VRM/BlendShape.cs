@@ -104,7 +104,7 @@ namespace VRM
                     var r = t != null ? t.GetComponent<SkinnedMeshRenderer>() : null;
                     if (r == null) continue;
                     weights.TryGetValue((r, b.Index), out var sum);
-                    weights[(r, b.Index)] = sum + b.Weight * w;
+                    weights[(r, b.Index)] = BlendShapeAccumulationConfig.useMaxAccumulation ? Mathf.Max(sum, b.Weight * w) : sum + b.Weight * w;
                 }
             }
             foreach (var p in weights) p.Key.Item1.SetBlendShapeWeight(p.Key.Item2, Mathf.Min(p.Value, 100f));
