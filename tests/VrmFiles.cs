@@ -8,29 +8,18 @@ using UnityEngine;
 
 namespace Tests
 {
-    /// <summary>
-    /// Builds small .vrm files (GLB with a VRM 0.x extension): a humanoid skeleton, one skinned mesh "Face" with one
-    /// blendshape per clip, a blendshape group per clip (neutral binds nothing), meta and an optional PNG thumbnail.
-    /// Change the fields for variants; Edit gets the glTF JSON last, for broken or unusual files.
-    /// </summary>
+    /// <summary>Builds small .vrm files (GLB, VRM 0.x): a skeleton, a skinned mesh "Face" with a blendshape per clip, a clip
+    /// per preset and custom name (neutral binds nothing), meta, a PNG thumbnail; blendshape names are "Shape_" and the clip. Edit gets the glTF JSON last.</summary>
     public class VrmFiles
     {
         public static readonly string[] Bones = { "Hips", "Spine", "Chest", "Neck", "Head", "LeftEye", "RightEye", "Jaw", "LeftUpperArm", "LeftLowerArm", "LeftHand",
             "RightUpperArm", "RightLowerArm", "RightHand", "LeftUpperLeg", "LeftLowerLeg", "LeftFoot", "RightUpperLeg", "RightLowerLeg", "RightFoot" };
         static readonly int[] Parents = { -1, 0, 1, 2, 3, 4, 4, 4, 2, 8, 9, 2, 11, 12, 0, 14, 15, 0, 17, 18 };
-        static readonly float[][] Offsets = { new[] { 0f, 1f, 0f }, new[] { 0f, 0.1f, 0f }, new[] { 0f, 0.15f, 0f }, new[] { 0f, 0.2f, 0f }, new[] { 0f, 0.1f, 0f },
-            new[] { 0.03f, 0.05f, 0.05f }, new[] { -0.03f, 0.05f, 0.05f }, new[] { 0f, -0.02f, 0.02f } };
-
         public List<string> Presets = new List<string> { "neutral", "a", "i", "u", "e", "o", "blink", "blink_l", "blink_r", "joy", "angry", "sorrow", "fun" };
-        /// <summary>Custom clips (preset "unknown"), by name.</summary>
         public List<string> Custom = new List<string> { "Smirk" };
-        public string Title = "Test Model", Author = "Tester", License = "CC_BY", AllowedUser = "Everyone";
+        public string Title = "Test Model", Author = "Tester", License = "CC_BY";
         public bool Thumbnail = true;
-        public bool SkipJaw;
         public Action<JsonObject> Edit;
-
-        /// <summary>The blendshape names of the mesh, in order: "Shape_" and the clip name.</summary>
-        public IEnumerable<string> Clips { get { return Presets.Where(p => p != "neutral").Concat(Custom); } }
 
         public byte[] Build()
         {
@@ -39,7 +28,7 @@ namespace Tests
             var accessors = new JsonArray();
             int View(byte[] data)
             {
-                views.Add(new JsonObject { ["buffer"] = 0, ["byteOffset"] = bin.Position, ["byteLength"] = data.Length });
+                views.Add(new JsonObject { ["byteOffset"] = bin.Position, ["byteLength"] = data.Length });
                 bin.Write(data);
                 while (bin.Position % 4 != 0) bin.WriteByte(0);
                 return views.Count - 1;
@@ -52,32 +41,16 @@ namespace Tests
             var positions = Accessor(new[] { 0f, 1.5f, 0f, 0.1f, 1.5f, 0f, 0f, 1.6f, 0f }.SelectMany(BitConverter.GetBytes).ToArray(), 5126, 3, "VEC3");
             var indices = Accessor(new ushort[] { 0, 1, 2, 0 }.SelectMany(BitConverter.GetBytes).ToArray(), 5123, 3, "SCALAR");
             var delta = Accessor(new byte[36], 5126, 3, "VEC3");
-            var shapes = Clips.ToList();
+            var shapes = Presets.Where(p => p != "neutral").Concat(Custom).ToList();
 
             var nodes = new JsonArray();
-            var bones = Bones.Where(b => !(SkipJaw && b == "Jaw")).ToList();
-            foreach (var b in bones)
-            {
-                int i = Array.IndexOf(Bones, b);
-                var o = i < Offsets.Length ? Offsets[i] : new[] { b.StartsWith("Left") ? 0.1f : -0.1f, b.Contains("Leg") || b.Contains("Foot") ? -0.4f : 0f, 0f };
-                nodes.Add(new JsonObject { ["name"] = b, ["translation"] = new JsonArray(o[0], o[1], o[2]) });
-            }
-            for (int i = 0; i < bones.Count; i++)
-            {
-                int p = Parents[Array.IndexOf(Bones, bones[i])];
-                if (p < 0) continue;
-                var parent = (JsonObject)nodes[bones.IndexOf(Bones[p])];
-                if (parent["children"] == null) parent["children"] = new JsonArray();
-                parent["children"].AsArray().Add(i);
-            }
+            foreach (var b in Bones)
+                nodes.Add(new JsonObject { ["name"] = b, ["translation"] = new JsonArray(b.StartsWith("Left") ? 0.1f : b.StartsWith("Right") ? -0.1f : 0f, b == "Hips" ? 1f : b.Contains("Leg") ? -0.4f : 0.1f, 0f) });
+            for (int i = 1; i < Bones.Length; i++) (nodes[Parents[i]]["children"] ??= new JsonArray()).AsArray().Add(i);
             nodes.Add(new JsonObject { ["name"] = "Face", ["mesh"] = 0, ["skin"] = 0 });
 
             var images = new JsonArray();
-            if (Thumbnail)
-            {
-                var tex = new Texture2D(4, 2);
-                images.Add(new JsonObject { ["name"] = "thumbnail", ["mimeType"] = "image/png", ["bufferView"] = View(tex.EncodeToPNG()) });
-            }
+            if (Thumbnail) images.Add(new JsonObject { ["mimeType"] = "image/png", ["bufferView"] = View(new Texture2D(4, 2).EncodeToPNG()) });
             var groups = new JsonArray();
             foreach (var p in Presets)
                 groups.Add(Group(p == "neutral" ? "Neutral" : p, p, p == "neutral" ? -1 : shapes.IndexOf(p)));
@@ -87,7 +60,7 @@ namespace Tests
             {
                 ["asset"] = new JsonObject { ["version"] = "2.0" },
                 ["scene"] = 0,
-                ["scenes"] = new JsonArray(new JsonObject { ["nodes"] = new JsonArray(0, bones.Count) }),
+                ["scenes"] = new JsonArray(new JsonObject { ["nodes"] = new JsonArray(0, Bones.Length) }),
                 ["nodes"] = nodes,
                 ["meshes"] = new JsonArray(new JsonObject
                 {
@@ -102,7 +75,7 @@ namespace Tests
                     }),
                 }),
                 ["materials"] = new JsonArray(new JsonObject { ["name"] = "Skin" }),
-                ["skins"] = new JsonArray(new JsonObject { ["joints"] = new JsonArray(Enumerable.Range(0, bones.Count).Select(i => (JsonNode)i).ToArray()) }),
+                ["skins"] = new JsonArray(new JsonObject { ["joints"] = new JsonArray(Enumerable.Range(0, Bones.Length).Select(i => (JsonNode)i).ToArray()) }),
                 ["images"] = images,
                 ["textures"] = Thumbnail ? new JsonArray(new JsonObject { ["source"] = 0 }) : new JsonArray(),
                 ["accessors"] = accessors,
@@ -114,17 +87,16 @@ namespace Tests
                     {
                         ["meta"] = new JsonObject
                         {
-                            ["title"] = Title, ["version"] = "1.0", ["author"] = Author, ["texture"] = Thumbnail ? 0 : -1,
-                            ["allowedUserName"] = AllowedUser, ["violentUssageName"] = "Disallow", ["sexualUssageName"] = "Disallow",
-                            ["commercialUssageName"] = "Allow", ["licenseName"] = License,
+                            ["title"] = Title, ["author"] = Author, ["texture"] = Thumbnail ? 0 : -1,
+                            ["allowedUserName"] = "Everyone", ["commercialUssageName"] = "Allow", ["licenseName"] = License,
                         },
                         ["humanoid"] = new JsonObject
                         {
-                            ["humanBones"] = new JsonArray(bones.Select((b, i) => (JsonNode)new JsonObject { ["bone"] = char.ToLowerInvariant(b[0]) + b.Substring(1), ["node"] = i }).ToArray()),
+                            ["humanBones"] = new JsonArray(Bones.Select((b, i) => (JsonNode)new JsonObject { ["bone"] = char.ToLowerInvariant(b[0]) + b.Substring(1), ["node"] = i }).ToArray()),
                             ["upperArmTwist"] = 0.4,
                         },
                         ["blendShapeMaster"] = new JsonObject { ["blendShapeGroups"] = groups },
-                        ["secondaryAnimation"] = new JsonObject { ["boneGroups"] = new JsonArray(new JsonObject { ["comment"] = "hair", ["stiffiness"] = 0.8, ["bones"] = new JsonArray(4) }) },
+                        ["secondaryAnimation"] = new JsonObject { ["boneGroups"] = new JsonArray(new JsonObject { ["stiffiness"] = 0.8, ["bones"] = new JsonArray(4) }) },
                     },
                 },
             };
@@ -139,7 +111,6 @@ namespace Tests
             return new JsonObject { ["name"] = name, ["presetName"] = preset, ["binds"] = binds };
         }
 
-        /// <summary>A GLB container of the two chunks, each padded to four bytes.</summary>
         public static byte[] Glb(byte[] json, byte[] bin)
         {
             var ms = new MemoryStream();
@@ -151,7 +122,6 @@ namespace Tests
             return ms.ToArray();
         }
 
-        /// <summary>Writes the file into dir and returns its path.</summary>
         public string Write(string dir, string name = "model.vrm")
         {
             var path = Path.Combine(dir, name);
