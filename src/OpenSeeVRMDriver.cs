@@ -114,6 +114,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
 
     void LateUpdate()
     {
+        if (ApplyExternal()) return;
         if (vrmBlendShapeProxy == null || lastTime < 0)
             return;
         if (autoBlink || (lookingDown && autoBlinkLookingDown))
@@ -154,6 +155,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
                 eyeRest[eye] = rest = eye.localRotation;
             eye.localRotation = rest * look;
         }
+        ApplyExternalEyes();
     }
 
     void Set(BlendShapePreset preset, float value)
