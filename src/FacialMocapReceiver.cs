@@ -270,8 +270,9 @@ public class FacialMocapReceiver : MonoBehaviour {
         vrmDriver.iFacialMocapMovement = setHeadMovement;
         vrmDriver.iFacialMocapGaze = setEyes;
         FacialMocapData data = parser.GetData();
-        // A packet reporting no face is treated like no new data, so the last pose is held.
-        hasData = hasData && data.faceFound;
+        // A packet reporting no face is treated like no new data, so the last pose is held; so is
+        // a malformed packet before any good one.
+        hasData = hasData && data != null && data.faceFound;
         if (setBlendShapes) {
             if (hasData) vrmDriver.SetExternalPerfectSync(data.blendshapes, (float)data.time);
         } else if (lastSetBlendShapes) {
