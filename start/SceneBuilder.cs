@@ -23,6 +23,7 @@ namespace Start
 
             var settings = BuildSettings(canvas);
             BuildCamera(canvas);
+            BuildOutput(canvas);
             var startScreen = UI("StartScreen", canvas);
             startScreen.SetActive(false);
             Button(startScreen.transform, "OpenSettings", "Settings").onClick.AddListener(() => settings.SetActive(true));

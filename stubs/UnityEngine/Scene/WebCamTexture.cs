@@ -1,4 +1,6 @@
 // Stand-in for the engine's webcam list: one camera with a few capture modes.
+using System.Linq;
+
 namespace UnityEngine
 {
     public partial struct WebCamDevice
@@ -16,7 +18,7 @@ namespace UnityEngine
                 return new[] { new WebCamDevice { name = "Stand-in Camera", availableResolutions = new[] {
                     new Resolution { width = 640, height = 480, refreshRate = 30 },
                     new Resolution { width = 1280, height = 720, refreshRate = 30 },
-                    new Resolution { width = 1920, height = 1080, refreshRate = 15 } } } };
+                    new Resolution { width = 1920, height = 1080, refreshRate = 15 } } } }.Concat(RegisteredCameras()).ToArray();
             }
         }
     }
