@@ -202,9 +202,7 @@ namespace Tests
             using var s = Open();
             var dilate = s.Find(P + "Image/Transparency").GetComponent<ToggleAlphaDilate>();
             var capture = s.Get<UnityCapture>("CameraAnchor/MainCamera");
-            dilate.alphaDilate.export = true;
-            dilate.doCapture = true;
-            dilate.Refresh();
+            s.Run($"set {P}VirtualCamera/VirtualCam on");
             long frames = CaptureFrames(0), bytes = CaptureBytes(0);
             s.Frames(10);
             Assert.True(capture.lowLatency);
@@ -217,8 +215,7 @@ namespace Tests
             frames = CaptureFrames(0);
             s.Frames(10);
             Assert.InRange(CaptureFrames(0) - frames, 9, 11);
-            dilate.doCapture = false;
-            dilate.Refresh();
+            s.Run($"set {P}VirtualCamera/VirtualCam off");
             frames = CaptureFrames(0);
             s.Frames(5);
             Assert.InRange(CaptureFrames(0) - frames, 0, 1);
