@@ -56,7 +56,7 @@ public class OffsetSliders : MonoBehaviour
     {
         if (offsetsEnabled)
         {
-            vrmDriver.gazeCenter = new Vector2(gazeX, gazeY);
+            vrmDriver.gazeCenter = new Vector2(wasMirror ? -gazeX : gazeX, gazeY);
             vrmDriver.eyebrowZero = eyebrow;
         }
         else
