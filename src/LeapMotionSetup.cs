@@ -276,7 +276,7 @@ public class LeapMotionSetup : VSeeFaceParameterSet, ISettingInit
 
         // initialize the internal quaternion with the euler value in the file on first initialization
         // this means that rotations newer than the last stored euler value will be appended
-        if (trackerRotation.x < 0.0001 && trackerRotation.y < 0.0001 && trackerRotation.z < 0.0001)
+        if (Mathf.Abs(trackerRotation.x) < 0.0001 && Mathf.Abs(trackerRotation.y) < 0.0001 && Mathf.Abs(trackerRotation.z) < 0.0001)
         {
             internalRotation = Quaternion.identity;
             trackerRotation = Vector3.zero;
