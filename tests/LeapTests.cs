@@ -81,6 +81,9 @@ namespace Tests
             Assert.Equal(0.5f, Hands(s).confidenceThreshold);
             var trackerBase = s.Get<LeapMotionSetup>("LeapMotion").trackerBase;
             Assert.Equal("Chest", trackerBase.parent.name);
+            var provider = Setup(s).leapProvider;
+            Assert.Equal(TestHandFactory.TestHandPose.HeadMountedB, provider.editTimePose);
+            Assert.True(provider.GetLeapController().IsPolicySet(Controller.PolicyFlag.POLICY_OPTIMIZE_HMD));
             var rotation = trackerBase.localRotation;
             Assert.DoesNotContain("LeapMotionConfidenceThreshold", s.Settings);
             s.Frames(80);
@@ -128,6 +131,17 @@ namespace Tests
             var curve = clip.curveBindings["Body|SkinnedMeshRenderer|blendShape.Smile"];
             Assert.Equal(new[] { 0f, 1f, 2f, 2.2f }, curve.keys.Select(k => (float)System.Math.Round(k.time, 3)));
             Assert.Equal(0f, curve.Evaluate(2.2f));
+        }
+
+        [Fact]
+        public void ReducedCurveStaysWithinTheError()
+        {
+            var curve = new AnimationCurve();
+            for (int i = 0; i <= 100; i++) curve.AddKey(i * 0.01f, Mathf.Sin(i * 0.1f));
+            var original = curve.keys;
+            BakerUtilities.ReduceKeyframes(curve, 0.02f);
+            Assert.InRange(curve.length, 3, 50);
+            Assert.All(original, k => Assert.InRange(curve.Evaluate(k.time) - k.value, -0.02f, 0.02f));
         }
 
         [Fact]
