@@ -57,6 +57,7 @@ namespace RootMotion.FinalIK
             public float positionWeight = 1f, rotationWeight = 1f;
             public float pelvisPositionWeight, pelvisRotationWeight, maintainPelvisPosition = 0.2f;
             public float rotateChestByHands = 1f, maxRootAngle = 25f;
+            public float bodyRotStiffness = 0.1f, neckStiffness = 0.2f;
         }
 
         [Serializable]
@@ -65,6 +66,7 @@ namespace RootMotion.FinalIK
             public Transform target;
             public float positionWeight = 1f, rotationWeight = 1f;
             public Vector3 wristToPalmAxis, palmToThumbAxis;
+            public float shoulderRotationWeight = 1f, shoulderTwistWeight = 1f;
             internal Transform upper, lower, hand;
         }
 
