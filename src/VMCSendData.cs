@@ -68,9 +68,13 @@ public class VMCSendData : MonoBehaviour
         bundle.Add(Pose("/VMC/Ext/Root/Pos", "root", root.localPosition, root.localRotation));
         foreach (var b in bones)
             if (b.Value != null) bundle.Add(Pose("/VMC/Ext/Bone/Pos", b.Key.ToString(), b.Value.localPosition, b.Value.localRotation));
-        if (proxy != null)
+        if (proxy != null && proxy.BlendShapeAvatar != null)
         {
-            foreach (var v in proxy.GetValues()) bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Val", v.Key.Name, v.Value));
+            foreach (var clip in proxy.BlendShapeAvatar.Clips)
+            {
+                var key = BlendShapeKey.CreateFromClip(clip);
+                bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Val", key.Name, proxy.GetValue(key)));
+            }
             bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Apply"));
         }
         bundle.Add(new uOSC.Message("/VMC/Ext/OK", 1));
