@@ -44,6 +44,7 @@ namespace Start
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
             BuildLeap(canvas);
+            BuildVMC(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
