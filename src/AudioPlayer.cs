@@ -22,7 +22,7 @@ public class AudioPlayer : MonoBehaviour {
 
     private IEnumerator LoadFile(string filename) {
         // Turns a local path into a file URI so that WWW can read it.
-        var fileLoc = new Uri("file:///"+filename).AbsoluteUri;
+        var fileLoc = new Uri(System.IO.Path.GetFullPath(filename)).AbsoluteUri;
         using(WWW www = new WWW(fileLoc)) {
             yield return www;
             audioSource.clip = www.GetAudioClip();

@@ -114,6 +114,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
 
     void LateUpdate()
     {
+        UpdateLipSync();
         if (vrmBlendShapeProxy == null || lastTime < 0)
             return;
         if (autoBlink || (lookingDown && autoBlinkLookingDown))

@@ -40,6 +40,7 @@ namespace Start
             UI("MagicSliders", canvas, typeof(MagicSliders)).GetComponent<MagicSliders>().sliderDisplay = sliderDisplay;
             UI("TriggerInits", canvas, typeof(TriggerInits));
             BuildTracking(canvas);
+            BuildAudio(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
         }
