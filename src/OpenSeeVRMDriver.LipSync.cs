@@ -3,7 +3,8 @@ using VRM;
 
 /// <summary>
 /// Audio lip sync: each frame's audio from the microphone, or from the sound file playing in cannedSource
-/// while useCanned is set, becomes viseme weights for the mouth clips A, I, U, E, O.
+/// while useCanned is set, becomes viseme weights for the mouth clips A, I, U, E, O. Expressions whose mouth
+/// flag is off do not suppress them yet: the driver's expressions come with another issue.
 /// </summary>
 public partial class OpenSeeVRMDriver
 {
