@@ -66,7 +66,7 @@ public partial class OVRLipSync
         var viseme = c.provider == ContextProviders.Original ? Viseme.aa : BandViseme[band];
 #pragma warning restore 0618
         frame.Visemes[(int)viseme] = open;
-        frame.Visemes[(int)Viseme.sil] += 1f - open;
+        frame.Visemes[(int)Viseme.sil] = 1f - open;
         frame.laughterScore = 0f;
         frame.frameNumber = ++c.frames;
         return Result.Success;
