@@ -44,6 +44,8 @@ namespace Start
             BuildAudio(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
+            BuildLeap(canvas);
+            BuildVMC(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
