@@ -138,6 +138,7 @@ public class ExpressionSetup : MonoBehaviour
             return;
         }
         List<BlendShapeClip> clips = vrmBlendShapeProxy.BlendShapeAvatar.Clips;
+        bool hasSurprised = clips.Exists(c => c != null && c.Preset == BlendShapePreset.Unknown && c.BlendShapeName.ToUpper() == "SURPRISED");
         List<OpenSeeVRMDriver.OpenSeeVRMExpression> expressions = new List<OpenSeeVRMDriver.OpenSeeVRMExpression>();
         // Neutral is always added, even when the model has no Neutral clip, and its blend shape
         // name is left empty.
@@ -167,7 +168,7 @@ public class ExpressionSetup : MonoBehaviour
             }
             else if (clip.Preset == BlendShapePreset.Unknown && !seen.Contains(clip.BlendShapeName.ToUpper()) && !skipList.Contains(clip.BlendShapeName.ToUpper()))
             {
-                expressions.Add(SetupExpression(BlendShapePreset.Unknown, clip.BlendShapeName, clip.BlendShapeName.ToUpper()));
+                expressions.Add(SetupExpression(BlendShapePreset.Unknown, clip.BlendShapeName, clip.BlendShapeName.ToUpper() == "SURPRISE" && !hasSurprised ? "surprise" : clip.BlendShapeName.ToUpper()));
                 seen.Add(clip.BlendShapeName.ToUpper());
             }
         }
@@ -175,9 +176,8 @@ public class ExpressionSetup : MonoBehaviour
         Dictionary<string, OpenSeeVRMDriver.OpenSeeVRMExpression> expressionsDict = new Dictionary<string, OpenSeeVRMDriver.OpenSeeVRMExpression>();
         foreach (OpenSeeVRMDriver.OpenSeeVRMExpression expression in expressions)
         {
-            // A clip named SURPRISE with no SURPRISED clip is renamed to lower-case surprise, so
-            // it sorts with the standard expressions. Without this, Add would throw on a duplicate
-            // key whenever both triggers existed.
+            // A clip named SURPRISE with no SURPRISED clip is set up (and its settings read) as
+            // lower-case surprise already, so it sorts with the standard expressions.
             if (expression.trigger.ToUpper() == "SURPRISE" && seen.Contains("SURPRISE") && !seen.Contains("surprise"))
                 expression.trigger = "surprise";//present ARKit SURPRISE expression as surprise instead
             expressionsDict.Add(expression.trigger, expression);

@@ -3,6 +3,6 @@ using UnityEngine;
 /// <summary>
 /// Marks a hotkey field; Localizer leaves the labels under it untranslated.
 /// </summary>
-public class HotkeyAssigner : MonoBehaviour
+public partial class HotkeyAssigner : MonoBehaviour
 {
 }

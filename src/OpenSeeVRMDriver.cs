@@ -114,6 +114,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
 
     void LateUpdate()
     {
+        UpdateExpressions();
         if (vrmBlendShapeProxy == null || lastTime < 0)
             return;
         if (autoBlink || (lookingDown && autoBlinkLookingDown))
@@ -140,6 +141,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
         Set(BlendShapePreset.LookLeft, Mathf.Clamp01(-gaze.x * s));
         Set(BlendShapePreset.LookUp, Mathf.Clamp01(gaze.y * s));
         Set(BlendShapePreset.LookDown, Mathf.Clamp01(-gaze.y * s));
+        float eyebrowStrength = this.eyebrowStrength * browFactor;
         vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateUnknown("BrowInnerUp"), Mathf.Clamp01(brow) * eyebrowStrength);
         vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateUnknown("BrowDownLeft"), Mathf.Clamp01(-brow) * eyebrowStrength);
         vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateUnknown("BrowDownRight"), Mathf.Clamp01(-brow) * eyebrowStrength);
@@ -158,6 +160,6 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
 
     void Set(BlendShapePreset preset, float value)
     {
-        vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateFromPreset(preset), value);
+        vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateFromPreset(preset), value * TrackingFactor(preset));
     }
 }

@@ -74,3 +74,21 @@ int MessageBox(void *hwnd, const char *text, const char *caption, unsigned int t
             return result;
     }
 }
+
+/* ---- Key state (issue 9). The console's key presses come in through StandIn_SetKeyState as
+   virtual-key codes; GetAsyncKeyState sets bit 0x8000 while a key is down. A negative code lifts
+   every key. */
+static unsigned char keyDown[256];
+
+void StandIn_SetKeyState(int vk, int down)
+{
+    if (vk < 0)
+        memset(keyDown, 0, sizeof keyDown);
+    else if (vk < 256)
+        keyDown[vk] = down != 0;
+}
+
+unsigned short GetAsyncKeyState(int vk)
+{
+    return vk >= 0 && vk < 256 && keyDown[vk] ? 0x8000 : 0;
+}

@@ -16,7 +16,8 @@ namespace Glitchers
         /// <summary>Under root, or in the whole scene when root is null.</summary>
         public static List<T> Find<T>(GameObject root)
         {
-            var roots = root != null ? new[] { root } : PlayerLoop.SceneRoots;
+            // The Prefabs root holds the prefab templates, which are assets in the engine, not scene objects.
+            var roots = root != null ? new[] { root } : PlayerLoop.SceneRoots.Where(r => r.name != "Prefabs");
             return roots.SelectMany(r => r.GetComponentsInChildren<T>(true)).ToList();
         }
     }
