@@ -1,0 +1,142 @@
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.UI;
+using VRM;
+using Xunit;
+using Tracker = FaceTracker.Program;
+
+namespace Tests
+{
+    public class ExpressionTests
+    {
+        const string Rows = "Canvas/Settings/Expressions/Rows/";
+        static double clock = 1;
+
+        static float Weight(SceneFixture s, string clip) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateUnknown(clip)); }
+        static float Weight(SceneFixture s, BlendShapePreset p) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(p)); }
+        static OpenSeeVRMDriver Driver(SceneFixture s) { return s.Get<OpenSeeVRMDriver>("Driver"); }
+
+        static SceneFixture Open(string settings = "")
+        {
+            var s = new SceneFixture(false);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
+            s.Restart();
+            s.OpenSettings("Expressions");
+            return s;
+        }
+
+        /// <summary>Presses the key with the modifiers held, as a user does.</summary>
+        static void Press(SceneFixture s, string key, params string[] modifiers)
+        {
+            s.Run(modifiers.Select(m => "hold " + m).ToArray());
+            s.Run("key " + key);
+            s.Run(modifiers.Select(m => "release " + m).ToArray());
+        }
+
+        static void Send(SceneFixture s, float mouth)
+        {
+            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
+            clock += 1.0 / 30;
+            var packet = Tracker.Packet(0, clock, 640, 480, 0, 0, 0.9f, 0.9f, 0, 0, mouth, 0, 0);
+            using var udp = new UdpClient();
+            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
+            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
+            s.Frames(1);
+        }
+
+        [Fact]
+        public void HotkeysSwitchExpressionsWithTransitionToggleAndAdditive()
+        {
+            using var s = Open("Additivejoy=1\n");
+            var rows = s.Find(Rows.TrimEnd('/')).transform;
+            Assert.Equal(new[] { "neutral", "fun", "angry", "joy", "sorrow", "surprise" }, Enumerable.Range(0, rows.childCount).Select(i => rows.GetChild(i).name));
+            Assert.Contains("[Text \"Ctrl+Shift+F2\"]", s.Run("tree " + Rows + "fun/Hotkey"));
+
+            Press(s, "F2", "LeftControl", "LeftShift");
+            float half = Weight(s, BlendShapePreset.Fun);
+            Assert.InRange(half, 0.01f, 0.9f);
+            s.Frames(20);
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Fun));
+            Press(s, "F3", "LeftControl", "LeftShift");
+            s.Frames(20);
+            Assert.Equal(0f, Weight(s, BlendShapePreset.Fun));
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Angry));
+            Press(s, "F4", "LeftControl", "LeftShift");
+            s.Frames(20);
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Joy));
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Angry));
+            Press(s, "F3", "LeftControl", "LeftShift");
+            Press(s, "F3");
+            s.Frames(20);
+            Assert.Equal(0f, Weight(s, BlendShapePreset.Angry));
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Joy));
+        }
+
+        [Fact]
+        public void RowSettingsApplySaveAndComeBackAndAssignedHotkeyWorks()
+        {
+            using var s = Open();
+            s.Run("set " + Rows + "fun/Blink off", "set " + Rows + "fun/Mouth off", "set " + Rows + "fun/Blending/Additive on",
+                "set " + Rows + "fun/Mode/Hold on", "set " + Rows + "fun/Transition 0");
+            var fun = Driver(s).GetExpression("fun");
+            Assert.False(fun.enableBlinking || fun.enableVisemes || fun.toggle);
+            Assert.True(fun.additive);
+            Assert.Equal(0f, fun.transitionTime);
+            s.Run("click " + Rows + "fun/Hotkey");
+            s.Run("hold LeftAlt");
+            Press(s, "G");
+            s.Run("release LeftAlt");
+            Assert.Contains("[Text \"Alt+G\"]", s.Run("tree " + Rows + "fun/Hotkey"));
+            s.Frames(70);
+            Assert.Contains("Hotkeyfun=1095\n", s.Settings);
+
+            s.Restart();
+            s.OpenSettings("Expressions");
+            Assert.Contains("Blink  [Toggle off]", s.Run("tree " + Rows + "fun"));
+            Assert.Contains("Additive  [Toggle on]", s.Run("tree " + Rows + "fun/Blending"));
+            Assert.Contains("Hold  [Toggle on]", s.Run("tree " + Rows + "fun/Mode"));
+            Assert.Contains("[Slider 0 ", s.Run("tree " + Rows + "fun/Transition"));
+            s.Run("hold LeftAlt", "hold G");
+            s.Frames(2);
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Fun));
+            s.Run("release G", "release LeftAlt");
+            s.Frames(2);
+            Assert.Equal(0f, Weight(s, BlendShapePreset.Fun));
+
+            s.Run("click " + Rows + "fun/Hotkey");
+            Press(s, "Escape");
+            Assert.Contains("[Text \"None\"]", s.Run("tree " + Rows + "fun/Hotkey"));
+            Assert.Contains("Hotkeyfun=-1\n", s.Settings);
+            Press(s, "G", "LeftAlt");
+            Assert.Equal(0f, Weight(s, BlendShapePreset.Fun));
+        }
+
+        [Fact]
+        public void RecordedAndTrainedExpressionsAreDetectedAndClearingRemovesSamples()
+        {
+            using var s = Open();
+            var detector = s.Get<OpenSee.OpenSeeExpression>("OpenSeeExpression");
+            foreach (var (row, mouth) in new[] { ("neutral", 0f), ("joy", 0.9f) })
+            {
+                s.Run("set " + Rows + row + "/Record on");
+                for (int i = 0; i < 10; i++) Send(s, mouth + i * 0.005f);
+                s.Run("set " + Rows + row + "/Record off");
+            }
+            Assert.Equal(new[] { "joy", "neutral" }, detector.GetExpressions().OrderBy(e => e));
+            s.Run("click Canvas/Settings/Expressions/Calibration/Train");
+            for (int i = 0; i < 10; i++) Send(s, 0.9f);
+            s.Frames(20);
+            Assert.Equal("joy", detector.expression);
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Joy));
+            for (int i = 0; i < 10; i++) Send(s, 0f);
+            s.Frames(20);
+            Assert.Equal(0f, Weight(s, BlendShapePreset.Joy));
+            Assert.Equal(1f, Weight(s, BlendShapePreset.Neutral));
+
+            s.Run("click " + Rows + "joy/Clear");
+            Assert.Equal(new[] { "neutral" }, detector.GetExpressions());
+        }
+    }
+}
