@@ -10,7 +10,7 @@ namespace Start
         [DllImport("user32.dll")]
         static extern void StandIn_SetKeyState(int vk, int down);
 
-        /// <summary>The hotkey manager, the expression setup with its row prefab, and the expressions of the default character.</summary>
+        /// <summary>The hotkey manager, the blendshape accumulation toggle, the expression setup with its row prefab, and the expressions of the default character.</summary>
         static void BuildExpressions(Transform canvas)
         {
             StandIn_SetKeyState(-1, 0);
@@ -21,6 +21,8 @@ namespace Start
             var manager = new GameObject("HotkeyManager", typeof(HotkeyManager)).GetComponent<HotkeyManager>();
             manager.openSeeVRMDriver = driver;
 
+            var accumulation = Toggle(canvas.Find("Settings/Expressions"), "StandardAccumulation", "Add up shared blendshapes", true);
+            accumulation.onValueChanged.AddListener(accumulation.gameObject.AddComponent<ToggleBlendShapeAccumulation>().SetStandardAccumulation);
             var rows = UI("Rows", canvas.Find("Settings/Expressions"), typeof(VerticalLayoutGroup), typeof(AdjustVerticalLayoutSize), typeof(NameRows));
             var setup = new GameObject("ExpressionSetup", typeof(ExpressionSetup)).GetComponent<ExpressionSetup>();
             setup.openSeeVRMDriver = driver;

@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.Linq;
+using UniGLTF;
 using System.Net.Sockets;
 using System.Threading;
 using UnityEngine;
@@ -137,6 +139,36 @@ namespace Tests
 
             s.Run("click " + Rows + "joy/Clear");
             Assert.Equal(new[] { "neutral" }, detector.GetExpressions());
+        }
+    
+
+        [Fact]
+        public void SetupOrdersSkipsSanitisesAndReadsStoredValuesUnderTheTrigger()
+        {
+            using var s = Open("Transitionsurprise=500\nHotkeySMIRK=1095\nHotkeyfun=-1\nHotkeyangry=16\nTransitionjoy=30000\nAdditiveneutral=1\n");
+            var vrm = new VrmFiles { Custom = new List<string> { "Smirk", "SURPRISE", "BrowInnerUp", "My Face=1" } };
+            var model = new VRMImporterContext(new VRMData(new GlbFileParser(vrm.Write(s.DataPath)).Parse())).Load();
+            s.Get<ExpressionSetup>("ExpressionSetup").SetupExpressions(model.Root);
+            s.Frames(2);
+            var driver = Driver(s);
+            Assert.Equal(new[] { "neutral", "fun", "angry", "joy", "sorrow", "surprise", "MY_FACE_1", "SMIRK" }, driver.expressions.Select(e => e.trigger));
+            var rows = s.Find(Rows.TrimEnd('/')).transform;
+            Assert.Equal("My Face 1", rows.GetChild(6).Find("Name").GetComponent<Text>().text);
+            var surprise = driver.GetExpression("surprise");
+            Assert.Equal((500f, 117, false), (surprise.transitionTime, surprise.hotkey, surprise.additive));
+            Assert.Equal((-1, 114, true, 120f, false), (driver.GetExpression("fun").hotkey, driver.GetExpression("angry").hotkey, driver.GetExpression("angry").ctrlKey, driver.GetExpression("joy").transitionTime, driver.GetExpression("neutral").additive));
+            var smirk = driver.GetExpression("SMIRK");
+            Assert.Equal((0x47, false, false, true, true), (smirk.hotkey, smirk.shiftKey, smirk.ctrlKey, smirk.altKey, smirk.additive));
+            Assert.Null(driver.GetExpression("BROWINNERUP"));
+            Assert.Null(driver.GetExpression("SURPRISE"));
+
+            var manager = s.Get<HotkeyManager>("HotkeyManager");
+            Assert.True(manager.IsGoodKey(0x770) && manager.IsGoodKey(0x41));
+            Assert.False(manager.IsGoodKey(0) || manager.IsGoodKey(0x10) || manager.IsGoodKey(0x301) || manager.IsGoodKey(0x800) || manager.IsGoodKey(-1));
+            driver.vrmBlendShapeProxy = model.Root.GetComponent<VRMBlendShapeProxy>();
+            Press(s, "G", "LeftAlt");
+            s.Frames(20);
+            Assert.Equal(1f, model.Root.GetComponent<VRMBlendShapeProxy>().GetValue(BlendShapeKey.CreateUnknown("Smirk")));
         }
     }
 }
