@@ -37,11 +37,11 @@ namespace Tests
             s.Run(modifiers.Select(m => "release " + m).ToArray());
         }
 
-        static void Send(SceneFixture s, float mouth)
+        static void Send(SceneFixture s, float mouth, float eyes = 0.9f)
         {
             var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
             clock += 1.0 / 30;
-            var packet = Tracker.Packet(0, clock, 640, 480, 0, 0, 0.9f, 0.9f, 0, 0, mouth, 0, 0);
+            var packet = Tracker.Packet(0, clock, 640, 480, 0, 0, eyes, eyes, 0, 0, mouth, 0, 0);
             using var udp = new UdpClient();
             udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
             for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
@@ -169,6 +169,20 @@ namespace Tests
             Press(s, "G", "LeftAlt");
             s.Frames(20);
             Assert.Equal(1f, model.Root.GetComponent<VRMBlendShapeProxy>().GetValue(BlendShapeKey.CreateUnknown("Smirk")));
+        }
+
+        [Fact]
+        public void ActiveExpressionFlagsHoldBackTrackedBlinkAndMouth()
+        {
+            using var s = Open("Blinkjoy=0\nMouthjoy=0\n");
+            for (int i = 0; i < 10; i++) Send(s, 0.9f, 0f);
+            Assert.True(Weight(s, BlendShapePreset.Blink) > 0.5f && Weight(s, BlendShapePreset.A) > 0.5f);
+            Press(s, "F4", "LeftControl", "LeftShift");
+            for (int i = 0; i < 10; i++) Send(s, 0.9f, 0f);
+            Assert.Equal((0f, 0f, 1f), (Weight(s, BlendShapePreset.Blink), Weight(s, BlendShapePreset.A), Weight(s, BlendShapePreset.Joy)));
+            s.Run("set Canvas/Settings/Expressions/StandardAccumulation off");
+            Assert.True(BlendShapeAccumulationConfig.useMaxAccumulation);
+            s.Run("set Canvas/Settings/Expressions/StandardAccumulation on");
         }
     }
 }
