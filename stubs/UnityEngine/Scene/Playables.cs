@@ -16,8 +16,6 @@ namespace UnityEngine.Playables
 
         public static PlayableGraph Create(string name) { return new PlayableGraph { state = new State { name = name } }; }
         public bool IsValid() { return state != null; }
-        public bool IsPlaying() { return state != null && state.playing; }
-        public string GetEditorName() { return state?.name; }
         public void Play() { if (state != null) state.playing = true; }
         public void Stop() { if (state != null) state.playing = false; }
         public void Destroy() { state = null; }
@@ -52,7 +50,6 @@ namespace UnityEngine.Playables
         public void SetInputWeight(int inputIndex, float weight) { weights[inputIndex] = weight; }
         public float GetInputWeight(int inputIndex) { return weights[inputIndex]; }
         public void SetTime(double value) { time = value; }
-        public double GetTime() { return time; }
     }
 }
 
@@ -87,7 +84,6 @@ namespace UnityEngine.Animations
         public bool applyFootIK { get; private set; } = true;
 
         public static AnimationClipPlayable Create(PlayableGraph graph, AnimationClip clip) { return graph.Add(new AnimationClipPlayable { clip = clip }); }
-        public AnimationClip GetAnimationClip() { return clip; }
         public void SetApplyFootIK(bool value) { applyFootIK = value; }
     }
 
@@ -105,6 +101,5 @@ namespace UnityEngine.Animations
 
         public static AnimationPlayableOutput Create(PlayableGraph graph, string name, Animator target) { return new AnimationPlayableOutput { target = target }; }
         public void SetSourcePlayable(Playable value) { source = value; }
-        public Playable GetSourcePlayable() { return source; }
     }
 }
