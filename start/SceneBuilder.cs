@@ -44,6 +44,7 @@ namespace Start
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
             BuildExpressions(canvas);
+            BuildLeap(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

@@ -133,7 +133,7 @@ namespace Tests
         /// <summary>Serves body as the update file on 127.0.0.1 and maps the update URL to it (null: nothing listens).</summary>
         static SceneFixture WithUpdateServer(string body)
         {
-            int port = new Random().Next(20000, 40000);
+            int port = new System.Random().Next(20000, 40000);
             Environment.SetEnvironmentVariable("UNITY_URL_MAP", "https://updates.example/current.txt=http://127.0.0.1:" + port + "/current.txt");
             var served = new ManualResetEventSlim(body == null);
             HttpListener listener = null;
