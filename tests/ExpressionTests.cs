@@ -184,5 +184,27 @@ namespace Tests
             Assert.True(BlendShapeAccumulationConfig.useMaxAccumulation);
             s.Run("set Canvas/Settings/Expressions/StandardAccumulation on");
         }
+
+        [Fact]
+        public void CustomAnimationsPlayWithTheExpressionWeights()
+        {
+            using var s = Open();
+            var model = new VRMImporterContext(new VRMData(new GlbFileParser(new VrmFiles().Write(s.DataPath)).Parse())).Load().Root;
+            var ik = model.AddComponent<RootMotion.FinalIK.VRIK>();
+            var pose = new AnimationClip { humanMotion = true };
+            model.AddComponent<VSeeFace.VSF_Animations>().animations = new[] { new VSeeFace.VSF_Animations.BlendshapeAnimPair { blendshapeName = "joy", animation = pose, disableIK = true } };
+            var driver = Driver(s);
+            model.AddComponent<VSeeFace.CustomAnimations>().vrmDriver = driver;
+            driver.vrmBlendShapeProxy = model.GetComponent<VRMBlendShapeProxy>();
+            s.Get<ExpressionSetup>("ExpressionSetup").SetupExpressions(model);
+            s.Frames(2);
+            Assert.Equal(1f, ik.solver.IKPositionWeight);
+            Press(s, "F4", "LeftControl", "LeftShift");
+            s.Frames(20);
+            Assert.Equal(0f, ik.solver.IKPositionWeight);
+            Press(s, "F4", "LeftControl", "LeftShift");
+            s.Frames(20);
+            Assert.Equal(1f, ik.solver.IKPositionWeight);
+        }
     }
 }
