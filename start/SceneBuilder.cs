@@ -45,6 +45,7 @@ namespace Start
             BuildSystem(canvas);
             BuildExpressions(canvas);
             BuildLeap(canvas);
+            BuildVMC(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
