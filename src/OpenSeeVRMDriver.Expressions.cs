@@ -115,13 +115,20 @@ public partial class OpenSeeVRMDriver : IExpressionHolder
                 current = detected;
         }
         blinkFactor = mouthFactor = browFactor = 1f;
+        bool applied = false;
         enabledExpressions.Clear();
         foreach (var expression in expressions)
         {
-            levels.TryGetValue(expression, out float level);
+            levels.TryGetValue(expression, out float old);
             float step = expression.transitionTime > 0f ? Time.deltaTime * 1000f / expression.transitionTime : 1f;
-            level = Mathf.MoveTowards(level, IsActive(expression, current) ? 1f : 0f, step);
+            float level = Mathf.MoveTowards(old, IsActive(expression, current) ? 1f : 0f, step);
             levels[expression] = level;
+            // Resting expressions leave the proxy to other sources (such as a VMC receiver).
+            if (level > 0f || old > 0f)
+            {
+                vrmBlendShapeProxy.AccumulateValue(expression.blendShapeKey, level);
+                applied = true;
+            }
             enabledExpressions[expression.blendShapeKey] = Mathf.Max(level, enabledExpressions.TryGetValue(expression.blendShapeKey, out float w) ? w : 0f);
             if (!expression.enableBlinking)
                 blinkFactor *= 1f - level;
@@ -129,9 +136,7 @@ public partial class OpenSeeVRMDriver : IExpressionHolder
                 mouthFactor *= 1f - level;
             browFactor *= 1f - level * (1f - expression.eyebrowWeight);
         }
-        foreach (var pair in enabledExpressions)
-            vrmBlendShapeProxy.AccumulateValue(pair.Key, pair.Value);
-        if (lastTime < 0)
+        if (applied && lastTime < 0)
             vrmBlendShapeProxy.Apply();
     }
 
