@@ -23,6 +23,7 @@ namespace Tests
         public void SenderPacketsMoveBonesAndExpressionsThroughTheReceiver()
         {
             using var s = new SceneFixture();
+            s.Get<RootMotion.FinalIK.VRIK>("Character").enabled = false; // the body IK would turn the head to the tracking target
             var receiver = s.Find("VMCReceiver");
             int port = receiver.GetComponent<uOscServer>().port = FreePort();
             receiver.SetActive(true);
@@ -49,6 +50,7 @@ namespace Tests
             using var s = new SceneFixture();
             using var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             listener.Client.ReceiveTimeout = 5000;
+            s.Get<RootMotion.FinalIK.VRIK>("Character").enabled = false;
             s.Find("Character/Hips/Spine/Chest/Neck/Head").transform.localRotation = Quaternion.Euler(10f, 0f, 0f);
             s.Get<VRMBlendShapeProxy>("Character").ImmediatelySetValue(BlendShapeKey.CreateUnknown("Surprised"), 0.5f);
             s.OpenSettings("Avatar");
@@ -86,6 +88,7 @@ namespace Tests
         public void CutOffsAndSynchroniseFlagsKeepTheirParts()
         {
             using var s = new SceneFixture();
+            s.Get<RootMotion.FinalIK.VRIK>("Character").enabled = false; // the body IK would turn the head to the tracking target
             var receiver = s.Get<EVMC4U.ExternalReceiver>("VMCReceiver");
             receiver.skipBones.Add(HumanBodyBones.Neck);
             receiver.EyeBoneSynchronizeCutoff = receiver.WristSynchronizeCutoff = true;
