@@ -3,8 +3,8 @@ using VRM;
 
 /// <summary>
 /// Audio lip sync: each frame's audio from the microphone, or from the sound file playing in cannedSource
-/// while useCanned is set, becomes viseme weights for the mouth clips A, I, U, E, O. Expressions whose mouth
-/// flag is off do not suppress them yet: the driver's expressions come with another issue.
+/// while useCanned is set, becomes viseme weights for the mouth clips A, I, U, E, O, held back by expressions
+/// whose mouth flag is off.
 /// </summary>
 public partial class OpenSeeVRMDriver
 {
@@ -143,7 +143,7 @@ public partial class OpenSeeVRMDriver
         for (int i = 0; i < 5; i++)
         {
             visemes[i] = Mathf.Lerp(visemes[i], target[i], 1f - visemeSmoothing);
-            float w = Mathf.Clamp01(visemes[i] * visemeFactor);
+            float w = Mathf.Clamp01(visemes[i] * visemeFactor * mouthFactor);
             if (tracked && i < 2)
                 w = Mathf.Min(w, 1f - (i == 0 ? mouth : wide));
             vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateFromPreset(MouthClips[i]), w);

@@ -44,6 +44,7 @@ namespace Start
             BuildAudio(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
+            BuildExpressions(canvas);
             BuildLeap(canvas);
             BuildVMC(canvas);
         }

@@ -99,6 +99,23 @@ namespace Tests
         }
 
         [Fact]
+        public void ExpressionWithMouthOffHoldsBackVisemes()
+        {
+            Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", Wav(Path.Combine(Path.GetTempPath(), "avatar-mic-" + Environment.ProcessId), 0.8f));
+            using var s = new SceneFixture(false);
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nAudioLipSync=1\nMouthjoy=0\n");
+            s.Restart();
+            s.OpenSettings("Expressions");
+            s.Frames(20);
+            Assert.True(A(s) > 0.9f);
+            s.Run("hold LeftControl", "hold LeftShift");
+            s.Run("key F4");
+            s.Run("release LeftControl", "release LeftShift");
+            s.Frames(20);
+            Assert.Equal(0f, A(s));
+        }
+
+        [Fact]
         public void OptionsApplyAtOnceAndComeBack()
         {
             using var s = LipSyncOn();
