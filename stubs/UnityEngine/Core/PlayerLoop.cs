@@ -186,6 +186,7 @@ namespace UnityEngine
         public static void Frame()
         {
             BeforeFrame?.Invoke();
+            UnitySynchronizationContext.Run();
             if (Time.frameCount == 0) RuntimeInitializer.Run();
             Time.Advance();
             Input.BeginFrame();

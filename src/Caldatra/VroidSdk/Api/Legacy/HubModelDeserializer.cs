@@ -168,8 +168,8 @@ namespace Caldatra.VroidSdk.Api.Legacy
                 return;
             }
 
-            // Loading runs asynchronously; the callbacks run in the continuation, not before this
-            // method returns.
+            // Loading runs asynchronously; the callbacks run in the continuation on the caller's
+            // (main) thread, not before this method returns.
             var context = new VRMImporterContext(vrmData, null, null, null);
             context.LoadAsync(null, null).ContinueWith(result =>
             {
@@ -185,7 +185,7 @@ namespace Caldatra.VroidSdk.Api.Legacy
                 // before it is handed back.
                 result.Result.ShowMeshes();
                 onVrmModelLoaded?.Invoke(result.Result.gameObject);
-            });
+            }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         /// <summary>

@@ -1,0 +1,25 @@
+// Stand-in for the engine's main-thread synchronisation context: work posted from any thread runs on the main thread at the start of the next frame.
+using System.Collections.Concurrent;
+using System.Threading;
+
+namespace UnityEngine
+{
+    internal sealed class UnitySynchronizationContext : SynchronizationContext
+    {
+        static readonly ConcurrentQueue<(SendOrPostCallback, object)> queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+        public override void Post(SendOrPostCallback d, object state) { queue.Enqueue((d, state)); }
+        public override SynchronizationContext CreateCopy() { return this; }
+
+        /// <summary>Installs the context on the thread that runs the frames, then runs what was posted.</summary>
+        internal static void Run()
+        {
+            if (!(Current is UnitySynchronizationContext)) SetSynchronizationContext(new UnitySynchronizationContext());
+            for (int n = queue.Count; n > 0 && queue.TryDequeue(out var work); n--)
+            {
+                try { work.Item1(work.Item2); }
+                catch (System.Exception ex) { Debug.LogException(ex); }
+            }
+        }
+    }
+}
