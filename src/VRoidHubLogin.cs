@@ -81,6 +81,7 @@ public class VRoidHubLogin : MonoBehaviour
         view.logoutButton.Active = signedIn;
         view.accountInfo.Active = signedIn;
         view.codeField.Active = false;
+        view.loginFailureMessageText.Active = false;
         view.loginConnectButton.Active = false;
         avatarSelect.gameObject.SetActive(signedIn);
         if (signedIn)

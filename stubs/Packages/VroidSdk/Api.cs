@@ -139,7 +139,7 @@ namespace Caldatra.VroidSdk.Api
 
         public void GetDownloadLicenses(string licenseId, Action<DownloadLicense> onSuccess, Action<ApiErrorFormat> onError) { Call(() => Hub.License(licenseId), onSuccess, onError); }
         public void PostDownloadLicenses(string characterModelId, Action<DownloadLicense> onSuccess, Action<ApiErrorFormat> onError) { Call(() => Hub.Update(s => { var l = new DownloadLicense { id = Hub.NewId(), character_model_id = Hub.Model(characterModelId).id }; s.licenses.Add(l); return l; }), onSuccess, onError); }
-        public void DeleteDownloadLicenses(string licenseId, Action<EmptySerializer> onSuccess, Action<ApiErrorFormat> onError) { Call(() => Hub.Update(s => { s.licenses.Remove(Hub.License(licenseId)); return new EmptySerializer(); }), onSuccess, onError); }
+        public void DeleteDownloadLicenses(string licenseId, Action<EmptySerializer> onSuccess, Action<ApiErrorFormat> onError) { Call(() => Hub.Update(s => { if (s.licenses.RemoveAll(l => l.id == licenseId) == 0) throw new HubException("not_found", "no download license " + licenseId); return new EmptySerializer(); }), onSuccess, onError); }
         public void GetDownloadLicensesDownload(string licenseId, Action<byte[]> onSuccess, Action<float> onProgress, Action<ApiErrorFormat> onError) { GetDownloadLicensesDownload(licenseId, 60, onSuccess, onProgress, onError); }
 
         /// <summary>Progress is reported per 64 KB read.</summary>
