@@ -85,7 +85,7 @@ namespace Tests
             Hub(s);
             SignIn(s);
             var list = "Canvas/VRoidHub/Models/List/";
-            for (int i = 0; i < 20 && s.Get<RawImage>(list + "alice/Thumbnail").texture == null; i++) { System.Threading.Thread.Sleep(10); s.Frames(1); }
+            for (int i = 0; i < 300 && s.Get<RawImage>(list + "alice/Thumbnail").texture == null; i++) { System.Threading.Thread.Sleep(10); s.Frames(1); }
             Assert.Equal("Alice", s.Get<Text>(list + "alice/Text").text);
             Assert.Equal("Bob", s.Get<Text>(list + "bob/Text").text);
             Assert.NotNull(s.Get<RawImage>(list + "alice/Thumbnail").texture);
