@@ -44,6 +44,9 @@ namespace Start
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
             BuildVRoidHub(canvas);
+            BuildExpressions(canvas);
+            BuildLeap(canvas);
+            BuildVMC(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
