@@ -115,6 +115,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
     void LateUpdate()
     {
         UpdateExpressions();
+        UpdateLipSync();
         if (vrmBlendShapeProxy == null || lastTime < 0)
             return;
         if (autoBlink || (lookingDown && autoBlinkLookingDown))
