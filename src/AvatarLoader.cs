@@ -140,7 +140,7 @@ public class AvatarLoader : MonoBehaviour
         ApplyHipsLock();
 
         // enabled doubles as a busy flag. LoadAvatar and LoadAvatarFromPreview return at once
-        // while it is true, so the component stays off until a VRM file load sets it.
+        // while it is true; loads finish within the call, so the component stays off.
         enabled = false;
     }
 
@@ -1036,9 +1036,6 @@ public class AvatarLoader : MonoBehaviour
             else
             {
                 LoadVRMBytes(filename);
-                // Set only for VRM files. It marks the loader busy, so further load requests
-                // return at once until it is turned off.
-                enabled = true;
             }
         }
         catch (Exception e)

@@ -130,6 +130,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
         wide = Mathf.Lerp(wide, wideTarget, 1f - mouthSmoothing);
         gaze = gazeTracking ? Vector2.Lerp(gaze, gazeTarget, 1f - gazeSmoothing) : Vector2.zero;
 
+        if (skipApply) goto eyes;
         Set(BlendShapePreset.Blink, blinkLinked ? blinkL : 0f);
         Set(BlendShapePreset.Blink_L, blinkLinked ? 0f : blinkL);
         Set(BlendShapePreset.Blink_R, blinkLinked ? 0f : blinkR);
@@ -145,11 +146,13 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
         vrmBlendShapeProxy.AccumulateValue(BlendShapeKey.CreateUnknown("BrowDownRight"), Mathf.Clamp01(-brow) * eyebrowStrength);
         vrmBlendShapeProxy.Apply();
 
+        eyes:
         Quaternion look = Quaternion.Euler(-gaze.y * gazeStrength * gazeFactor.y, gaze.x * gazeStrength * gazeFactor.x, 0f);
         foreach (var eye in new[] { leftEye, rightEye })
         {
             if (eye == null)
                 continue;
+            if (skipApplyEyes) break;
             if (!eyeRest.TryGetValue(eye, out var rest))
                 eyeRest[eye] = rest = eye.localRotation;
             eye.localRotation = rest * look;

@@ -11,10 +11,12 @@ public class StartTracking : MonoBehaviour
     public ToggleFaceTracking toggleFaceTracking;
     public GameObject startScreen;
     public GameObject mainScreen;
+    public LoadVRMButton loadVRMButton;
 
     public void OnClick()
     {
         var aliveWatch = toggleFaceTracking.aliveWatch;
+        loadVRMButton.LoadSelectedAvatar();
         toggleFaceTracking.switchTrackerOptions.ApplySettings();
         // With network tracking the tracker runs elsewhere, so no local tracker has to stay alive.
         aliveWatch.mustAlive = aliveWatch.openSeeLauncher.StartTracker();

@@ -6,4 +6,15 @@ using UnityEngine;
 public class WatchKeys : MonoBehaviour
 {
     public bool resetSkeleton = false;
+    public AvatarLoader avatarLoader;
+
+    void Update()
+    {
+        // Carried out once per request, in the frame after it was made.
+        if (resetSkeleton)
+        {
+            resetSkeleton = false;
+            avatarLoader.ResetSkeleton();
+        }
+    }
 }

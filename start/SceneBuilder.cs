@@ -42,6 +42,7 @@ namespace Start
             BuildTracking(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
+            BuildAvatar(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

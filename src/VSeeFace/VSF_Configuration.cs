@@ -10,5 +10,7 @@ namespace VSeeFace
 		public bool overrideModelHeight = false;
 		public float modelHeight = 1.5f;
 		public float modelGroundOffset = 0f;
+		public bool disableDefaultReflectionProbe = false;
+		public bool disableAutomaticTwistRelaxers = false;
 	}
 }

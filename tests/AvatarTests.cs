@@ -1,0 +1,238 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using VRM;
+using Xunit;
+using Tracker = FaceTracker.Program;
+
+namespace Tests
+{
+    public class AvatarTests
+    {
+        const string Avatars = "Canvas/StartScreen/Avatars/";
+
+        /// <summary>A start after the tutorial, with the restore done and the avatar list shown.</summary>
+        static SceneFixture Ready(string settings = "")
+        {
+            var s = new SceneFixture(false);
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
+            s.Restart();
+            s.Frames(40);
+            return s;
+        }
+
+        static string Vrm(SceneFixture s, string file, string title)
+        {
+            var path = Path.Combine(s.DataPath, file);
+            File.WriteAllBytes(path, new VrmFiles { Title = title }.Build());
+            return path;
+        }
+
+        static string Answer(SceneFixture s, string line, params string[] answers)
+        {
+            foreach (var a in answers) PlayerConsole.Feed(a);
+            return s.Run(line);
+        }
+
+        static void Add(SceneFixture s, string path) { Answer(s, "click " + Avatars + "Add", path); s.Frames(1); }
+        static string Title(GameObject model) { return model.GetComponent<VRMMeta>().Meta.Title; }
+        static AvatarLoader Loader(SceneFixture s) { return s.Get<AvatarLoader>("AvatarLoader"); }
+
+        static void Load(SceneFixture s, string entry)
+        {
+            s.Run("click " + Avatars + "List/" + entry, "click " + Avatars + "Load");
+            s.Frames(6);
+        }
+
+        [Fact]
+        public void AddSelectRemoveAndTheListSurvivesARestart()
+        {
+            using var s = Ready();
+            var a = Vrm(s, "a.vrm", "Alpha");
+            Add(s, a);
+            Add(s, Vrm(s, "b.vrm", "Beta"));
+            Assert.Equal("Beta", s.Get<TextMeshProUGUI>(Avatars + "List/b.vrm/Name").text);
+            s.Run("click " + Avatars + "List/b.vrm");
+            Assert.Equal("Beta", s.Get<TextMeshProUGUI>(Avatars + "Info/Title").text);
+            Assert.Equal("Tester", s.Get<TextMeshProUGUI>(Avatars + "Info/Author").text);
+            Assert.NotEqual("", s.Get<TextMeshProUGUI>(Avatars + "Info/License").text);
+            s.Run("click " + Avatars + "List/a.vrm");
+            Assert.Equal("Alpha", s.Get<TextMeshProUGUI>(Avatars + "Info/Title").text);
+            s.Run("click " + Avatars + "Remove");
+            Assert.Equal("", s.Get<TextMeshProUGUI>(Avatars + "Info/Title").text);
+
+            s.Restart();
+            s.Frames(40);
+            Assert.Null(s.Find(Avatars + "List/a.vrm"));
+            Assert.NotNull(s.Find(Avatars + "List/b.vrm"));
+        }
+
+        [Fact]
+        public void LoadingReplacesThePlaceholderAndABrokenFileFallsBack()
+        {
+            using var s = Ready();
+            Add(s, Vrm(s, "a.vrm", "Alpha"));
+            Add(s, Vrm(s, "b.vrm", "Beta"));
+            var anchor = s.Find("CameraAnchor").transform;
+            Vector3 startAnchor = anchor.position;
+            Load(s, "a.vrm");
+            var loader = Loader(s);
+            Assert.False(s.Find("Character").activeSelf);
+            Assert.Equal("Alpha", Title(loader.avatar));
+            var head = loader.avatarAnimator.GetBoneTransform(HumanBodyBones.Head);
+            Assert.Equal(head.position.y / 1.32f, s.Find("TrackingSpace").transform.localScale.x, 3);
+            Assert.NotEqual(startAnchor, anchor.position);
+            Assert.Equal(head.position, s.Find("IKTargetWrapper").transform.position);
+
+            // Tracking: the face moves the new model's blendshapes and head.
+            for (int i = 0; i < 30; i++) Send(s, 20, 0.05f);
+            Assert.True(loader.avatar.GetComponent<VRMBlendShapeProxy>().GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Blink)) > 0.9f);
+            Assert.InRange(Mathf.DeltaAngle(0, head.eulerAngles.y), 10f, 30f);
+
+            Load(s, "b.vrm");
+            Assert.Equal("Beta", Title(loader.avatar));
+            Assert.Single(Object.FindObjectsOfType<VRMMeta>().Where(m => m.transform.parent == s.Find("AvatarContainer").transform));
+
+            var broken = Path.Combine(s.DataPath, "broken.vrm");
+            File.WriteAllText(broken, "not a model");
+            PlayerConsole.Feed(broken);
+            s.Run("click " + Avatars + "LoadFile");
+            for (int i = 0; i < 100 && s.Find("Character").activeSelf == false; i++) { Thread.Sleep(10); PlayerConsole.Feed("ok"); s.Frames(2); }
+            Assert.True(s.Find("Character").activeSelf);
+            Assert.Null(loader.avatar);
+            Assert.Equal(startAnchor, anchor.position);
+            Assert.Equal(1f, s.Find("TrackingSpace").transform.localScale.x, 3);
+            Assert.Contains("Loading VRM avatar failed", s.Output.ToString());
+
+            // A .vsfavatar file is a bundle holding the same model.
+            File.Copy(Path.Combine(s.DataPath, "a.vrm"), Path.Combine(s.DataPath, "c.vsfavatar"));
+            Answer(s, "click " + Avatars + "Add", Path.Combine(s.DataPath, "c.vsfavatar"), "ok");
+            s.Frames(1);
+            Load(s, "c.vsfavatar");
+            Assert.Equal("Alpha", Title(loader.avatar));
+            Assert.False(s.Find("Character").activeSelf);
+        }
+
+        static double clock = 1;
+
+        static void Send(SceneFixture s, float yaw, float eyes)
+        {
+            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
+            clock += 1.0 / 30;
+            var packet = Tracker.Packet(0, clock, 640, 480, 0, yaw, eyes, eyes, 0, 0, 0, 0, 0);
+            using var udp = new UdpClient();
+            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
+            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
+            s.Frames(2);
+        }
+
+        [Fact]
+        public void StartUpRestoresTheSavedChoices()
+        {
+            string b;
+            using (var first = Ready())
+            {
+                b = Vrm(first, "b.vrm", "Beta");
+                Add(first, b);
+            }
+            using var s = new SceneFixture(false);
+            File.Copy(Path.Combine(Path.GetDirectoryName(b), "avatarList.ini"), Path.Combine(s.DataPath, "avatarList.ini"));
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nAvatarFile=" + b + "\nIP=127.0.0.2\nPort=12000\nAutoBlink=1\nGazeStrength=3.5\nMicrophone=" + Microphone.devices[0] + "\n");
+            File.WriteAllBytes(Path.Combine(s.DataPath, "b.vrm"), File.ReadAllBytes(b));
+            s.Restart();
+            s.Frames(40);
+            Assert.Equal("Beta", s.Get<TextMeshProUGUI>(Avatars + "Info/Title").text);
+            Assert.Equal(b, AvatarSelect.selectedAvatar.filename);
+            Assert.Equal("127.0.0.2", s.Get<InputField>("Canvas/StartScreen/IP").text);
+            Assert.Equal("12000", s.Get<InputField>("Canvas/StartScreen/Port").text);
+            Assert.True(s.Get<Toggle>("Canvas/Settings/Tracking/AutoBlink").isOn);
+            Assert.Equal(3.5f, s.Get<OpenSeeVRMDriver>("Driver").gazeStrength);
+            var mic = s.Get<Dropdown>("Canvas/StartScreen/Microphone");
+            Assert.Equal(1, mic.value);
+            Assert.Equal(Microphone.devices[0], mic.options[1].text);
+        }
+
+        [Fact]
+        public void StartNeedsACameraAndAnAvatarAndLoadsTheAvatar()
+        {
+            using var s = Ready();
+            Add(s, Vrm(s, "a.vrm", "Alpha"));
+            s.Frames(2);
+            var start = s.Get<Button>("Canvas/StartScreen/Start");
+            Assert.False(start.interactable);
+            Assert.True(s.Find("Canvas/StartScreen/Hints/NoCamera").activeSelf);
+            s.Run("set Canvas/StartScreen/Camera 1");
+            Assert.False(start.interactable);
+            Assert.True(s.Find("Canvas/StartScreen/Hints/NoAvatar").activeSelf);
+            s.Run("click " + Avatars + "List/a.vrm");
+            Assert.True(start.interactable);
+            s.Run("click Canvas/StartScreen/Start");
+            s.Frames(6);
+            Assert.True(s.Find("Canvas/Main").activeSelf);
+            Assert.Equal("Alpha", Title(Loader(s).avatar));
+            Assert.Contains("AvatarFile=" + Path.Combine(s.DataPath, "a.vrm"), s.Settings);
+        }
+
+        [Fact]
+        public void CameraPresetsSwitchRecordAndClear()
+        {
+            using var s = Ready();
+            s.OpenSettings("Camera");
+            const string preset = "Canvas/Settings/Camera/View/CameraPreset";
+            s.Run("set " + preset + " 1");
+            Assert.Equal(1.43f, s.Find("CameraAnchor").transform.position.y, 3);
+            Assert.Equal(-1.4f, s.Find("CameraAnchor/MainCamera").transform.localPosition.z, 3);
+            Assert.Contains("CloseCamera=1", s.Settings);
+            Assert.False(s.Find("Canvas/Settings/Camera/View/Record").activeSelf);
+            s.Run("set " + preset + " 3");
+            s.Run("click Canvas/Settings/Camera/View/Record");
+            Assert.Contains("CustomCamera1PosX=", s.Settings);
+            Assert.DoesNotContain("CustomCameraPosX", s.Settings);
+            s.Run("click Canvas/Settings/Camera/View/Clear");
+            Assert.Contains("CustomCamera1PosX=\n", s.Settings);
+            s.Restart();
+            Assert.Equal(3, s.Get<Dropdown>(preset).value);
+        }
+
+        [Fact]
+        public void VMCMovesBonesAndExpressionsAndTheTrackTogglesCutParts()
+        {
+            using var s = Ready();
+            s.OpenSettings("Avatar");
+            const string vmc = "Canvas/Settings/Avatar/VMCReceiver/";
+            s.Run("set " + vmc + "Port 39811", "set " + vmc + "Receive on");
+            s.Frames(2);
+            var neck = s.Find("Character/Hips/Spine/Chest/Neck").transform;
+            var spine = s.Find("Character/Hips/Spine").transform;
+            var turn = Quaternion.Euler(0, 40, 0);
+            void Osc(string bone)
+            {
+                using var udp = new UdpClient();
+                var bundle = new uOSC.Bundle();
+                bundle.Add(new uOSC.Message("/VMC/Ext/Bone/Pos", bone, 0f, 0.1f, 0f, turn.x, turn.y, turn.z, turn.w));
+                bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Val", "Joy", 1f));
+                bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Apply"));
+                var data = bundle.ToBytes();
+                udp.Send(data, data.Length, "127.0.0.1", 39811);
+                Thread.Sleep(100);
+                s.Frames(3);
+            }
+            Osc("Neck");
+            Assert.Equal(40f, neck.localEulerAngles.y, 1);
+            Assert.Equal(1f, s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Joy)));
+
+            s.Run("set " + vmc + "MixAndMatch on", "set " + vmc + "TrackNeckHead on");
+            neck.localRotation = Quaternion.identity;
+            Osc("Neck");
+            Osc("Spine");
+            Assert.Equal(0f, neck.localEulerAngles.y, 1);
+            Assert.Equal(40f, spine.localEulerAngles.y, 1);
+            Assert.Contains(HumanBodyBones.Head, s.Get<EVMC4U.ExternalReceiver>("VMCReceiver").skipBones);
+        }
+    }
+}
