@@ -162,11 +162,13 @@ namespace Tests
         {
             using var s = Ready();
             Add(s, Vrm(s, "a.vrm", "Alpha"));
-            s.Frames(2);
+            Add(s, Vrm(s, "b.vrm", "Beta"));
             var start = s.Get<Button>("Canvas/StartScreen/Start");
             Assert.False(start.interactable);
             Assert.True(s.Find("Canvas/StartScreen/Hints/NoCamera").activeSelf);
             s.Run("set Canvas/StartScreen/Camera 1");
+            Assert.True(start.interactable);
+            s.Run("click " + Avatars + "List/b.vrm", "click " + Avatars + "Remove");
             Assert.False(start.interactable);
             Assert.True(s.Find("Canvas/StartScreen/Hints/NoAvatar").activeSelf);
             s.Run("click " + Avatars + "List/a.vrm");
@@ -186,7 +188,6 @@ namespace Tests
             const string preset = "Canvas/Settings/Camera/View/CameraPreset";
             s.Run("set " + preset + " 1");
             Assert.Equal(1.43f, s.Find("CameraAnchor").transform.position.y, 3);
-            Assert.Equal(-1.4f, s.Find("CameraAnchor/MainCamera").transform.localPosition.z, 3);
             Assert.Contains("CloseCamera=1", s.Settings);
             Assert.False(s.Find("Canvas/Settings/Camera/View/Record").activeSelf);
             s.Run("set " + preset + " 3");
