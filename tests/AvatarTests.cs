@@ -80,6 +80,7 @@ namespace Tests
             Add(s, Vrm(s, "b.vrm", "Beta"));
             var anchor = s.Find("CameraAnchor").transform;
             Vector3 startAnchor = anchor.position;
+            float startScale = s.Find("TrackingSpace").transform.localScale.x;
             Load(s, "a.vrm");
             var loader = Loader(s);
             Assert.False(s.Find("Character").activeSelf);
@@ -90,7 +91,7 @@ namespace Tests
             Assert.Equal(head.position, s.Find("IKTargetWrapper").transform.position);
 
             // Tracking: the face moves the new model's blendshapes and head.
-            for (int i = 0; i < 30; i++) Send(s, 20, 0.05f);
+            for (int i = 0; i < 30; i++) Send(s, i < 5 ? 0 : 20, 0.05f);
             Assert.True(loader.avatar.GetComponent<VRMBlendShapeProxy>().GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Blink)) > 0.9f);
             Assert.InRange(Mathf.DeltaAngle(0, head.eulerAngles.y), 10f, 30f);
 
@@ -102,11 +103,13 @@ namespace Tests
             File.WriteAllText(broken, "not a model");
             PlayerConsole.Feed(broken);
             s.Run("click " + Avatars + "LoadFile");
-            for (int i = 0; i < 100 && s.Find("Character").activeSelf == false; i++) { Thread.Sleep(10); PlayerConsole.Feed("ok"); s.Frames(2); }
+            Thread.Sleep(200);
+            Answer(s, "wait 1", "ok");
+            s.Frames(3);
             Assert.True(s.Find("Character").activeSelf);
-            Assert.Null(loader.avatar);
+            Assert.True(loader.avatar == null);
             Assert.Equal(startAnchor, anchor.position);
-            Assert.Equal(1f, s.Find("TrackingSpace").transform.localScale.x, 3);
+            Assert.Equal(startScale, s.Find("TrackingSpace").transform.localScale.x, 3);
             Assert.Contains("Loading VRM avatar failed", s.Output.ToString());
 
             // A .vsfavatar file is a bundle holding the same model.
@@ -134,20 +137,15 @@ namespace Tests
         [Fact]
         public void StartUpRestoresTheSavedChoices()
         {
-            string b;
-            using (var first = Ready())
-            {
-                b = Vrm(first, "b.vrm", "Beta");
-                Add(first, b);
-            }
-            using var s = new SceneFixture(false);
-            File.Copy(Path.Combine(Path.GetDirectoryName(b), "avatarList.ini"), Path.Combine(s.DataPath, "avatarList.ini"));
-            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nAvatarFile=" + b + "\nIP=127.0.0.2\nPort=12000\nAutoBlink=1\nGazeStrength=3.5\nMicrophone=" + Microphone.devices[0] + "\n");
-            File.WriteAllBytes(Path.Combine(s.DataPath, "b.vrm"), File.ReadAllBytes(b));
+            using var s = Ready();
+            var b = Vrm(s, "b.vrm", "Beta");
+            Add(s, b);
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nAvatarFile=" + b + "\nFacetrackerPath=/opt/ft\nIP=127.0.0.2\nPort=12000\nAutoBlink=1\nGazeStrength=3.5\nMicrophone=" + Microphone.devices[0] + "\n");
             s.Restart();
             s.Frames(40);
             Assert.Equal("Beta", s.Get<TextMeshProUGUI>(Avatars + "Info/Title").text);
             Assert.Equal(b, AvatarSelect.selectedAvatar.filename);
+            Assert.Equal("/opt/ft", s.Get<OpenSee.OpenSeeLauncher>("Tracker").exePath);
             Assert.Equal("127.0.0.2", s.Get<InputField>("Canvas/StartScreen/IP").text);
             Assert.Equal("12000", s.Get<InputField>("Canvas/StartScreen/Port").text);
             Assert.True(s.Get<Toggle>("Canvas/Settings/Tracking/AutoBlink").isOn);
@@ -155,6 +153,7 @@ namespace Tests
             var mic = s.Get<Dropdown>("Canvas/StartScreen/Microphone");
             Assert.Equal(1, mic.value);
             Assert.Equal(Microphone.devices[0], mic.options[1].text);
+            Assert.Equal(Microphone.devices[0], s.Get<OpenSeeVRMDriver>("Driver").microphone);
         }
 
         [Fact]
