@@ -22,7 +22,6 @@ namespace Start
             var anchor = GameObject.Find("CameraAnchor");
             var camGo = PlayerConsole.Find("CameraAnchor/MainCamera");
             var start = canvas.Find("StartScreen");
-            if (character.GetComponent<VRIK>() == null) character.AddComponent<VRIK>().AutoDetectReferences();
 
             var loaderGo = new GameObject("AvatarLoader", typeof(AvatarLoader), typeof(IKRunner), typeof(LoadVRMButton), typeof(VRoidAvatarLoading));
             var loader = loaderGo.GetComponent<AvatarLoader>();
@@ -74,7 +73,6 @@ namespace Start
 
             // The avatar list: entries from avatarList.ini, and the fixed default character entry last.
             var avatars = UI("Avatars", start);
-            avatars.SetActive(false);
             var list = UI("List", avatars.transform, typeof(GridLayoutGroup), typeof(AvatarList)).GetComponent<AvatarList>();
             var info = UI("Info", avatars.transform);
             list.informationPanel = info;
@@ -126,7 +124,7 @@ namespace Start
             ready.noCameraSettings = Label(ready.transform, "NoCameraSettings", "Choose the camera settings.").gameObject;
             ready.noAvatar = Label(ready.transform, "NoAvatar", "Choose an avatar.").gameObject;
 
-            // Start-up restore: waits, restores the saved choices, then shows the avatar list.
+            // Start-up restore: waits, restores the saved choices, then shows the filled microphone list.
             var restore = UI("Restore", start, typeof(LoadCamList)).GetComponent<LoadCamList>();
             Label(restore.transform, "Text", "Loading...");
             restore.openSeeLauncher = GameObject.Find("Tracker").GetComponent<OpenSee.OpenSeeLauncher>();
@@ -135,8 +133,9 @@ namespace Start
             restore.openSeeVRMDriver = driver;
             restore.cameraDropdown = ready.cameraDropdown;
             restore.micDropdown = Dropdown(start, "Microphone");
+            restore.micDropdown.gameObject.SetActive(false);
             restore.micDropdown.onValueChanged.AddListener(driver.SetMicrophone);
-            restore.next = avatars;
+            restore.next = restore.micDropdown.gameObject;
             restore.ipText = start.Find("IP").GetComponent<InputField>();
             restore.portText = start.Find("Port").GetComponent<InputField>();
             var tracking = canvas.Find("Settings/Tracking");

@@ -48,7 +48,8 @@ namespace Tests
         public void StartRunsTheTrackerWithTheChosenOptionsAndTheChoicesComeBack()
         {
             using var s = Started();
-            s.Run("set Canvas/StartScreen/Camera 1", "set Canvas/StartScreen/Mode 2", "set Canvas/StartScreen/FPS 6", "set Canvas/StartScreen/Model 2", "click Canvas/StartScreen/Start");
+            s.Run("set Canvas/StartScreen/Camera 1", "set Canvas/StartScreen/Mode 2", "set Canvas/StartScreen/FPS 6", "set Canvas/StartScreen/Model 2");
+            s.Run("click Canvas/StartScreen/Start");
             WaitForData(s);
             Assert.Contains("-c 0 --ip 127.0.0.1 --port " + s.Get<OpenSee.OpenSee>("OpenSee").listenPort + " -W 1280 -H 720 -F 24 -D 1 --max-threads 1 --model 2 --gaze-tracking 1", Log(s));
             Assert.True(s.Find("Canvas/Main").activeSelf);
@@ -66,7 +67,8 @@ namespace Tests
         public void FaceTrackingToggleStopsAndStartsADeadTrackerIsReportedAndRestartMendsIt()
         {
             using var s = Started("TrackerCommandlineExtraOptions=--fps x\n");
-            s.Run("set Canvas/StartScreen/Camera 1", "click Canvas/StartScreen/Start");
+            s.Run("set Canvas/StartScreen/Camera 1");
+            s.Run("click Canvas/StartScreen/Start");
             for (int i = 0; i < 100 && Launcher(s).trackerAlive; i++) Thread.Sleep(20);
             s.Frames(1);
             Assert.True(s.Find("Canvas/Main/TrackerError").activeSelf);
@@ -184,7 +186,8 @@ namespace Tests
         public void TwoCopiesOnOneCameraShareOneTracker()
         {
             using var s = Started();
-            s.Run("set Canvas/StartScreen/Camera 1", "click Canvas/StartScreen/Start");
+            s.Run("set Canvas/StartScreen/Camera 1");
+            s.Run("click Canvas/StartScreen/Start");
             WaitForData(s);
             string data = Path.Combine(s.DataPath, "copy");
             Directory.CreateDirectory(data);
