@@ -43,6 +43,7 @@ namespace Start
             BuildTracking(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
+            BuildExpressions(canvas);
             BuildLeap(canvas);
             BuildVMC(canvas);
             BuildAvatar(canvas);
