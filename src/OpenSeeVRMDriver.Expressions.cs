@@ -104,6 +104,8 @@ public partial class OpenSeeVRMDriver : IExpressionHolder
     {
         if (vrmBlendShapeProxy == null)
             return;
+        if (skipApply && !stillApplyExpressions)
+            return;
         OpenSeeVRMExpression current = hotkeyExpression;
         foreach (var expression in expressions)
             if (!expression.additive && !expression.toggle && expression.triggered)
