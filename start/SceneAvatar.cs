@@ -73,6 +73,7 @@ namespace Start
 
             // The avatar list: entries from avatarList.ini, and the fixed default character entry last.
             var avatars = UI("Avatars", start);
+            avatars.SetActive(false); // until the list's references are set
             var list = UI("List", avatars.transform, typeof(GridLayoutGroup), typeof(AvatarList)).GetComponent<AvatarList>();
             var info = UI("Info", avatars.transform);
             list.informationPanel = info;
@@ -114,6 +115,7 @@ namespace Start
             select.selectedBG = new Sprite { name = "Selected" };
             select.unselectedBG = new Sprite { name = "Unselected" };
             list.avatarSelectPrefab = entry;
+            avatars.SetActive(true);
 
             var ready = UI("Hints", start, typeof(CheckStartReady)).GetComponent<CheckStartReady>();
             ready.startButton = startButton;
