@@ -49,6 +49,20 @@ public class ToggleFaceTracking : MonoBehaviour
         ifmValue = true;
     }
 
+    void OnEnable()
+    {
+        // The VMC receiver runs Start at start-up, before a camera is chosen, so the check for a
+        // tracker to switch is made again when the main screen shows the toggle.
+        if (started && aliveWatch.openSeeLauncher != null && !aliveWatch.openSeeLauncher.trackerAlive && cameraDropdown.options.Count - 1 == cameraDropdown.value)
+        {
+            gameObject.SetActive(false);
+            foreach (GameObject r in related)
+            {
+                r.SetActive(false);
+            }
+        }
+    }
+
     public void SetEnableVMC(bool flag)
     {
         vmcValue = flag;

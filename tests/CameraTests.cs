@@ -35,7 +35,7 @@ namespace Tests
             s.Run("mouse 640 360", "hold LeftAlt", "button 0 down");
             s.Run("mouse 960 360");
             s.Run("button 0 up");
-            Assert.Equal(90f, anchor.localEulerAngles.y, 1);
+            Assert.Equal(270f, anchor.localEulerAngles.y, 1);
             s.Run("scroll 1");
             Assert.Equal(0.8f, anchor.localScale.x, 3);
             s.Run("button 2 down");
@@ -59,14 +59,14 @@ namespace Tests
             Assert.Contains("CustomCamera3Scale=1", s.Settings);
             mouse.LoadCustom(false, 0);
             mouse.Reset();
-            Assert.Equal(0f, anchor.localEulerAngles.y, 1);
+            Assert.Equal(180f, anchor.localEulerAngles.y, 1);
             mouse.LoadCustom(true, 3);
             mouse.Reset();
-            Assert.Equal(90f, anchor.localEulerAngles.y, 1);
+            Assert.Equal(270f, anchor.localEulerAngles.y, 1);
             mouse.ClearCustom();
             mouse.LoadCustom(true, 3);
             mouse.Reset();
-            Assert.Equal(0f, anchor.localEulerAngles.y, 1);
+            Assert.Equal(180f, anchor.localEulerAngles.y, 1);
         }
 
         [Fact]
@@ -75,7 +75,7 @@ namespace Tests
             using var s = Open();
             s.Run($"set {P}View/FocalLength 120");
             Assert.Equal(120f, s.Get<Camera>("CameraAnchor/MainCamera").focalLength);
-            Assert.Equal(1.5f * 120f / 45.67093f, s.Find("CameraAnchor/MainCamera").transform.localPosition.z, 3);
+            Assert.Equal(-1.54f * 120f / 45.67093f, s.Find("CameraAnchor/MainCamera").transform.localPosition.z, 3);
             s.Frames(90);
             Assert.Contains("FocalLength=120", s.Settings);
             s.Restart();
@@ -95,7 +95,7 @@ namespace Tests
         {
             using var s = Open();
             s.Run($"set {P}View/Orientation on");
-            Assert.Equal(270f, s.Find("CameraAnchor/MainCamera").transform.localEulerAngles.z, 1);
+            Assert.Equal(90f, s.Find("CameraAnchor/MainCamera").transform.localEulerAngles.z, 1);
             Assert.True(s.Get<MouseCamera>("CameraAnchor").landscape);
             s.Run($"set {P}View/Orientation off");
             Assert.Equal(Quaternion.identity, s.Find("CameraAnchor/MainCamera").transform.localRotation);

@@ -27,6 +27,7 @@ namespace Tests
         {
             ForgetSettings();
             PlayerLoop.Reset();
+            AvatarSelect.selectedAvatar = null;
             Output = new StringWriter();
             PlayerConsole.Out = Output;
             SceneBuilder.Build();

@@ -53,7 +53,7 @@ namespace Tests
             for (int i = 0; i < 20; i++) Send(s, yaw: 30);
             Assert.InRange(Yaw(s), 29f, 31f);
             s.Run("click Canvas/Calibrate");
-            Assert.True(s.Get<WatchKeys>("WatchKeys").resetSkeleton);
+            Assert.False(s.Get<WatchKeys>("WatchKeys").resetSkeleton); // carried out in the frame after the click
             for (int i = 0; i < 20; i++) Send(s, yaw: 30);
             Assert.False(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
             Assert.InRange(Yaw(s), -1f, 1f);
