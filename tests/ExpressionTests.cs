@@ -25,6 +25,9 @@ namespace Tests
             var s = new SceneFixture(false);
             System.IO.File.WriteAllText(System.IO.Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
             s.Restart();
+            // The start-up restore turns detection off; the detection toggle (not in the build yet) turns it on.
+            s.Frames(31);
+            s.Get<OpenSee.OpenSeeExpression>("OpenSeeExpression").enabled = true;
             s.OpenSettings("Expressions");
             return s;
         }

@@ -195,7 +195,7 @@ namespace Tests
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
             using var copy = Process.Start(info);
-            copy.StandardInput.Write("wait 5\nset Canvas/StartScreen/Camera 1\nclick Canvas/StartScreen/Start\nwait 400\ntree Canvas/Rate\nquit\n");
+            copy.StandardInput.Write("wait 5\nset Canvas/StartScreen/Camera 1\nwait 1\nclick Canvas/StartScreen/Start\nwait 400\ntree Canvas/Rate\nquit\n");
             copy.StandardInput.Close();
             copy.ErrorDataReceived += (o, e) => { };
             copy.BeginErrorReadLine();
