@@ -84,9 +84,9 @@ public partial class OpenSeeVRMDriver
         else
         {
             if (micClip == null)
-                micClip = Microphone.Start(null, true, 1, MicrophoneRate);
+                micClip = Microphone.Start(microphone, true, 1, MicrophoneRate);
             clip = micClip;
-            position = Microphone.GetPosition(null);
+            position = Microphone.GetPosition(microphone);
             length = (position - readPosition + clip.samples) % clip.samples;
         }
         channels = clip.channels;
@@ -116,7 +116,7 @@ public partial class OpenSeeVRMDriver
             if (lipSyncRunning)
             {
                 lipSyncRunning = false;
-                if (micClip != null) Microphone.End(null);
+                if (micClip != null) Microphone.End(microphone);
                 micClip = null;
                 InitializeLipSync();
                 System.Array.Clear(visemes, 0, 5);

@@ -89,6 +89,19 @@ namespace Tests
             Assert.Equal(head.position.y / 1.32f, s.Find("TrackingSpace").transform.localScale.x, 3);
             Assert.NotEqual(startAnchor, anchor.position);
             Assert.Equal(head.position, s.Find("IKTargetWrapper").transform.position);
+            s.OpenSettings("Expressions");
+            Assert.Contains("smirk", s.Run("tree Canvas/Settings/Expressions/Rows").ToLowerInvariant());
+
+            // The VMC sender sends the new model.
+            using (var listener = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                listener.Client.ReceiveTimeout = 5000;
+                s.OpenSettings("Avatar");
+                s.Run("set Canvas/Settings/Avatar/VMCSender/Port " + ((IPEndPoint)listener.Client.LocalEndPoint).Port, "set Canvas/Settings/Avatar/VMCSender/Send on");
+                IPEndPoint from = null;
+                Assert.Contains(uOSC.Osc.Parse(listener.Receive(ref from)), m => m.address == "/VMC/Ext/Blend/Val" && (string)m.values[0] == "Smirk");
+                s.Run("set Canvas/Settings/Avatar/VMCSender/Send off");
+            }
 
             // Tracking: the face moves the new model's blendshapes and head.
             for (int i = 0; i < 30; i++) Send(s, i < 5 ? 0 : 20, 0.05f);
@@ -180,6 +193,26 @@ namespace Tests
         }
 
         [Fact]
+        public void AHubModelNeedsItsConditionsConfirmedAndLoadsOnStart()
+        {
+            using var s = Ready();
+            var dir = Directory.CreateDirectory(Path.Combine(s.DataPath, "VRoidHub")).FullName;
+            new VrmFiles { Title = "Alice" }.Write(dir, "alice.vrm");
+            s.Run("click Canvas/VRoidHub/Login/Login");
+            s.Run("set Canvas/VRoidHub/Login/Code/Input " + File.ReadAllText(Path.Combine(dir, "oauth", "authorize")), "click Canvas/VRoidHub/Login/Connect");
+            for (int i = 0; i < 300 && s.Find("Canvas/VRoidHub/Models/List/alice") == null; i++) { Thread.Sleep(10); s.Frames(1); }
+            s.Run("set Canvas/StartScreen/Camera 1", "click Canvas/VRoidHub/Models/List/alice");
+            var start = s.Get<Button>("Canvas/StartScreen/Start");
+            Assert.False(start.interactable);
+            s.Run("click Canvas/VRoidHub/Conditions/Confirm");
+            Assert.True(start.interactable);
+            s.Run("click Canvas/StartScreen/Start");
+            for (int i = 0; i < 300 && Loader(s).avatar == null; i++) { Thread.Sleep(10); s.Frames(1); }
+            Assert.Equal("Alice", Title(Loader(s).avatar));
+            Assert.False(s.Find("Character").activeSelf);
+        }
+
+        [Fact]
         public void CameraPresetsSwitchRecordAndClear()
         {
             using var s = Ready();
@@ -205,26 +238,29 @@ namespace Tests
             using var s = Ready();
             s.OpenSettings("Avatar");
             const string vmc = "Canvas/Settings/Avatar/VMCReceiver/";
-            s.Run("set " + vmc + "Port 39811", "set " + vmc + "Receive on");
+            int port;
+            using (var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)free.Client.LocalEndPoint).Port;
+            s.Run("set " + vmc + "Port " + port, "set " + vmc + "Receive on");
             s.Frames(2);
             var neck = s.Find("Character/Hips/Spine/Chest/Neck").transform;
             var spine = s.Find("Character/Hips/Spine").transform;
             var turn = Quaternion.Euler(0, 40, 0);
+            var proxy = s.Get<VRMBlendShapeProxy>("Character");
+            float joy = 0f;
             void Osc(string bone)
             {
                 using var udp = new UdpClient();
                 var bundle = new uOSC.Bundle();
                 bundle.Add(new uOSC.Message("/VMC/Ext/Bone/Pos", bone, 0f, 0.1f, 0f, turn.x, turn.y, turn.z, turn.w));
-                bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Val", "Joy", 1f));
+                bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Val", "Joy", joy += 0.25f));
                 bundle.Add(new uOSC.Message("/VMC/Ext/Blend/Apply"));
                 var data = bundle.ToBytes();
-                udp.Send(data, data.Length, "127.0.0.1", 39811);
-                Thread.Sleep(100);
-                s.Frames(3);
+                udp.Send(data, data.Length, "127.0.0.1", port);
+                for (int i = 0; i < 300 && proxy.GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Joy)) != joy; i++) { Thread.Sleep(5); s.Frames(1); }
             }
             Osc("Neck");
             Assert.Equal(40f, neck.localEulerAngles.y, 1);
-            Assert.Equal(1f, s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Joy)));
+            Assert.Equal(0.25f, proxy.GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Joy)));
 
             s.Run("set " + vmc + "MixAndMatch on", "set " + vmc + "TrackNeckHead on");
             neck.localRotation = Quaternion.identity;
