@@ -28,6 +28,7 @@ namespace Tests
             ForgetSettings();
             PlayerLoop.Reset();
             AvatarSelect.selectedAvatar = null;
+            VRoidAvatarSelect.selectedAvatar = null;
             Output = new StringWriter();
             PlayerConsole.Out = Output;
             SceneBuilder.Build();
