@@ -114,11 +114,8 @@ namespace Tests
 
             var broken = Path.Combine(s.DataPath, "broken.vrm");
             File.WriteAllText(broken, "not a model");
-            PlayerConsole.Feed(broken);
-            s.Run("click " + Avatars + "LoadFile");
-            Thread.Sleep(200);
-            Answer(s, "wait 1", "ok");
-            s.Frames(3);
+            Answer(s, "click " + Avatars + "LoadFile", broken, "ok");
+            for (int i = 0; i < 300 && !s.Find("Character").activeSelf; i++) { Thread.Sleep(10); s.Frames(1); }
             Assert.True(s.Find("Character").activeSelf);
             Assert.True(loader.avatar == null);
             Assert.Equal(startAnchor, anchor.position);
