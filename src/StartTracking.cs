@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The start button: applies the tracker options, starts face tracking, closes the start screen and
+/// The start button: loads the chosen avatar, applies the tracker options, starts face tracking, closes the start screen and
 /// opens the main one.
 /// </summary>
 public class StartTracking : MonoBehaviour
