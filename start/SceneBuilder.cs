@@ -48,6 +48,7 @@ namespace Start
             BuildExpressions(canvas);
             BuildLeap(canvas);
             BuildVMC(canvas);
+            BuildAvatar(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
