@@ -49,6 +49,7 @@ namespace Start
             BuildLeap(canvas);
             BuildVMC(canvas);
             BuildAvatar(canvas);
+            BuildAvatarSettings(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
