@@ -118,14 +118,15 @@ namespace Start
         static void BuildLeapButton(Transform leapPanel, OpenSeeVRMDriver driver, OpenSeeIKTarget ikTarget)
         {
             var btn = Button(leapPanel, "Track", "Leap Motion tracking");
-            var leap = btn.gameObject.AddComponent<ToggleLeapMotion>();
+            // Outside the settings window, so that its hotkeys work while the window is closed.
+            var leap = new GameObject("LeapToggle").AddComponent<ToggleLeapMotion>();
             leap.btn = btn;
             leap.handController = Object.FindObjectOfType<FinalIKOrionLeapHandController>();
             leap.openSeeVRMDriver = driver;
             leap.openSeeIKTarget = ikTarget;
             leap.watchKeys = GameObject.Find("WatchKeys").GetComponent<WatchKeys>();
-            leap.toggleAudioLipSync = Object.FindObjectOfType<ToggleAudioLipSync>();
-            leap.toggleCloseCamera = Object.FindObjectOfType<ToggleCloseCamera>();
+            leap.toggleAudioLipSync = PlayerConsole.Find("Canvas/Settings/General/Audio/LipSync").GetComponent<ToggleAudioLipSync>();
+            leap.toggleCloseCamera = PlayerConsole.Find("Canvas/Settings/Camera/View/CameraPreset").GetComponent<ToggleCloseCamera>();
             leap.hotkeyManager = Object.FindObjectOfType<HotkeyManager>();
         }
 

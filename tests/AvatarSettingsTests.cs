@@ -106,5 +106,123 @@ namespace Tests
             Assert.True(look.enabled);
             Assert.False(s.Get<OpenSeeVRMDriver>("Driver").gazeTracking);
         }
+
+        /// <summary>Adds a model file (a .vsfavatar is a bundle of the same model) to the list and loads it.</summary>
+        static void LoadVrm(SceneFixture s, string file = "a.vrm")
+        {
+            var path = Path.Combine(s.DataPath, file);
+            File.WriteAllBytes(path, new VrmFiles().Build());
+            PlayerConsole.Feed(path);
+            PlayerConsole.Feed("ok");
+            s.Run("click Canvas/StartScreen/Avatars/Add");
+            s.Run("click Canvas/StartScreen/Avatars/List/" + file, "click Canvas/StartScreen/Avatars/Load");
+            s.Frames(6);
+        }
+
+        [Fact]
+        public void AvatarSettingsApplyToTheModelAndEachNewOneAndPersist()
+        {
+            using var s = Open();
+            const string A = "set Canvas/Settings/Avatar/";
+            s.Run("click Canvas/Settings/Tabs/Avatar", A + "BodyStiffness 90", A + "NeckStiffness 2", A + "ShoulderStiffness 0.25", A + "Locomotion on", A + "NoOffscreenUpdates on", A + "HideModel on");
+            var loader = s.Get<AvatarLoader>("AvatarLoader");
+            void Check(GameObject model)
+            {
+                var ik = loader.vrik.solver;
+                Assert.Equal((90f, 0.2f, 0.4f, 0.75f, 0.75f, 1f), (ik.spine.maxRootAngle, ik.spine.bodyRotStiffness, ik.spine.neckStiffness, ik.leftArm.shoulderRotationWeight, ik.rightArm.shoulderTwistWeight, ik.locomotion.weight));
+                Assert.True(model.GetComponentsInChildren<Transform>().All(t => t.gameObject.layer == 13));
+            }
+            Check(s.Find("Character"));
+            LoadVrm(s);
+            Assert.NotEqual("Character", loader.avatar.name);
+            Check(loader.avatar);
+            Assert.All(loader.avatar.GetComponentsInChildren<SkinnedMeshRenderer>(), r => Assert.False(r.updateWhenOffscreen));
+            s.Run(A + "HideModel off");
+            Assert.Equal(0, loader.avatar.layer);
+            s.Frames(80);
+            foreach (var line in new[] { "BodyStiffness=90", "NeckStiffness=2", "ShoulderStiffness=0.25", "Locomotion=1", "UpdateOffscreen=0", "HideModel=0" })
+                Assert.Contains(line, s.Settings);
+            s.Restart();
+            Assert.Equal(90f, s.Get<AvatarLoader>("AvatarLoader").vrik.solver.spine.maxRootAngle);
+            Assert.True(s.Get<Toggle>("Canvas/Settings/Avatar/NoOffscreenUpdates").isOn);
+        }
+
+        [Fact]
+        public void EffectOverridesOfAModelChangeTheProfileWhileItIsLoaded()
+        {
+            using var s = Open();
+            var load = AssetBundle.modelLoader;
+            AssetBundle.modelLoader = path =>
+            {
+                var model = load(path);
+                model.AddComponent<VSF_SetEffectBloom>().bloomIntensity = 7f;
+                model.AddComponent<VSF_SetEffectGrain>().enabled = false;
+                return model;
+            };
+            try { LoadVrm(s, "fx.vsfavatar"); }
+            finally { AssetBundle.modelLoader = load; }
+            var setup = s.Get<PostProcessingSetup>("PostProcessing");
+            var bloom = setup.profile.GetSetting<Bloom>();
+            Assert.True(setup.effectApplier && bloom.active);
+            Assert.Equal(7f, bloom.intensity.value);
+            Assert.False(setup.profile.GetSetting<Grain>().active);
+
+            LoadVrm(s);
+            Assert.False(setup.effectApplier);
+            Assert.Equal(setup.bloomIntensity, bloom.intensity.value);
+            Assert.Equal(setup.enabledBloom, bloom.active);
+        }
+
+        [Fact]
+        public void ExpressionDetectionModesApplyAndAreSavedAndA30PointModelTurnsItOff()
+        {
+            using var s = Open();
+            var detector = s.Get<OpenSeeExpression>("OpenSeeExpression");
+            const string D = "Canvas/Settings/Expressions/Detection/";
+            s.Run("click Canvas/Settings/Tabs/Expressions", "set " + D + "Simple on");
+            Assert.True(detector.enabled && detector.simpleMode && s.Find(D + "SimpleSmoothing").activeSelf);
+            Assert.Contains("ExpressionDetection=2", s.Settings);
+            s.Run("set " + D + "Full on");
+            Assert.True(detector.enabled && !detector.simpleMode && !s.Find(D + "SimpleSmoothing").activeSelf);
+            Assert.True(s.Find("Canvas/Settings/Expressions/Calibration/Stabilizer").activeSelf);
+            Assert.Contains("ExpressionDetection=1", s.Settings);
+            s.Run("set " + D + "None on");
+            Assert.False(detector.enabled);
+            Assert.Contains("ExpressionDetection=0", s.Settings);
+
+            File.AppendAllText(Path.Combine(s.DataPath, "settings.ini"), "ExpressionDetection=1\nModel=4\n");
+            s.Restart();
+            Assert.False(s.Get<OpenSeeExpression>("OpenSeeExpression").enabled);
+            Assert.True(s.Get<Toggle>(D + "None").isOn);
+        }
+
+        [Fact]
+        public void LeapButtonAndHotkeysToggleTrackingAndRunTheirActionsWhileHotkeysAreOn()
+        {
+            using var s = Open("HotkeyCloser_Cam=119\nHotkeyToggle_Lip_Sync=120\nHotkeyReset_Position=" + HotkeyManager.ToHotkey(121, false, false, true) + "\n");
+            var hands = UnityEngine.Object.FindObjectOfType<FinalIKOrionLeapHandController>();
+            Assert.True(hands.track);
+            s.Run("click Canvas/Settings/Tabs/Tracking", "click Canvas/Settings/Tracking/Leap/Track");
+            Assert.False(hands.track);
+            Assert.Equal(Color.white, s.Get<Image>("Canvas/Settings/Tracking/Leap/Track").color);
+            Assert.Contains("TrackLeapMotion=0", s.Settings);
+            Press(s, "LeftControl", "F7");
+            Assert.False(hands.track);
+            Press(s, "LeftControl", "LeftShift", "F7");
+            Assert.True(hands.track);
+            Press(s, "F8");
+            Assert.Equal(1, s.Get<Dropdown>("Canvas/Settings/Camera/View/CameraPreset").value);
+            Press(s, "F9");
+            Assert.True(s.Get<Toggle>("Canvas/Settings/General/Audio/LipSync").isOn);
+            Press(s, "F10");
+            Assert.False(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
+            Press(s, "LeftAlt", "F10");
+            Assert.True(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
+
+            s.Run("click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/GlobalHotkeys off");
+            Press(s, "LeftControl", "LeftShift", "F7");
+            Assert.True(hands.track);
+            Assert.Contains("GlobalHotkeys=0", s.Settings);
+        }
     }
 }
