@@ -101,10 +101,12 @@ namespace Tests
             Assert.False(look.enabled);
             Assert.Contains("SyntheticGaze=0", s.Settings);
 
-            s.Get<OpenSeeVRMDriver>("Driver").only30Points = true;
-            s.Get<ToggleSyntheticGaze>("Canvas/Settings/Avatar/SyntheticGaze").SettingInit();
-            Assert.True(look.enabled);
+            // A 30-point model (model -1 on a camera) forces it, the toggle staying off.
+            File.AppendAllText(Path.Combine(s.DataPath, "settings.ini"), "CameraName=Stand-in Camera\nModel=4\n");
+            s.Restart();
+            Assert.True(s.Get<VRMLookAtHead>("Character").enabled);
             Assert.False(s.Get<OpenSeeVRMDriver>("Driver").gazeTracking);
+            Assert.False(s.Get<Toggle>("Canvas/Settings/Avatar/SyntheticGaze").isOn);
         }
 
         /// <summary>Adds a model file (a .vsfavatar is a bundle of the same model) to the list and loads it.</summary>
@@ -113,7 +115,7 @@ namespace Tests
             var path = Path.Combine(s.DataPath, file);
             File.WriteAllBytes(path, new VrmFiles().Build());
             PlayerConsole.Feed(path);
-            PlayerConsole.Feed("ok");
+            if (file.EndsWith(".vsfavatar")) PlayerConsole.Feed("ok");
             s.Run("click Canvas/StartScreen/Avatars/Add");
             s.Run("click Canvas/StartScreen/Avatars/List/" + file, "click Canvas/StartScreen/Avatars/Load");
             s.Frames(6);
@@ -190,7 +192,7 @@ namespace Tests
             Assert.False(detector.enabled);
             Assert.Contains("ExpressionDetection=0", s.Settings);
 
-            File.AppendAllText(Path.Combine(s.DataPath, "settings.ini"), "ExpressionDetection=1\nModel=4\n");
+            File.AppendAllText(Path.Combine(s.DataPath, "settings.ini"), "ExpressionDetection=1\nCameraName=Stand-in Camera\nModel=4\n");
             s.Restart();
             Assert.False(s.Get<OpenSeeExpression>("OpenSeeExpression").enabled);
             Assert.True(s.Get<Toggle>(D + "None").isOn);
