@@ -226,5 +226,53 @@ namespace Tests
             Assert.True(hands.track);
             Assert.Contains("GlobalHotkeys=0", s.Settings);
         }
+
+        [Fact]
+        public void TextPacketsMapNamesSwapSidesUnlessMirroredAndApplyDeadZones()
+        {
+            var p = new FacialMocapReceiver.FacialMocapParser();
+            System.Collections.Generic.Dictionary<string, float> Parse(string text) { p.SetData(text); Assert.True(p.parse()); return p.GetData().blendshapes; }
+            var b = Parse("eyeBlinkLeft-2|eyeBlink_R-97|mouthFunnel-57|mouthPucker-17|jawOpen-3|JAW_L-40|jawLeft-90|mouthSmile_L-150|cheekPuff&30|=head#1.0,2.0,3.0|");
+            Assert.Equal((0f, 1f, 0.5f, 0f, 0f, 0.4f, 1f, 0.3f), (b["EYEBLINKRIGHT"], b["EYEBLINKLEFT"], MathF.Round(b["MOUTHFUNNEL"], 3), b["MOUTHPUCKER"], b["JAWOPEN"], b["JAWRIGHT"], b["MOUTHSMILERIGHT"], b["CHEEKPUFF"]));
+            Assert.False(b.ContainsKey("JAWLEFT"));
+            p.mirror = true;
+            Assert.Equal(0.5f, Parse("eyeBlinkLeft-50|=")["EYEBLINKLEFT"]);
+            p.SetData("jawOpen-x|=");
+            Assert.False(p.parse());
+        }
+
+        [Fact]
+        public void HeadIKWeightFallsBackWithoutALiveSourceAndReturnsWithOne()
+        {
+            using var s = Open();
+            var weight = s.Get<HeadIKWeightController>("HeadIKWeight");
+            var spine = s.Get<AvatarLoader>("AvatarLoader").vrik.solver.spine;
+            var openSee = s.Get<OpenSee.OpenSee>("OpenSee");
+            void Track(int frames)
+            {
+                for (int i = 0; i < frames; i++)
+                {
+                    var packet = FaceTracker.Program.Packet(0, i, 640, 480, 0, 0, 1, 1, 0, 0, 0, 0, 0);
+                    int n = openSee.receivedPackets;
+                    using var udp = new UdpClient();
+                    udp.Send(packet, packet.Length, "127.0.0.1", openSee.listenPort);
+                    Until(s, () => openSee.receivedPackets > n);
+                    s.Frames(1);
+                }
+            }
+            s.Frames(100);
+            Assert.Equal((0f, 0f), (spine.positionWeight, spine.rotationWeight));
+            weight.checkOpenSee = false;
+            Track(20);
+            Assert.Equal(0f, spine.rotationWeight);
+            weight.checkOpenSee = true;
+            Track(40);
+            Assert.Equal(1f, spine.rotationWeight);
+            s.Frames(100);
+            Assert.Equal(0f, spine.rotationWeight);
+            weight.SetAliveSignal();
+            s.Frames(40);
+            Assert.Equal(1f, spine.rotationWeight);
+        }
     }
 }
