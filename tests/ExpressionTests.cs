@@ -23,9 +23,9 @@ namespace Tests
         static SceneFixture Open(string settings = "")
         {
             var s = new SceneFixture(false);
-            System.IO.File.WriteAllText(System.IO.Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nExpressionDetection=1\n" + settings);
             s.Restart();
-            // The start-up restore turns detection off; the detection toggle (not in the build yet) turns it on.
+            // Full detection shows the record controls; the start-up restore turns the detector off, so it is turned on again.
             s.Frames(31);
             s.Get<OpenSee.OpenSeeExpression>("OpenSeeExpression").enabled = true;
             s.OpenSettings("Expressions");

@@ -20,6 +20,8 @@ namespace Tests
             foreach (var (name, value) in new (string, object)[] { ("phase", 0), ("once", true), ("dirty", false) })
                 typeof(QuitCheck).GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
             var s = new SceneFixture();
+            s.OpenSettings("Expressions");
+            s.Run("set Canvas/Settings/Expressions/Detection/Full on");
             s.OpenSettings(tab);
             return s;
         }
