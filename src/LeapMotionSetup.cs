@@ -274,9 +274,9 @@ public class LeapMotionSetup : VSeeFaceParameterSet, ISettingInit
         else
             trackerBase.localPosition = trackingPosition + trackerPosition;
 
-        // initialize the internal quaternion with the euler value in the file on first initialization
-        // this means that rotations newer than the last stored euler value will be appended
-        if (Mathf.Abs(trackerRotation.x) < 0.0001 && Mathf.Abs(trackerRotation.y) < 0.0001 && Mathf.Abs(trackerRotation.z) < 0.0001)
+        // euler values turned back to zero reset the internal quaternion; otherwise changes of the euler
+        // values are appended to it, so a stored or gizmo rotation is kept
+        if (lastEuler != Vector3.zero && Mathf.Abs(trackerRotation.x) < 0.0001 && Mathf.Abs(trackerRotation.y) < 0.0001 && Mathf.Abs(trackerRotation.z) < 0.0001)
         {
             internalRotation = Quaternion.identity;
             trackerRotation = Vector3.zero;

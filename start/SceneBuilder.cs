@@ -44,6 +44,7 @@ namespace Start
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
             BuildLeap(canvas);
+            BuildGizmos();
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

@@ -67,7 +67,7 @@ namespace UnityEngine
             while (waitFrames == 0 && !PlayerLoop.QuitRequested && lines.TryTake(out var line)) Execute(line);
         }
 
-        static readonly string[] Commands = { "tree", "inspect", "click", "set", "key", "hold", "release", "mouse", "button", "scroll", "wait", "quit" };
+        static readonly string[] Commands = { "tree", "inspect", "click", "press", "set", "key", "hold", "release", "mouse", "button", "scroll", "wait", "quit" };
 
         public static void Execute(string line)
         {
@@ -81,6 +81,7 @@ namespace UnityEngine
                     case "tree": Tree(arg); break;
                     case "inspect": Inspect(Resolve(arg)); break;
                     case "click": Click(Resolve(arg)); break;
+                    case "press": Press(Resolve(arg)); break;
                     case "set":
                         int space = arg.IndexOf(' ');
                         Set(Resolve(space < 0 ? arg : arg.Substring(0, space)), space < 0 ? "" : arg.Substring(space + 1));

@@ -5,7 +5,7 @@ using Unity.Collections;
 
 namespace UnityEngine
 {
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
+    public enum RenderTextureFormat { ARGB32 = 0, Default = 7, ARGBFloat = 11 }
     public enum RenderTextureReadWrite { Default, Linear, sRGB }
 
     public partial class RenderTexture : Texture
