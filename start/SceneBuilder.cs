@@ -43,7 +43,9 @@ namespace Start
             BuildTracking(canvas);
             BuildTrackerStart(canvas);
             BuildSystem(canvas);
+            BuildExpressions(canvas);
             BuildLeap(canvas);
+            BuildVMC(canvas);
             BuildGizmos();
         }
 
