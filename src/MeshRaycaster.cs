@@ -28,7 +28,8 @@ public class MeshRaycaster : MonoBehaviour
 
     public Renderer RaycastMesh(out int hitVertex, out float distance)
     {
-        Renderer[] meshRenderer = loader.avatar.GetComponentsInChildren<Renderer>();
+        // With no loaded avatar (the default character is shown) there is no surface to find.
+        Renderer[] meshRenderer = loader.avatar != null ? loader.avatar.GetComponentsInChildren<Renderer>() : new Renderer[0];
 
         for( int i = 0; i < meshRenderer.Length; i++ )
         {

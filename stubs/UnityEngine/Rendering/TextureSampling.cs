@@ -1,4 +1,4 @@
-// Stand-in for the engine's texture sampling settings and float texture formats: values are kept; pixels stay 8-bit.
+// Stand-in for the engine's texture sampling settings, float texture formats and depth compare values: values are kept; pixels stay 8-bit.
 namespace UnityEngine
 {
     public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
@@ -20,4 +20,9 @@ namespace UnityEngine
             return GetTemporary(width, height, depth, format, readWrite);
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
 }
