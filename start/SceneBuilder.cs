@@ -50,6 +50,7 @@ namespace Start
             BuildVMC(canvas);
             BuildAvatar(canvas);
             BuildGizmos();
+            BuildProps(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)

@@ -10,23 +10,24 @@ namespace MG.GIF
     /// <summary>One composed frame of the animation and how long it shows, in milliseconds.</summary>
     public partial class Image
     {
-        readonly int width, height;
+        readonly int width, height, index;
         readonly byte[] data;
         public int Delay { get; }
 
         /// <summary>Copies the frame, since the reader reuses its buffer for the next one.</summary>
-        internal Image(AnimatedFrameResult frame)
+        internal Image(AnimatedFrameResult frame, int index)
         {
+            this.index = index;
             width = frame.Width;
             height = frame.Height;
             data = (byte[])frame.Data.Clone();
             Delay = frame.DelayInMs;
         }
 
-        /// <summary>The frame as a texture, row 0 at the bottom as the engine keeps it.</summary>
+        /// <summary>The frame as a texture named after its place in the animation, row 0 at the bottom as the engine keeps it.</summary>
         public Texture2D CreateTexture()
         {
-            var texture = new Texture2D(width, height);
+            var texture = new Texture2D(width, height) { name = "frame " + index };
             for (int y = 0; y < height; y++)
                 for (int x = 0; x < width; x++)
                 {
@@ -41,6 +42,7 @@ namespace MG.GIF
     {
         readonly MemoryStream stream;
         readonly IEnumerator<AnimatedFrameResult> frames;
+        int count;
         public int Width { get; }
         public int Height { get; }
 
@@ -58,7 +60,7 @@ namespace MG.GIF
         /// <summary>The next frame, or null after the last.</summary>
         public Image NextImage()
         {
-            return frames.MoveNext() ? new Image(frames.Current) : null;
+            return frames.MoveNext() ? new Image(frames.Current, count++) : null;
         }
 
         public void Dispose()
