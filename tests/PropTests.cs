@@ -118,7 +118,15 @@ namespace Tests
         [Fact]
         public void PropFollowsMouseScalesTurnsMirrorsTogglesOnTopDeletesAndStaysOnScreen()
         {
-            using var s = new SceneFixture();
+            using var s = new SceneFixture(false);
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n");
+            File.WriteAllBytes(Path.Combine(s.DataPath, "m.vrm"), new VrmFiles().Build());
+            s.Restart();
+            s.Frames(40);
+            PlayerConsole.Feed(Path.Combine(s.DataPath, "m.vrm"));
+            s.Run("click Canvas/StartScreen/Avatars/Add");
+            s.Run("click Canvas/StartScreen/Avatars/List/m.vrm", "click Canvas/StartScreen/Avatars/Load");
+            Assert.NotEmpty(s.Get<AvatarLoader>("AvatarLoader").avatar.GetComponentsInChildren<Renderer>());
             Add(s, PropFiles.Png(s.DataPath, "a.png", 10, 10));
             var image = Press(s, "a.png").transform;
             var start = image.position;
