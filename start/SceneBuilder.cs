@@ -50,6 +50,8 @@ namespace Start
             BuildVMC(canvas);
             BuildAvatar(canvas);
             BuildAvatarSettings(canvas);
+            BuildGizmos();
+            BuildProps(canvas);
         }
 
         static void BuildTutorial(Transform canvas, GameObject[] starters)
