@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using OpenSee;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 using VRM;
 
