@@ -48,6 +48,7 @@ namespace Tests
             PlayerConsole.Feed(wav);
             Assert.Contains("Audio files (*.ogg;*.wav)", s.Run("click " + Panel + "TestFile"));
             var source = s.Get<AudioSource>("AudioPlayer");
+            while (source.clip == null) { System.Threading.Thread.Sleep(1); s.Frames(1); } // the file loads off the frame clock
             float t0 = Time.time;
             Until(s, t0 + 2.9f);
             Assert.False(source.isPlaying);

@@ -27,6 +27,8 @@ namespace Tests
         {
             ForgetSettings();
             PlayerLoop.Reset();
+            // The engine clock starts again at 0, as in a new process; so does the instance manager's last leader check.
+            typeof(InstanceManager).GetField("lastUpdate", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, 0f);
             AvatarSelect.selectedAvatar = null;
             VRoidAvatarSelect.selectedAvatar = null;
             Output = new StringWriter();
