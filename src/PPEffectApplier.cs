@@ -43,8 +43,10 @@ public class PPEffectApplier : MonoBehaviour, IEffectApplier, IAvatarProperty, I
 	{
 		GameObject model = avatarLoader.avatar;
 		// Reset first so an avatar with no overrides leaves the flag false; it only becomes true
-		// when at least one override exists.
+		// when at least one override exists. So does applied, so the setup's values are pushed and
+		// saved as usual again once no override applies.
 		ppSetup.effectApplier = false;
+		applied = false;
 		List<IEffectOverride> list = FindInterfaces.Find<IEffectOverride>(model);
         if (list != null)
         {
@@ -148,8 +150,8 @@ public class PPEffectApplier : MonoBehaviour, IEffectApplier, IAvatarProperty, I
 				dof.kernelSize.value = dofKernelSize[vsf_SetEffectDepthOfField.dofMaxBlurSize];
             }
         }
-        // Once any override has been applied, Update keeps notifying the setup on every frame from
-        // then on.
+        // Once an override of the current avatar has been applied, Update keeps notifying the setup
+        // on every frame.
         applied = true;
     }
 

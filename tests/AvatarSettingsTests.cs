@@ -173,6 +173,9 @@ namespace Tests
             Assert.False(setup.effectApplier);
             Assert.Equal(setup.bloomIntensity, bloom.intensity.value);
             Assert.Equal(setup.enabledBloom, bloom.active);
+            s.Run("click Canvas/Settings/Tabs/Camera", "set Canvas/Settings/Camera/Image/PostProcessing/bloomIntensity 1.25");
+            s.Frames(80);
+            Assert.Contains("PostProcessingSetup.bloomIntensity=1.25", s.Settings);
         }
 
         [Fact]
