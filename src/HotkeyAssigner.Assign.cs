@@ -11,6 +11,8 @@ public partial class HotkeyAssigner : IPointerClickHandler
 {
     public ExpressionName expressionName;
     public Text label;
+    /// <summary>Another keeper of the expression (the Leap toggle's actions), which registers its own hotkeys.</summary>
+    public MonoBehaviour holder;
     bool listening;
     readonly bool[] wasDown = new bool[256];
 
@@ -51,20 +53,22 @@ public partial class HotkeyAssigner : IPointerClickHandler
     {
         listening = false;
         VSFConfig.SetConfig("Hotkey" + expressionName.expression, packed);
-        var expression = expressionName.openSeeVRMDriver.GetExpression(expressionName.expression);
+        var expression = Holder.GetExpression(expressionName.expression);
         if (expression != null)
         {
             expression.hotkey = -1;
             if (packed >= 0)
                 expressionName.hotkeyManager.FromHotkey(packed, out expression.hotkey, out expression.shiftKey, out expression.ctrlKey, out expression.altKey);
-            expressionName.hotkeyManager.Register(expression, expression.hotkey, expression.shiftKey, expression.ctrlKey, expression.altKey);
+            expressionName.hotkeyManager.Register(expression, expression.hotkey, expression.shiftKey, expression.ctrlKey, expression.altKey, holder == null);
         }
         ShowHotkey();
     }
 
+    IExpressionHolder Holder { get { return holder as IExpressionHolder ?? expressionName.openSeeVRMDriver; } }
+
     void ShowHotkey()
     {
-        var expression = expressionName != null ? expressionName.openSeeVRMDriver.GetExpression(expressionName.expression) : null;
+        var expression = expressionName != null ? Holder.GetExpression(expressionName.expression) : null;
         if (label == null || expression == null)
             return;
         label.text = expression.hotkey < 0 ? "None" : (expression.ctrlKey ? "Ctrl+" : "") + (expression.shiftKey ? "Shift+" : "") + (expression.altKey ? "Alt+" : "") + KeyName(expression.hotkey);

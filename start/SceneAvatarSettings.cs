@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using OpenSee;
 using UnityEngine;
 using UnityEngine.UI;
@@ -127,6 +128,17 @@ namespace Start
             leap.toggleAudioLipSync = PlayerConsole.Find("Canvas/Settings/General/Audio/LipSync").GetComponent<ToggleAudioLipSync>();
             leap.toggleCloseCamera = PlayerConsole.Find("Canvas/Settings/Camera/View/CameraPreset").GetComponent<ToggleCloseCamera>();
             leap.hotkeyManager = Object.FindObjectOfType<HotkeyManager>();
+            // A hotkey field per action, named after it.
+            var hotkeys = UI("Hotkeys", leapPanel, typeof(VerticalLayoutGroup)).transform;
+            string[] actions = { "Track_Leap_Motion", "Toggle_Lip_Sync", "Reset_Position", "Default_Cam", "Closer_Cam" };
+            foreach (var action in actions.Concat(Enumerable.Range(1, 10).Select(i => "Custom_Cam_" + i)))
+            {
+                var field = Button(hotkeys, action, "");
+                var name = field.gameObject.AddComponent<ExpressionName>();
+                (name.expression, name.openSeeVRMDriver, name.hotkeyManager) = (action, driver, leap.hotkeyManager);
+                var assigner = field.gameObject.AddComponent<HotkeyAssigner>();
+                (assigner.expressionName, assigner.holder, assigner.label) = (name, leap, field.transform.Find("Text").GetComponent<Text>());
+            }
         }
 
         /// <summary>A simple-mode slider; its binder gives the double-click default and keeps the key the detection toggle reads.</summary>

@@ -204,7 +204,7 @@ namespace Tests
         [Fact]
         public void LeapButtonAndHotkeysToggleTrackingAndRunTheirActionsWhileHotkeysAreOn()
         {
-            using var s = Open("HotkeyCloser_Cam=119\nHotkeyToggle_Lip_Sync=120\nHotkeyReset_Position=" + HotkeyManager.ToHotkey(121, false, false, true) + "\n");
+            using var s = Open("HotkeyCloser_Cam=119\nHotkeyToggle_Lip_Sync=120\n");
             var hands = UnityEngine.Object.FindObjectOfType<FinalIKOrionLeapHandController>();
             Assert.True(hands.track);
             s.Run("click Canvas/Settings/Tabs/Tracking", "click Canvas/Settings/Tracking/Leap/Track");
@@ -219,10 +219,11 @@ namespace Tests
             Assert.Equal(1, s.Get<Dropdown>("Canvas/Settings/Camera/View/CameraPreset").value);
             Press(s, "F9");
             Assert.True(s.Get<Toggle>("Canvas/Settings/General/Audio/LipSync").isOn);
-            Press(s, "F10");
-            Assert.False(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
+            // Assigned in its field: it takes the keys and fires while they are held.
+            s.Run("click Canvas/Settings/Tracking/Leap/Hotkeys/Reset_Position");
             Press(s, "LeftAlt", "F10");
             Assert.True(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
+            Assert.Contains("HotkeyReset_Position=" + (0x400 + 121), s.Settings);
 
             s.Run("click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/GlobalHotkeys off");
             Press(s, "LeftControl", "LeftShift", "F7");
