@@ -68,19 +68,6 @@ namespace Tests
             Assert.Contains("AudioFileDirectory=" + Path.GetDirectoryName(wav), s.Settings);
         }
 
-        static double clock = 100;
-
-        static void Track(SceneFixture s, float mouth)
-        {
-            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
-            clock += 1.0 / 30;
-            var packet = FaceTracker.Program.Packet(0, clock, 640, 480, 0, 0, 0.95f, 0.95f, 0, 0, mouth, 0, 0);
-            using var udp = new UdpClient();
-            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
-            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
-            s.Frames(2);
-        }
-
         [Fact]
         public void MicrophoneMovesMouthOffStopsHybridMixes()
         {
@@ -92,10 +79,10 @@ namespace Tests
             Assert.Equal(0f, A(s));
             Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", null);
             s.Run("set " + Panel + "LipSync on");
-            for (int i = 0; i < 20; i++) Track(s, 0.9f);
+            for (int i = 0; i < 20; i++) s.Track(mouth: 0.9f);
             Assert.True(A(s) < 0.05f);
             s.Run("set " + Panel + "Hybrid on");
-            for (int i = 0; i < 20; i++) Track(s, 0.9f);
+            for (int i = 0; i < 20; i++) s.Track(mouth: 0.9f);
             Assert.InRange(A(s), 0.8f, 0.9f);
         }
 

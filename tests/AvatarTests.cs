@@ -104,7 +104,7 @@ namespace Tests
             }
 
             // Tracking: the face moves the new model's blendshapes and head.
-            for (int i = 0; i < 30; i++) Send(s, i < 5 ? 0 : 20, 0.05f);
+            for (int i = 0; i < 30; i++) s.Track(yaw: i < 5 ? 0 : 20, left: 0.05f, right: 0.05f);
             Assert.True(loader.avatar.GetComponent<VRMBlendShapeProxy>().GetValue(BlendShapeKey.CreateFromPreset(BlendShapePreset.Blink)) > 0.9f);
             Assert.InRange(Mathf.DeltaAngle(0, head.eulerAngles.y), 10f, 30f);
 
@@ -129,19 +129,6 @@ namespace Tests
             Load(s, "c.vsfavatar");
             Assert.Equal("Alpha", Title(loader.avatar));
             Assert.False(s.Find("Character").activeSelf);
-        }
-
-        static double clock = 1;
-
-        static void Send(SceneFixture s, float yaw, float eyes)
-        {
-            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
-            clock += 1.0 / 30;
-            var packet = Tracker.Packet(0, clock, 640, 480, 0, yaw, eyes, eyes, 0, 0, 0, 0, 0);
-            using var udp = new UdpClient();
-            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
-            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
-            s.Frames(2);
         }
 
         [Fact]

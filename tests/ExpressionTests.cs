@@ -14,7 +14,6 @@ namespace Tests
     public class ExpressionTests
     {
         const string Rows = "Canvas/Settings/Expressions/Rows/";
-        static double clock = 1;
 
         static float Weight(SceneFixture s, string clip) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateUnknown(clip)); }
         static float Weight(SceneFixture s, BlendShapePreset p) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(p)); }
@@ -38,17 +37,6 @@ namespace Tests
             s.Run(modifiers.Select(m => "hold " + m).ToArray());
             s.Run("key " + key);
             s.Run(modifiers.Select(m => "release " + m).ToArray());
-        }
-
-        static void Send(SceneFixture s, float mouth, float eyes = 0.9f)
-        {
-            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
-            clock += 1.0 / 30;
-            var packet = Tracker.Packet(0, clock, 640, 480, 0, 0, eyes, eyes, 0, 0, mouth, 0, 0);
-            using var udp = new UdpClient();
-            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
-            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
-            s.Frames(1);
         }
 
         [Fact]
@@ -126,16 +114,16 @@ namespace Tests
             foreach (var (row, mouth) in new[] { ("neutral", 0f), ("joy", 0.9f) })
             {
                 s.Run("set " + Rows + row + "/Record on");
-                for (int i = 0; i < 10; i++) Send(s, mouth + i * 0.005f);
+                for (int i = 0; i < 10; i++) s.Track(left: 0.9f, right: 0.9f, mouth: mouth + i * 0.005f, frames: 1);
                 s.Run("set " + Rows + row + "/Record off");
             }
             Assert.Equal(new[] { "joy", "neutral" }, detector.GetExpressions().OrderBy(e => e));
             s.Run("click Canvas/Settings/Expressions/Calibration/Train");
-            for (int i = 0; i < 10; i++) Send(s, 0.9f);
+            for (int i = 0; i < 10; i++) s.Track(left: 0.9f, right: 0.9f, mouth: 0.9f, frames: 1);
             s.Frames(20);
             Assert.Equal("joy", detector.expression);
             Assert.Equal(1f, Weight(s, BlendShapePreset.Joy));
-            for (int i = 0; i < 10; i++) Send(s, 0f);
+            for (int i = 0; i < 10; i++) s.Track(left: 0.9f, right: 0.9f, mouth: 0f, frames: 1);
             s.Frames(20);
             Assert.Equal(0f, Weight(s, BlendShapePreset.Joy));
             Assert.Equal(1f, Weight(s, BlendShapePreset.Neutral));
@@ -178,10 +166,10 @@ namespace Tests
         public void ActiveExpressionFlagsHoldBackTrackedBlinkAndMouth()
         {
             using var s = Open("Blinkjoy=0\nMouthjoy=0\n");
-            for (int i = 0; i < 10; i++) Send(s, 0.9f, 0f);
+            for (int i = 0; i < 10; i++) s.Track(left: 0f, right: 0f, mouth: 0.9f, frames: 1);
             Assert.True(Weight(s, BlendShapePreset.Blink) > 0.5f && Weight(s, BlendShapePreset.A) > 0.5f);
             Press(s, "F4", "LeftControl", "LeftShift");
-            for (int i = 0; i < 10; i++) Send(s, 0.9f, 0f);
+            for (int i = 0; i < 10; i++) s.Track(left: 0f, right: 0f, mouth: 0.9f, frames: 1);
             Assert.Equal((0f, 0f, 1f), (Weight(s, BlendShapePreset.Blink), Weight(s, BlendShapePreset.A), Weight(s, BlendShapePreset.Joy)));
             s.Run("set Canvas/Settings/Expressions/StandardAccumulation off");
             Assert.True(BlendShapeAccumulationConfig.useMaxAccumulation);

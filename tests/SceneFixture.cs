@@ -65,6 +65,20 @@ namespace Tests
             return Output.ToString().Substring(start);
         }
 
+        static double clock = 1;
+
+        /// <summary>Sends one tracking packet to the scene's receiver, waits until it is taken in, then runs frames.</summary>
+        public void Track(float pitch = 0, float yaw = 0, float left = 0.95f, float right = 0.95f, float gazeX = 0, float mouth = 0, int frames = 2)
+        {
+            var receiver = Get<OpenSee.OpenSee>("OpenSee");
+            clock += 1.0 / 30;
+            var packet = FaceTracker.Program.Packet(0, clock, 640, 480, pitch, yaw, left, right, gazeX, 0, mouth, 0, 0);
+            using var udp = new System.Net.Sockets.UdpClient();
+            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
+            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) System.Threading.Thread.Sleep(5);
+            Frames(frames);
+        }
+
         public GameObject Find(string path) { return PlayerConsole.Find(path); }
         public T Get<T>(string path) { return Find(path).GetComponent<T>(); }
         public string Settings { get { var p = Path.Combine(DataPath, "settings.ini"); return File.Exists(p) ? File.ReadAllText(p) : ""; } }

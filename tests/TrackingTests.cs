@@ -12,21 +12,6 @@ namespace Tests
 {
     public class TrackingTests
     {
-        static double clock = 1;
-
-        /// <summary>Sends one packet to the scene's receiver, waits until it is taken in, then runs frames.</summary>
-        static void Send(SceneFixture s, float pitch = 0, float yaw = 0, float left = 0.95f, float right = 0.95f,
-            float gazeX = 0, float mouth = 0, int frames = 2)
-        {
-            var receiver = s.Get<OpenSee.OpenSee>("OpenSee");
-            clock += 1.0 / 30;
-            var packet = Tracker.Packet(0, clock, 640, 480, pitch, yaw, left, right, gazeX, 0, mouth, 0, 0);
-            using var udp = new UdpClient();
-            udp.Send(packet, packet.Length, "127.0.0.1", receiver.listenPort);
-            for (int i = 0; i < 200 && receiver.GetOpenSeeData(0)?.time != clock; i++) Thread.Sleep(5);
-            s.Frames(frames);
-        }
-
         static float Weight(SceneFixture s, BlendShapePreset p) { return s.Get<VRMBlendShapeProxy>("Character").GetValue(BlendShapeKey.CreateFromPreset(p)); }
         static float Yaw(SceneFixture s) { return Mathf.DeltaAngle(0, s.Find("IKTargetWrapper/IKTarget").transform.localEulerAngles.y); }
 
@@ -34,7 +19,7 @@ namespace Tests
         public void OverlayTargetAndWeightsFollowTheFace()
         {
             using var s = new SceneFixture();
-            for (int i = 0; i < 40; i++) Send(s, yaw: i < 5 ? 0 : 20, left: 0.05f, right: 0.05f, gazeX: 0.8f, mouth: 0.9f);
+            for (int i = 0; i < 40; i++) s.Track(yaw: i < 5 ? 0 : 20, left: 0.05f, right: 0.05f, gazeX: 0.8f, mouth: 0.9f);
             Assert.Equal("FPS\t60\nTR\t30\n640x480", s.Get<Text>("Canvas/Rate").text);
             Assert.InRange(Yaw(s), 19f, 21f);
             Assert.Contains("localRotation (", s.Run("inspect IKTargetWrapper/IKTarget"));
@@ -49,12 +34,12 @@ namespace Tests
         public void CalibrateCentresTheCurrentPose()
         {
             using var s = new SceneFixture();
-            Send(s, yaw: 0);
-            for (int i = 0; i < 20; i++) Send(s, yaw: 30);
+            s.Track(yaw: 0);
+            for (int i = 0; i < 20; i++) s.Track(yaw: 30);
             Assert.InRange(Yaw(s), 29f, 31f);
             s.Run("click Canvas/Calibrate");
             Assert.False(s.Get<WatchKeys>("WatchKeys").resetSkeleton); // carried out in the frame after the click
-            for (int i = 0; i < 20; i++) Send(s, yaw: 30);
+            for (int i = 0; i < 20; i++) s.Track(yaw: 30);
             Assert.False(s.Get<OpenSeeIKTarget>("IKTargetWrapper/IKTarget").calibrate);
             Assert.InRange(Yaw(s), -1f, 1f);
         }
@@ -64,23 +49,23 @@ namespace Tests
         {
             using var s = new SceneFixture();
             s.OpenSettings("Tracking");
-            Send(s, left: 0.6f, right: 0.6f, frames: 30);
+            s.Track(left: 0.6f, right: 0.6f, frames: 30);
             float halfOpen = Weight(s, BlendShapePreset.Blink);
             Assert.InRange(halfOpen, 0.4f, 0.6f);
             s.Run("set Canvas/Settings/Tracking/BlinkSensitivity 0.4");
-            Send(s, left: 0.6f, right: 0.6f, frames: 30);
+            s.Track(left: 0.6f, right: 0.6f, frames: 30);
             Assert.InRange(Weight(s, BlendShapePreset.Blink), 0.99f, 1f);
 
             s.Run("set Canvas/Settings/Tracking/Smooth 0.9");
-            Send(s, yaw: 30, frames: 1);
+            s.Track(yaw: 30, frames: 1);
             Assert.InRange(Yaw(s), 1f, 5f);
             s.Run("set Canvas/Settings/Tracking/Smooth 0", "set Canvas/Settings/Tracking/GazeOffsetX 1.5");
-            Send(s, yaw: 30, frames: 1);
+            s.Track(yaw: 30, frames: 1);
             Assert.InRange(Yaw(s), 29f, 31f);
             Assert.Equal(0.5f, s.Get<OpenSeeVRMDriver>("Driver").gazeCenter.x, 3);
 
             s.Run("click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/Drift on");
-            for (int i = 0; i < 60; i++) Send(s, yaw: 30, frames: 10);
+            for (int i = 0; i < 60; i++) s.Track(yaw: 30, frames: 10);
             Assert.InRange(Yaw(s), -3f, 3f);
             s.Run("click Canvas/Settings/Tabs/Tracking");
             s.Frames(90);
@@ -116,7 +101,7 @@ namespace Tests
             for (int i = 0; i < 200 && receiver.droppedPackets < 4; i++) Thread.Sleep(5);
             Assert.Equal(4, receiver.droppedPackets);
             Assert.Null(receiver.trackingData);
-            Send(s, yaw: 10);
+            s.Track(yaw: 10);
             Assert.Equal(640f, receiver.GetOpenSeeData(0).cameraResolution.x);
             Assert.Equal(68, receiver.GetOpenSeeData(0).points.Length);
             Assert.Null(receiver.GetOpenSeeData(1));
@@ -141,20 +126,20 @@ namespace Tests
             using var s = new SceneFixture();
             var driver = s.Get<OpenSeeVRMDriver>("Driver");
             driver.blinkSmoothing = 0;
-            Send(s, left: 0.1f, right: 0.95f);
+            s.Track(left: 0.1f, right: 0.95f);
             Assert.Equal(1f, Weight(s, BlendShapePreset.Blink));
             driver.allowWinking = true;
-            Send(s, left: 0.1f, right: 0.95f);
+            s.Track(left: 0.1f, right: 0.95f);
             Assert.Equal((0f, 1f, 0f), (Weight(s, BlendShapePreset.Blink), Weight(s, BlendShapePreset.Blink_L), Weight(s, BlendShapePreset.Blink_R)));
             driver.linkBlinks = false;
             driver.allowWinking = false;
-            Send(s, left: 0.6f, right: 0.95f);
+            s.Track(left: 0.6f, right: 0.95f);
             Assert.InRange(Weight(s, BlendShapePreset.Blink_L), 0.5f, 0.6f);
-            Send(s, pitch: 30, left: 0.4f, right: 0.4f);
+            s.Track(pitch: 30, left: 0.4f, right: 0.4f);
             Assert.Equal(0f, Weight(s, BlendShapePreset.Blink_L));
             driver.autoBlinkLookingDown = true;
             float most = 0;
-            for (int i = 0; i < 400; i++) { Send(s, pitch: 30, left: 0.95f, right: 0.95f, frames: 1); most = Mathf.Max(most, Weight(s, BlendShapePreset.Blink)); }
+            for (int i = 0; i < 400; i++) { s.Track(pitch: 30, left: 0.95f, right: 0.95f, frames: 1); most = Mathf.Max(most, Weight(s, BlendShapePreset.Blink)); }
             Assert.True(most > 0.9f);
         }
 
