@@ -167,7 +167,32 @@ namespace Start
             arm.avatarLoader = loader;
             loader.armAngleAdjust = arm;
             preview.armAngleAdjust = arm;
+            BuildWind(canvas.Find("Settings/General"), loader);
             BuildVMCReceivers(panel, loader, ikRunner, driver);
+        }
+
+        /// <summary>Wind on the model: the general panel's strength slider, with the switch, chest, angle and pace settings beside it.</summary>
+        static void BuildWind(Transform general, AvatarLoader loader)
+        {
+            general.Find("WindStrength").GetComponent<Slider>().onValueChanged.AddListener(loader.SetWindStrength);
+            foreach (var (name, text, on, setter) in new (string, string, bool, UnityEngine.Events.UnityAction<bool>)[] {
+                ("Wind", "Wind", false, loader.SetWind), ("WindSkipChest", "No wind on the chest", true, loader.SetWindSkipChest) })
+            {
+                var toggle = Toggle(general, name, text, on);
+                var setting = toggle.gameObject.AddComponent<SettingToggle>();
+                setting.settingName = name;
+                setting.defaultValue = on;
+                toggle.onValueChanged.AddListener(setter);
+            }
+            foreach (var (name, min, max, value, setter) in new (string, float, float, float, UnityEngine.Events.UnityAction<float>)[] {
+                ("WindAngle", 0f, 360f, 0f, loader.SetWindAngle), ("WindTimeFactor", 0.1f, 5f, 1f, loader.SetWindTimeFactor) })
+            {
+                var slider = Slider(general, name, min, max, value);
+                var setting = slider.gameObject.AddComponent<SettingSlider>();
+                setting.settingName = name;
+                setting.defaultValue = value;
+                slider.onValueChanged.AddListener(setter);
+            }
         }
 
         /// <summary>The primary VMC receiver, mixing received and local tracking, and a second receiver on its own port.</summary>

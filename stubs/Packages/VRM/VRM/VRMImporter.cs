@@ -271,6 +271,8 @@ namespace VRM
         public Transform m_center;
         public List<Transform> RootBones = new List<Transform>();
         public SpringBoneUpdateType m_updateType = SpringBoneUpdateType.LateUpdate;
+        /// <summary>A force from outside (wind), held for the simulation that this stand-in does not run.</summary>
+        public Vector3 ExternalForce;
     }
 
     /// <summary>How the proxy combines clips that move the same blendshape: summed (default) or the largest.</summary>
