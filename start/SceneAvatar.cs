@@ -167,6 +167,9 @@ namespace Start
             arm.avatarLoader = loader;
             loader.armAngleAdjust = arm;
             preview.armAngleAdjust = arm;
+            foreach (var (name, text, on, setter) in new (string, string, bool, UnityEngine.Events.UnityAction<bool>)[] {
+                ("HipsLock", "Lock hips", true, loader.SetHipsLock), ("TPose", "T-pose", false, arm.SetTPose) })
+                SettingToggle(panel, name, text, on).onValueChanged.AddListener(setter);
             BuildWind(canvas.Find("Settings/General"), loader);
             BuildVMCReceivers(panel, loader, ikRunner, driver);
         }
@@ -177,13 +180,7 @@ namespace Start
             general.Find("WindStrength").GetComponent<Slider>().onValueChanged.AddListener(loader.SetWindStrength);
             foreach (var (name, text, on, setter) in new (string, string, bool, UnityEngine.Events.UnityAction<bool>)[] {
                 ("Wind", "Wind", false, loader.SetWind), ("WindSkipChest", "No wind on the chest", true, loader.SetWindSkipChest) })
-            {
-                var toggle = Toggle(general, name, text, on);
-                var setting = toggle.gameObject.AddComponent<SettingToggle>();
-                setting.settingName = name;
-                setting.defaultValue = on;
-                toggle.onValueChanged.AddListener(setter);
-            }
+                SettingToggle(general, name, text, on).onValueChanged.AddListener(setter);
             foreach (var (name, min, max, value, setter) in new (string, float, float, float, UnityEngine.Events.UnityAction<float>)[] {
                 ("WindAngle", 0f, 360f, 0f, loader.SetWindAngle), ("WindTimeFactor", 0.1f, 5f, 1f, loader.SetWindTimeFactor) })
             {
@@ -236,10 +233,7 @@ namespace Start
 
         static Toggle VMCToggle(Transform panel, string name, string text, bool on, UnityEngine.Events.UnityAction<bool> setter)
         {
-            var toggle = Toggle(panel, name, text, on);
-            var setting = toggle.gameObject.AddComponent<SettingToggle>();
-            setting.settingName = "VMCReceiver" + name;
-            setting.defaultValue = on;
+            var toggle = SettingToggle(panel, name, text, on, "VMCReceiver" + name);
             toggle.onValueChanged.AddListener(setter);
             return toggle;
         }

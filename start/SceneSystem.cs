@@ -76,12 +76,8 @@ namespace Start
             cap.setTargetFramerate = InputField(general, "TargetFramerate", "60").gameObject.AddComponent<SetTargetFramerate>();
 
             var priority = new GameObject("MultimediaPriority", typeof(SetMultimediaPriority)).GetComponent<SetMultimediaPriority>();
-            var mmcss = Toggle(general, "MMCSS", "Multimedia scheduling");
-            mmcss.onValueChanged.AddListener(priority.SetMCSS);
-            mmcss.gameObject.AddComponent<SettingToggle>().settingName = "MMCSS";
-            var gpu = Toggle(general, "GPUPriority", "GPU priority");
-            gpu.onValueChanged.AddListener(priority.SetGPUPriority);
-            gpu.gameObject.AddComponent<SettingToggle>().settingName = "GPUPriority";
+            SettingToggle(general, "MMCSS", "Multimedia scheduling", false).onValueChanged.AddListener(priority.SetMCSS);
+            SettingToggle(general, "GPUPriority", "GPU priority", false).onValueChanged.AddListener(priority.SetGPUPriority);
 
             new GameObject("ProfilerDataLogger", typeof(ProfilerDataLogger));
         }

@@ -65,6 +65,7 @@ namespace Start
             options.ip = ip.gameObject;
             options.port = port.gameObject;
             options.camName = ""; // as the engine keeps string fields of a scene
+            SettingToggle(canvas.Find("Settings/Tracking"), "DisableWebcamFPSCap", "No webcam frame rate cap", false).onValueChanged.AddListener(options.SetDisableWebcamFPSCap);
 
             var watch = main.GetComponent<AliveWatch>();
             watch.openSee = openSee;

@@ -23,9 +23,7 @@ namespace Start
             sendData.UpdateModel(character);
 
             var panel = UI("VMCSender", canvas.Find("Settings/Avatar"), typeof(VerticalLayoutGroup)).transform;
-            var on = Toggle(panel, "Send", "Send VMC data");
-            on.gameObject.AddComponent<SettingToggle>().settingName = "VMCSend";
-            on.onValueChanged.AddListener(sendData.SetSending);
+            SettingToggle(panel, "Send", "Send VMC data", false, "VMCSend").onValueChanged.AddListener(sendData.SetSending);
             var host = InputField(panel, "Host", "127.0.0.1");
             var hostSetting = host.gameObject.AddComponent<SettingInput>();
             hostSetting.settingName = "VMCSendHost";
@@ -36,9 +34,7 @@ namespace Start
             portSetting.settingName = "VMCSendPort";
             portSetting.defaultValue = "39539";
             port.onValueChanged.AddListener(sendData.SetPort);
-            var early = Toggle(panel, "SendEarly", "Send early");
-            early.gameObject.AddComponent<SettingToggle>().settingName = "VMCSendEarly";
-            early.onValueChanged.AddListener(sendData.SetSendEarly);
+            SettingToggle(panel, "SendEarly", "Send early", false, "VMCSendEarly").onValueChanged.AddListener(sendData.SetSendEarly);
         }
     }
 }
