@@ -32,9 +32,9 @@ namespace Tests
 
         static SceneFixture LipSyncOn(params float[] microphone)
         {
-            string folder = Path.Combine(Path.GetTempPath(), "avatar-mic-" + Environment.ProcessId);
-            Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", microphone.Length > 0 ? Wav(folder, microphone) : null);
-            var s = new SceneFixture();
+            var s = new SceneFixture(false);
+            Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", microphone.Length > 0 ? Wav(Path.Combine(s.DataPath, "mic"), microphone) : null);
+            s.Restart();
             s.OpenSettings();
             s.Run("set " + Panel + "LipSync on");
             return s;
