@@ -254,7 +254,6 @@ namespace UnityEngine
     public static partial class Gizmos
     {
         public static Color color { get; set; }
-        public static Matrix4x4 matrix { get; set; }
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }

@@ -90,7 +90,6 @@ namespace UnityEngine
 
         public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
         public static float Dot(Vector2 a, Vector2 b) { return a.x * b.x + a.y * b.y; }
-        public static Vector2 Perpendicular(Vector2 v) { return new Vector2(-v.y, v.x); }
         public static Vector2 Normalize(Vector2 v) { return v.normalized; }
         public static float Distance(Vector2 a, Vector2 b) { return (a - b).magnitude; }
         public static float SqrMagnitude(Vector2 a) { return a.sqrMagnitude; }

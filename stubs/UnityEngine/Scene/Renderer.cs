@@ -27,7 +27,6 @@ namespace UnityEngine
         public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public void SetMatrix(string name, Matrix4x4 value) { properties[name] = value; }
         public void EnableKeyword(string keyword) { properties["keyword:" + keyword] = true; }
         public void DisableKeyword(string keyword) { properties.Remove("keyword:" + keyword); }
         public bool IsKeywordEnabled(string keyword) { return properties.ContainsKey("keyword:" + keyword); }
@@ -50,7 +49,6 @@ namespace UnityEngine
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get; set; } = new int[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
-        public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public Bounds bounds { get; set; }
         public int vertexCount { get { return vertices.Length; } }
         public int subMeshCount { get; set; } = 1;
