@@ -89,8 +89,8 @@ namespace Tests
         [Fact]
         public void ExpressionWithMouthOffHoldsBackVisemes()
         {
-            Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", Wav(Path.Combine(Path.GetTempPath(), "avatar-mic-" + Environment.ProcessId), 0.8f));
             using var s = new SceneFixture(false);
+            Environment.SetEnvironmentVariable("UNITY_MICROPHONE_FILE", Wav(Path.Combine(s.DataPath, "mic"), 0.8f));
             File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nAudioLipSync=1\nMouthjoy=0\n");
             s.Restart();
             s.OpenSettings("Expressions");

@@ -20,9 +20,7 @@ namespace Tests
     {
         static SceneFixture Open(string settings = "")
         {
-            var s = new SceneFixture(false);
-            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
-            s.Restart();
+            var s = new SceneFixture(settings);
             s.OpenSettings();
             return s;
         }

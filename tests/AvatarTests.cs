@@ -19,9 +19,7 @@ namespace Tests
         /// <summary>A start after the tutorial, with the restore done and the avatar list shown.</summary>
         static SceneFixture Ready(string settings = "")
         {
-            var s = new SceneFixture(false);
-            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
-            s.Restart();
+            var s = new SceneFixture(settings);
             s.Frames(40);
             return s;
         }

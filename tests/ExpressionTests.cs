@@ -21,9 +21,7 @@ namespace Tests
 
         static SceneFixture Open(string settings = "")
         {
-            var s = new SceneFixture(false);
-            System.IO.File.WriteAllText(System.IO.Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\nExpressionDetection=1\n" + settings);
-            s.Restart();
+            var s = new SceneFixture("ExpressionDetection=1\n" + settings);
             // Full detection shows the record controls; the start-up restore turns the detector off, so it is turned on again.
             s.Frames(31);
             s.Get<OpenSee.OpenSeeExpression>("OpenSeeExpression").enabled = true;

@@ -22,6 +22,13 @@ namespace Tests
             if (build) Restart();
         }
 
+        /// <summary>A start after the tutorial, with these lines in settings.ini.</summary>
+        public SceneFixture(string settings) : this(false)
+        {
+            File.WriteAllText(Path.Combine(DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
+            Restart();
+        }
+
         /// <summary>A new start of the program on the same data folder.</summary>
         public void Restart()
         {

@@ -15,9 +15,7 @@ namespace Tests
     {
         static SceneFixture Started(string settings = "")
         {
-            var s = new SceneFixture(false);
-            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "TutorialDone=1\n" + settings);
-            s.Restart();
+            var s = new SceneFixture(settings);
             return s;
         }
 
