@@ -12,17 +12,24 @@ namespace WindForVRM
         public bool EnableWind;
         public Transform Root;
 
-        public void LoadVrm(Transform root) { Root = root; }
+        VRM.VRMSpringBone[] bones = new VRM.VRMSpringBone[0];
+        Transform chest;
+
+        public void LoadVrm(Transform root)
+        {
+            Root = root;
+            bones = root.GetComponentsInChildren<VRM.VRMSpringBone>();
+            var animator = root.GetComponent<Animator>();
+            chest = animator != null ? animator.GetBoneTransform(HumanBodyBones.Chest) : null;
+        }
 
         void Update()
         {
-            if (Root == null) return;
             // Gusts swell and fade at the time factor's pace, blowing along the base orientation.
             Vector3 force = EnableWind ? WindBaseOrientation * StrengthFactor * (0.5f + 0.5f * Mathf.Sin(Time.time * TimeFactor)) : Vector3.zero;
-            var animator = Root.GetComponent<Animator>();
-            Transform chest = animator != null ? animator.GetBoneTransform(HumanBodyBones.Chest) : null;
-            foreach (var bone in Root.GetComponentsInChildren<VRM.VRMSpringBone>())
-                bone.ExternalForce = SkipChest && bone.RootBones.Exists(b => b != null && b.parent == chest) ? Vector3.zero : force;
+            foreach (var bone in bones)
+                if (bone != null)
+                    bone.ExternalForce = SkipChest && bone.RootBones.Exists(b => b != null && b.parent == chest) ? Vector3.zero : force;
         }
     }
 }
