@@ -12,7 +12,6 @@ namespace Leap
         /// <summary>Palm pose, in the device's space as the controller gives it, in world space in the provider's frame.</summary>
         public Vector3 PalmPosition;
         public Quaternion Rotation = Quaternion.identity;
-        public bool IsRight { get { return !IsLeft; } }
     }
 
     public class Frame
@@ -33,7 +32,6 @@ namespace Leap
         public bool synthetic = true;
         public readonly List<Hand> hands = new List<Hand>();
 
-        public bool IsConnected { get { return true; } }
         public void SetPolicy(PolicyFlag policy) { policies |= policy; }
         public void ClearPolicy(PolicyFlag policy) { policies &= ~policy; }
         public bool IsPolicySet(PolicyFlag policy) { return policy == PolicyFlag.POLICY_DEFAULT ? policies == 0 : (policies & policy) == policy; }

@@ -24,8 +24,6 @@ namespace UnityEngine
             return recording;
         }
 
-        public static bool IsRecording(string deviceName) { return recording != null; }
-
         public static void End(string deviceName) { recording = null; }
 
         /// <summary>The write position in the recording's ring buffer; the samples up to now are recorded first.</summary>

@@ -74,8 +74,6 @@ namespace UnityEngine
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
         readonly List<Tuple<string, float, float>> invokes = new List<Tuple<string, float, float>>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(this, routine);
@@ -99,7 +97,6 @@ namespace UnityEngine
         }
         public void CancelInvoke() { invokes.Clear(); }
         public void CancelInvoke(string methodName) { invokes.RemoveAll(i => i.Item1 == methodName); }
-        public bool IsInvoking(string methodName) { return invokes.Any(i => i.Item1 == methodName); }
 
         internal void RunInvokes()
         {
@@ -111,7 +108,5 @@ namespace UnityEngine
                 GetType().GetMethod(inv.Item1, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(this, null);
             }
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 }

@@ -14,11 +14,7 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get { return scroll; } }
-        public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
         public static string inputString { get { return ""; } }
-        public static int touchCount { get { return 0; } }
-        public static bool mousePresent { get { return true; } }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
@@ -29,10 +25,6 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static float GetAxis(string axisName) { return axisName == "Mouse ScrollWheel" ? scroll.y : 0f; }
-        public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
-        public static bool GetButton(string buttonName) { return false; }
-        public static bool GetButtonDown(string buttonName) { return false; }
 
         static KeyCode Parse(string name)
         {
@@ -40,8 +32,6 @@ namespace UnityEngine
             return Enum.TryParse(name.Replace(" ", ""), true, out KeyCode k) ? k : KeyCode.None;
         }
 
-        /// <summary>The keys held down now, also seen by the GetAsyncKeyState stand-in.</summary>
-        public static IEnumerable<KeyCode> HeldKeys { get { return held; } }
         public static event Action<KeyCode, bool> KeyChanged;
 
         static void Press(KeyCode key) { if (held.Add(key)) { down.Add(key); KeyChanged?.Invoke(key, true); } }

@@ -12,17 +12,11 @@ namespace UnityEngine
 
         public static float time { get { return inFixed ? fixedTime : timeValue; } }
         public static float unscaledTime { get { return timeValue; } }
-        public static float timeSinceLevelLoad { get { return timeValue; } }
         public static float realtimeSinceStartup { get { return timeValue; } }
-        public static double realtimeSinceStartupAsDouble { get { return timeValue; } }
-        public static double timeAsDouble { get { return time; } }
         public static float deltaTime { get { return inFixed ? fixedDeltaTime : delta * timeScale; } }
-        public static float unscaledDeltaTime { get { return delta; } }
-        public static float smoothDeltaTime { get { return delta; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; private set; }
 
         /// <summary>Each frame lasts 1/targetFrameRate seconds (60 frames a second when unset); with vsync on, vSyncCount refreshes of the screen.</summary>
@@ -43,7 +37,6 @@ namespace UnityEngine
     public static partial class Debug
     {
         static readonly object gate = new object();
-        public static bool isDebugBuild { get { return false; } }
 
         static void Write(LogType type, string text)
         {
@@ -68,9 +61,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString()); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0f, bool depthTest = true) { }
@@ -94,19 +84,14 @@ namespace UnityEngine
             }
         }
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
         public static string temporaryCachePath { get { return Path.Combine(Path.GetTempPath(), companyName, productName); } }
         public static string companyName { get; set; } = "DefaultCompany";
         public static string productName { get; set; } = "DesktopAvatar";
         public static string version { get; set; } = "1.0.0";
-        public static string unityVersion { get { return "2019.4.31f1"; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
         public static bool isFocused { get { return true; } }
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
-        public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
@@ -137,8 +122,6 @@ namespace UnityEngine
         public static void OpenURL(string url) { PlayerConsole.Out.WriteLine("open " + url); PlayerConsole.Out.Flush(); }
     }
 
-    public enum SystemLanguage { English = 10, Japanese = 22, Unknown = 43 }
-
     public partial struct Resolution
     {
         public int width;
@@ -157,19 +140,15 @@ namespace UnityEngine
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.Windowed;
         public static float dpi { get { return 96f; } }
         public static Resolution currentResolution { get { return new Resolution { width = 1920, height = 1080, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
         /// <summary>The window takes the size, but not below the minimum that MinimumWindowSize holds.</summary>
         public static void SetResolution(int w, int h, bool fullscreen) { width = Math.Max(w, MinimumWindowSize.Width); height = Math.Max(h, MinimumWindowSize.Height); fullScreen = fullscreen; }
         public static void SetResolution(int w, int h, FullScreenMode mode) { SetResolution(w, h, false); fullScreenMode = mode; }
         public static void SetResolution(int w, int h, bool fullscreen, int preferredRefreshRate) { SetResolution(w, h, fullscreen); }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-
     public static partial class Cursor
     {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     public enum ColorSpace { Uninitialized = -1, Gamma = 0, Linear = 1 }
@@ -179,24 +158,16 @@ namespace UnityEngine
         public static int vSyncCount { get; set; } = 1;
         public static int antiAliasing { get; set; }
         public static ColorSpace activeColorSpace { get { return ColorSpace.Linear; } }
-        public static int pixelLightCount { get; set; } = 4;
-        public static float shadowDistance { get; set; } = 50f;
     }
 
     public static partial class SystemInfo
     {
-        public static string deviceUniqueIdentifier { get { return Environment.MachineName; } }
-        public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-        public static string graphicsDeviceName { get { return "Stand-in renderer"; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static int systemMemorySize { get { return 24 * 1024; } }
     }
 
     public static partial class LayerMask
     {
         static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
         public static int NameToLayer(string name) { return names.IndexOf(name); }
-        public static string LayerToName(int layer) { return layer >= 0 && layer < names.Count ? names[layer] : ""; }
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -257,7 +228,6 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
         public static void DrawSphere(Vector3 center, float radius) { }
         public static void DrawLine(Vector3 from, Vector3 to) { }
-        public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawRay(Vector3 from, Vector3 direction) { }
     }

@@ -8,8 +8,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
 
         public GameObject firstSelectedGameObject;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
 
         GameObject currentSelected;
         bool selectionGuard;
@@ -28,7 +26,6 @@ namespace UnityEngine.EventSystems
         }
 
         public GameObject currentSelectedGameObject { get { return currentSelected; } }
-        public GameObject lastSelectedGameObject { get { return null; } }
         public bool alreadySelecting { get { return selectionGuard; } }
         public bool isFocused { get { return true; } }
         public BaseInputModule currentInputModule { get; private set; }
@@ -65,7 +62,6 @@ namespace UnityEngine.EventSystems
 
         public bool IsPointerOverGameObject() { return false; }
         public bool IsPointerOverGameObject(int pointerId) { return false; }
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { raycastResults.Clear(); }
         public void UpdateModules() { currentInputModule = GetComponent<BaseInputModule>(); }
 
         protected override void OnEnable()
@@ -100,37 +96,19 @@ namespace UnityEngine.EventSystems
     {
         protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
         public virtual void Process() { }
-        public virtual bool IsModuleSupported() { return true; }
-        public virtual bool ShouldActivateModule() { return enabled && gameObject.activeInHierarchy; }
-        public virtual void ActivateModule() { }
-        public virtual void DeactivateModule() { }
-        public virtual void UpdateModule() { }
         public virtual bool IsPointerOverGameObject(int pointerId) { return false; }
     }
 
     public abstract partial class PointerInputModule : BaseInputModule
     {
-        public const int kMouseLeftId = -1;
-        public const int kMouseRightId = -2;
-        public const int kMouseMiddleId = -3;
-        public const int kFakeTouchesId = -4;
     }
 
     public partial class StandaloneInputModule : PointerInputModule
     {
-        public string horizontalAxis = "Horizontal";
-        public string verticalAxis = "Vertical";
-        public string submitButton = "Submit";
-        public string cancelButton = "Cancel";
-        public float inputActionsPerSecond = 10;
-        public float repeatDelay = 0.5f;
-        public bool forceModuleActive;
     }
 
     public abstract partial class BaseRaycaster : UIBehaviour
     {
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-        public virtual int sortOrderPriority { get { return int.MinValue; } }
-        public virtual int renderOrderPriority { get { return int.MinValue; } }
     }
 }

@@ -28,22 +28,14 @@ namespace UnityEngine
 
     public partial class RuntimeAnimatorController : Object { }
 
-    public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
-
     public partial class Animator : Behaviour
     {
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
 
         public Avatar avatar { get; set; }
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-        public bool applyRootMotion { get; set; }
-        public AnimatorCullingMode cullingMode { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
         public float speed { get; set; } = 1f;
         public bool isHuman { get { return avatar != null && avatar.isHuman; } }
-        public float humanScale { get { return 1f; } }
 
         public Transform GetBoneTransform(HumanBodyBones bone)
         {
@@ -53,15 +45,10 @@ namespace UnityEngine
             return null;
         }
 
-        public void Rebind() { }
         public void Update(float deltaTime) { }
         public void Play(string stateName) { }
         public void Play(string stateName, int layer, float normalizedTime = 0f) { }
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0f; }
-        public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { return bools.TryGetValue(name, out var v) && v; }
-        public void SetTrigger(string name) { }
-        public void ResetTrigger(string name) { }
     }
 }

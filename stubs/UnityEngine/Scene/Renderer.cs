@@ -10,7 +10,6 @@ namespace UnityEngine
         public int renderQueue { get; set; } = 2000;
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public string[] shaderKeywords { get; set; } = new string[0];
 
         public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
         public Material(Material source) { shader = source.shader; name = source.name; renderQueue = source.renderQueue; foreach (var p in source.properties) properties[p.Key] = p.Value; }
@@ -20,16 +19,11 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { properties[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
         public void SetInt(string name, int value) { properties[name] = (float)value; }
-        public int GetInt(string name) { return (int)Get(name, 0f); }
         public void SetColor(string name, Color value) { properties[name] = value; }
         public Color GetColor(string name) { return Get(name, Color.white); }
         public void SetVector(string name, Vector4 value) { properties[name] = value; }
-        public Vector4 GetVector(string name) { return Get(name, Vector4.zero); }
         public void SetTexture(string name, Texture value) { properties[name] = value; }
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
-        public void EnableKeyword(string keyword) { properties["keyword:" + keyword] = true; }
-        public void DisableKeyword(string keyword) { properties.Remove("keyword:" + keyword); }
-        public bool IsKeywordEnabled(string keyword) { return properties.ContainsKey("keyword:" + keyword); }
     }
 
     public partial class Shader : Object
@@ -37,26 +31,18 @@ namespace UnityEngine
         static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
         public static Shader Find(string name) { return new Shader { name = name }; }
         public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
-        public static float GetGlobalFloat(string name) { return globals.TryGetValue(name, out var v) ? v : 0f; }
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
-        public bool isSupported { get { return true; } }
     }
 
     public partial class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get; set; } = new int[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public Bounds bounds { get; set; }
         public int vertexCount { get { return vertices.Length; } }
         public int subMeshCount { get; set; } = 1;
-        public int blendShapeCount { get { return blendShapeNames.Count; } }
         public readonly List<string> blendShapeNames = new List<string>();
-        public string GetBlendShapeName(int index) { return blendShapeNames[index]; }
         public int GetBlendShapeIndex(string name) { return blendShapeNames.IndexOf(name); }
-        public int[] GetTriangles(int submesh) { return triangles; }
         public void RecalculateBounds()
         {
             if (vertices.Length == 0) { bounds = new Bounds(); return; }
@@ -64,7 +50,6 @@ namespace UnityEngine
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void RecalculateNormals() { }
     }
 
     public partial struct BoneWeight
@@ -79,8 +64,6 @@ namespace UnityEngine
         public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
     }
 
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
-
     public partial class Renderer : Component
     {
         bool enabledValue = true;
@@ -89,8 +72,6 @@ namespace UnityEngine
         public Material[] materials { get { return sharedMaterials; } set { sharedMaterials = value; } }
         public Material sharedMaterial { get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
@@ -118,9 +99,7 @@ namespace UnityEngine
         public Transform[] bones { get; set; } = new Transform[0];
         public Transform rootBone { get; set; }
         public bool updateWhenOffscreen { get; set; }
-        public Bounds localBounds { get; set; }
         public float GetBlendShapeWeight(int index) { return weights.TryGetValue(index, out var w) ? w : 0f; }
         public void SetBlendShapeWeight(int index, float value) { weights[index] = value; }
-        public void BakeMesh(Mesh mesh) { if (sharedMesh != null) { mesh.vertices = sharedMesh.vertices; mesh.triangles = sharedMesh.triangles; } }
     }
 }

@@ -17,7 +17,6 @@ namespace TMPro
 
     [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
 
     public partial class TMP_FontAsset : UnityEngine.Object
     {
@@ -41,32 +40,11 @@ namespace TMPro
             }
         }
         public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get; set; }
         public float fontSize { get { return fontSizeValue; } set { if (fontSizeValue != value) { fontSizeValue = value; SetVerticesDirty(); } } }
-        public float fontSizeMin { get; set; } = 18f;
-        public float fontSizeMax { get; set; } = 72f;
-        public bool enableAutoSizing { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
         public FontStyles fontStyle { get; set; }
-        public bool enableWordWrapping { get; set; } = true;
-        public TextOverflowModes overflowMode { get; set; }
-        public bool richText { get; set; } = true;
-        public bool isRightToLeftText { get; set; }
-        public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
         public float lineSpacing { get; set; }
-        public float paragraphSpacing { get; set; }
         public Vector4 margin { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleWords { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public Color32 faceColor { get; set; } = new Color32(255, 255, 255, 255);
-        public Color32 outlineColor { get; set; } = new Color32(0, 0, 0, 255);
-        public float outlineWidth { get; set; }
-        public bool havePropertiesChanged { get; set; }
-        public bool isTextOverflowing { get { return false; } }
-        public int textLength { get { return m_text.Length; } }
 
         /// <summary>Rough width: the longest line's characters times half the font size.</summary>
         public virtual float preferredWidth
@@ -88,7 +66,6 @@ namespace TMPro
             m_text = saved;
             return v;
         }
-        public string GetParsedText() { return m_text; }
 
         public void SetText(string sourceText) { text = sourceText; }
         public void SetText(string sourceText, bool syncTextInputBox) { text = sourceText; }
@@ -96,7 +73,6 @@ namespace TMPro
         public void SetText(string sourceText, float arg0, float arg1) { text = Format(sourceText, arg0, arg1); }
         public void SetText(string sourceText, float arg0, float arg1, float arg2) { text = Format(sourceText, arg0, arg1, arg2); }
         public void SetText(System.Text.StringBuilder sourceText) { text = sourceText.ToString(); }
-        public void SetCharArray(char[] sourceText) { text = new string(sourceText); }
 
         // TMP's SetText formats "{0}" and "{0:2}" (the digit after the colon is the decimals).
         static string Format(string format, params float[] args)
@@ -117,7 +93,6 @@ namespace TMPro
 
         public virtual void ForceMeshUpdate() { }
         public virtual void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing = false) { }
-        public virtual void UpdateMeshPadding() { }
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }

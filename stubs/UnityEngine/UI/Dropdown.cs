@@ -34,8 +34,6 @@ namespace UnityEngine.UI
         public Text captionText;
         public Image captionImage;
         public Text itemText;
-        public Image itemImage;
-        public float alphaFadeSpeed = 0.15f;
 
         OptionDataList optionList = new OptionDataList();
         DropdownEvent onValueChangedValue = new DropdownEvent();
@@ -44,7 +42,6 @@ namespace UnityEngine.UI
 
         public List<OptionData> options { get { return optionList.options; } set { optionList.options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return onValueChangedValue; } set { onValueChangedValue = value; } }
-        public bool IsExpanded { get { return expanded; } }
 
         /// <summary>Clamped to the options; without options it stays; onValueChanged fires when it changes.</summary>
         public int value { get { return valueValue; } set { Set(value); } }

@@ -24,7 +24,6 @@ namespace UnityEngine.UI
 
         protected Material m_Material;
         protected Color m_Color = Color.white;
-        protected bool m_RaycastTarget = true;
 
         public static Material defaultGraphicMaterial
         {
@@ -36,10 +35,8 @@ namespace UnityEngine.UI
         }
 
         public virtual Color color { get { return m_Color; } set { if (m_Color != value) { m_Color = value; SetVerticesDirty(); } } }
-        public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public virtual Material defaultMaterial { get { return defaultGraphicMaterial; } }
         public virtual Material material { get { return m_Material != null ? m_Material : defaultMaterial; } set { if (m_Material != value) { m_Material = value; SetMaterialDirty(); } } }
-        public virtual Material materialForRendering { get { return material; } }
         public virtual Texture mainTexture { get { return null; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
@@ -67,9 +64,6 @@ namespace UnityEngine.UI
         public virtual void LayoutComplete() { }
         public virtual void GraphicUpdateComplete() { }
         public virtual void SetNativeSize() { }
-        public virtual void OnCullingChanged() { }
-        public Rect GetPixelAdjustedRect() { return rectTransform.rect; }
-        public Vector2 PixelAdjustPoint(Vector2 point) { return point; }
 
         /// <summary>The fades act at once: the CanvasRenderer's color is set to the target (the Graphic's color stays).</summary>
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) { CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha, true); }
@@ -89,15 +83,7 @@ namespace UnityEngine.UI
 
     public abstract partial class MaskableGraphic : Graphic, IMaskable
     {
-        protected bool m_Maskable = true;
-
-        public bool maskable { get { return m_Maskable; } set { if (m_Maskable != value) { m_Maskable = value; SetMaterialDirty(); } } }
-        public bool isMaskingGraphic { get; set; }
-        public MaskableGraphic.CullStateChangedEvent onCullStateChanged = new CullStateChangedEvent();
-
         public virtual void RecalculateMasking() { }
-        public virtual void RecalculateClipping() { }
-        public virtual void SetClipRect(Rect clipRect, bool validRect) { }
 
         public partial class CullStateChangedEvent : Events.UnityEvent<bool> { }
     }
@@ -105,12 +91,6 @@ namespace UnityEngine.UI
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin90 { BottomLeft, TopLeft, TopRight, BottomRight }
-        public enum Origin180 { Bottom, Left, Top, Right }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         Sprite spriteValue;
         Sprite overrideSpriteValue;
@@ -120,16 +100,7 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get { return activeSprite; } set { if (overrideSpriteValue != value) { overrideSpriteValue = value; SetAllDirty(); } } }
         Sprite activeSprite { get { return overrideSpriteValue != null ? overrideSpriteValue : spriteValue; } }
         public Type type { get; set; }
-        public bool preserveAspect { get; set; }
-        public bool fillCenter { get; set; } = true;
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
         public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        public bool fillClockwise { get; set; } = true;
-        public int fillOrigin { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public bool hasBorder { get { return false; } }
         public override Texture mainTexture { get { return activeSprite != null ? activeSprite.texture : null; } }
         public float pixelsPerUnit
         {

@@ -25,7 +25,6 @@ namespace UnityEngine.UI
         protected string m_Text = "";
         Text textComponentValue;
         Graphic placeholderValue;
-        ContentType contentTypeValue = ContentType.Standard;
         LineType lineTypeValue = LineType.SingleLine;
         int characterLimitValue;
         bool allowInput, shouldActivateNextUpdate, wasCanceled;
@@ -37,65 +36,16 @@ namespace UnityEngine.UI
         public OnValidateInput onValidateInput;
         public InputType inputType = InputType.Standard;
         public CharacterValidation characterValidation = CharacterValidation.None;
-        public TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default;
         public bool readOnly;
-        public bool shouldHideMobileInput;
-        public bool customCaretColor;
-        public Color caretColor = new Color(50f / 255f, 50f / 255f, 50f / 255f, 1f);
-        public Color selectionColor = new Color(168f / 255f, 206f / 255f, 255f / 255f, 192f / 255f);
-        public float caretBlinkRate = 0.85f;
-        public int caretWidth = 1;
         public char asteriskChar = '*';
 
         public int caretPosition { get; set; }
         public int selectionAnchorPosition { get; set; }
         public int selectionFocusPosition { get; set; }
         public bool isFocused { get { return allowInput; } }
-        public bool wasCanceledEdit { get { return wasCanceled; } }
-        public bool multiLine { get { return lineTypeValue != LineType.SingleLine; } }
 
         public Text textComponent { get { return textComponentValue; } set { textComponentValue = value; UpdateLabel(); } }
         public Graphic placeholder { get { return placeholderValue; } set { placeholderValue = value; UpdateLabel(); } }
-        public int characterLimit
-        {
-            get { return characterLimitValue; }
-            set
-            {
-                characterLimitValue = Math.Max(0, value);
-                if (characterLimitValue > 0 && m_Text.Length > characterLimitValue) text = m_Text;
-            }
-        }
-        public LineType lineType
-        {
-            get { return lineTypeValue; }
-            set
-            {
-                lineTypeValue = value;
-                if (contentTypeValue != ContentType.Standard && contentTypeValue != ContentType.Autocorrected && value != LineType.SingleLine) contentTypeValue = ContentType.Custom;
-            }
-        }
-
-        /// <summary>Sets the validation, input type and line type that belong to the content type.</summary>
-        public ContentType contentType
-        {
-            get { return contentTypeValue; }
-            set
-            {
-                contentTypeValue = value;
-                switch (value)
-                {
-                    case ContentType.Standard: inputType = InputType.Standard; characterValidation = CharacterValidation.None; break;
-                    case ContentType.Autocorrected: inputType = InputType.AutoCorrect; characterValidation = CharacterValidation.None; break;
-                    case ContentType.IntegerNumber: SingleLine(InputType.Standard, CharacterValidation.Integer); break;
-                    case ContentType.DecimalNumber: SingleLine(InputType.Standard, CharacterValidation.Decimal); break;
-                    case ContentType.Alphanumeric: SingleLine(InputType.Standard, CharacterValidation.Alphanumeric); break;
-                    case ContentType.Name: SingleLine(InputType.Standard, CharacterValidation.Name); break;
-                    case ContentType.EmailAddress: SingleLine(InputType.Standard, CharacterValidation.EmailAddress); break;
-                    case ContentType.Password: SingleLine(InputType.Password, CharacterValidation.None); break;
-                    case ContentType.Pin: SingleLine(InputType.Password, CharacterValidation.Integer); break;
-                }
-            }
-        }
 
         void SingleLine(InputType input, CharacterValidation validation)
         {
@@ -171,8 +121,6 @@ namespace UnityEngine.UI
             return ch;
         }
 
-        public void ForceLabelUpdate() { UpdateLabel(); }
-
         protected void UpdateLabel()
         {
             if (placeholderValue != null) placeholderValue.enabled = string.IsNullOrEmpty(m_Text);
@@ -209,9 +157,6 @@ namespace UnityEngine.UI
                 onEndEdit.Invoke(m_Text);
             }
         }
-
-        public void MoveTextEnd(bool shift) { caretPosition = selectionFocusPosition = m_Text.Length; if (!shift) selectionAnchorPosition = caretPosition; }
-        public void MoveTextStart(bool shift) { caretPosition = selectionFocusPosition = 0; if (!shift) selectionAnchorPosition = 0; }
 
         protected override void OnEnable()
         {

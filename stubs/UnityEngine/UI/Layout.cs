@@ -7,11 +7,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract partial class LayoutGroup : UIBehaviour
     {
-        RectOffset paddingValue = new RectOffset();
-        TextAnchor childAlignmentValue = TextAnchor.UpperLeft;
-
-        public RectOffset padding { get { return paddingValue; } set { paddingValue = value; SetDirty(); } }
-        public TextAnchor childAlignment { get { return childAlignmentValue; } set { childAlignmentValue = value; SetDirty(); } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public virtual float minWidth { get { return 0; } }
@@ -20,25 +15,15 @@ namespace UnityEngine.UI
         public virtual float minHeight { get { return 0; } }
         public virtual float preferredHeight { get { return 0; } }
         public virtual float flexibleHeight { get { return 0; } }
-        public virtual int layoutPriority { get { return 0; } }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
-        public virtual void SetLayoutHorizontal() { }
-        public virtual void SetLayoutVertical() { }
         protected void SetDirty() { }
     }
 
     public abstract partial class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
-        public bool childForceExpandWidth { get; set; } = true;
-        public bool childForceExpandHeight { get; set; } = true;
-        public bool childControlWidth { get; set; } = true;
-        public bool childControlHeight { get; set; } = true;
-        public bool childScaleWidth { get; set; }
-        public bool childScaleHeight { get; set; }
-        public bool reverseArrangement { get; set; }
     }
 
     public partial class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
@@ -46,18 +31,10 @@ namespace UnityEngine.UI
 
     public partial class GridLayoutGroup : LayoutGroup
     {
-        public enum Corner { UpperLeft, UpperRight, LowerLeft, LowerRight }
         public enum Axis { Horizontal, Vertical }
-        public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 
-        int constraintCountValue = 2;
-
-        public Corner startCorner { get; set; }
-        public Axis startAxis { get; set; }
         public Vector2 cellSize { get; set; } = new Vector2(100, 100);
         public Vector2 spacing { get; set; }
-        public Constraint constraint { get; set; }
-        public int constraintCount { get { return constraintCountValue; } set { constraintCountValue = Math.Max(1, value); } }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -66,7 +43,6 @@ namespace UnityEngine.UI
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
         public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public enum Unit { Centimeters, Millimeters, Inches, Points, Picas }
 
         float scaleFactorValue = 1f;
 
@@ -76,10 +52,7 @@ namespace UnityEngine.UI
         public Vector2 referenceResolution { get; set; } = new Vector2(800, 600);
         public ScreenMatchMode screenMatchMode { get; set; }
         public float matchWidthOrHeight { get; set; }
-        public Unit physicalUnit { get; set; } = Unit.Points;
-        public float fallbackScreenDPI { get; set; } = 96;
         public float defaultSpriteDPI { get; set; } = 96;
-        public float dynamicPixelsPerUnit { get; set; } = 1;
 
         protected override void OnEnable() { base.OnEnable(); Apply(); }
         protected virtual void Update() { Apply(); }
@@ -108,11 +81,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(Canvas))]
     public partial class GraphicRaycaster : BaseRaycaster
     {
-        public enum BlockingObjects { None, TwoD, ThreeD, All }
-
-        public bool ignoreReversedGraphics { get; set; } = true;
-        public BlockingObjects blockingObjects { get; set; }
-
         public override void Raycast(PointerEventData eventData, System.Collections.Generic.List<RaycastResult> resultAppendList) { }
     }
 }

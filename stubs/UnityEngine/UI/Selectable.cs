@@ -52,7 +52,6 @@ namespace UnityEngine.UI
         public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -78,11 +77,6 @@ namespace UnityEngine.UI
     [Serializable]
     public partial class AnimationTriggers
     {
-        public string normalTrigger { get; set; } = "Normal";
-        public string highlightedTrigger { get; set; } = "Highlighted";
-        public string pressedTrigger { get; set; } = "Pressed";
-        public string selectedTrigger { get; set; } = "Selected";
-        public string disabledTrigger { get; set; } = "Disabled";
     }
 
     public partial class Selectable : UIBehaviour, IMoveHandler, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
@@ -97,21 +91,10 @@ namespace UnityEngine.UI
         ColorBlock colorsValue = ColorBlock.defaultColorBlock;
         bool isPointerInside, isPointerDown, hasSelection;
 
-        public static Selectable[] allSelectablesArray { get { return all.ToArray(); } }
-        public static int allSelectableCount { get { return all.Count; } }
-        public static List<Selectable> allSelectables { get { return new List<Selectable>(all); } }
-        public static int AllSelectablesNoAlloc(Selectable[] selectables)
-        {
-            int n = Math.Min(selectables.Length, all.Count);
-            for (int i = 0; i < n; i++) selectables[i] = all[i];
-            return n;
-        }
-
         public Navigation navigation { get; set; } = Navigation.defaultNavigation;
         public Transition transition { get; set; } = Transition.ColorTint;
         public ColorBlock colors { get { return colorsValue; } set { colorsValue = value; OnSetProperty(); } }
         public SpriteState spriteState { get; set; }
-        public AnimationTriggers animationTriggers { get; set; } = new AnimationTriggers();
         public Graphic targetGraphic { get { return targetGraphicValue; } set { targetGraphicValue = value; OnSetProperty(); } }
         public Image image { get { return targetGraphicValue as Image; } set { targetGraphic = value; } }
 

@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         SliderEvent onValueChangedValue = new SliderEvent();
 
         public SliderEvent onValueChanged { get { return onValueChangedValue; } set { onValueChangedValue = value; } }
-        public RectTransform fillRect { get { return fillRectValue; } set { fillRectValue = value; UpdateVisuals(); } }
         public RectTransform handleRect { get { return handleRectValue; } set { handleRectValue = value; UpdateVisuals(); } }
         public Direction direction { get { return directionValue; } set { if (directionValue != value) { directionValue = value; UpdateVisuals(); } } }
         public float minValue { get { return minValueValue; } set { if (minValueValue != value) { minValueValue = value; Set(valueValue); UpdateVisuals(); } } }
@@ -85,8 +84,6 @@ namespace UnityEngine.UI
             Set(valueValue, false);
             UpdateVisuals();
         }
-
-        public void SetDirection(Direction direction, bool includeRectLayouts) { this.direction = direction; }
 
         bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
 

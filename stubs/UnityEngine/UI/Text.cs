@@ -29,13 +29,6 @@ namespace UnityEngine.UI
         public int fontSize { get { return fontSizeValue; } set { if (fontSizeValue != value) { fontSizeValue = value; SetAllDirty(); } } }
         public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; } = TextAnchor.UpperLeft;
-        public bool alignByGeometry { get; set; }
-        public bool supportRichText { get; set; } = true;
-        public bool resizeTextForBestFit { get; set; }
-        public int resizeTextMinSize { get; set; } = 10;
-        public int resizeTextMaxSize { get; set; } = 40;
-        public HorizontalWrapMode horizontalOverflow { get; set; } = HorizontalWrapMode.Wrap;
-        public VerticalWrapMode verticalOverflow { get; set; } = VerticalWrapMode.Truncate;
         public float lineSpacing { get; set; } = 1f;
         public float pixelsPerUnit { get { return 1f; } }
         public override Texture mainTexture { get { return null; } }
@@ -59,7 +52,6 @@ namespace UnityEngine.UI
         public virtual float flexibleWidth { get { return -1; } }
         public virtual float flexibleHeight { get { return -1; } }
 
-        public void FontTextureChanged() { SetAllDirty(); }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
     }

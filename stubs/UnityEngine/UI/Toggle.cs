@@ -139,17 +139,5 @@ namespace UnityEngine.UI
         public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
         public IEnumerable<Toggle> ActiveToggles() { return toggles.Where(t => t.isOn); }
         public Toggle GetFirstActiveToggle() { return ActiveToggles().FirstOrDefault(); }
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = allowSwitchOff;
-            allowSwitchOff = true;
-            foreach (var t in toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false;
-                else t.SetIsOnWithoutNotify(false);
-            }
-            allowSwitchOff = old;
-        }
     }
 }

@@ -77,12 +77,6 @@ namespace VRM
             pending[key] = (pending.TryGetValue(key, out var v) ? v : 0f) + value;
         }
 
-        public void SetValues(IEnumerable<KeyValuePair<BlendShapeKey, float>> pairs)
-        {
-            foreach (var p in pairs) AccumulateValue(p.Key, p.Value);
-            Apply();
-        }
-
         public void ImmediatelySetValue(BlendShapeKey key, float value)
         {
             pending[key] = value;
