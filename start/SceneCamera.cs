@@ -143,7 +143,7 @@ namespace Start
         }
     }
 
-    /// <summary>Shows a parameter's current value on its control (after loading and resets) and gives sliders their default.</summary>
+    /// <summary>Shows a parameter's current value on its toggle, dropdown or slider (after loading and resets) and gives sliders their default.</summary>
     public class ParameterControl : MonoBehaviour, IDefaultableFloat
     {
         VSeeFaceParameterSet set;
@@ -155,7 +155,9 @@ namespace Start
         void LateUpdate()
         {
             var toggle = GetComponent<Toggle>();
+            var dropdown = GetComponent<Dropdown>();
             if (toggle != null) toggle.SetIsOnWithoutNotify(set.GetValueI(parameter) != 0);
+            else if (dropdown != null) dropdown.SetValueWithoutNotify(set.GetValueI(parameter));
             else GetComponent<Slider>().SetValueWithoutNotify(set.GetValueF(parameter));
         }
     }

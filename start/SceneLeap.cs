@@ -84,18 +84,7 @@ namespace Start
         {
             var d = Dropdown(panel, name, options);
             d.onValueChanged.AddListener(i => setup.SetValue(name, i, i));
-            d.gameObject.AddComponent<ParameterChoice>().Bind(setup, name);
+            d.gameObject.AddComponent<ParameterControl>().Bind(setup, name);
         }
-    }
-
-    /// <summary>Shows a parameter set's whole-number choice on its dropdown.</summary>
-    public class ParameterChoice : MonoBehaviour
-    {
-        VSeeFaceParameterSet set;
-        string parameter;
-
-        public void Bind(VSeeFaceParameterSet set, string parameter) { this.set = set; this.parameter = parameter; }
-
-        void LateUpdate() { GetComponent<Dropdown>().SetValueWithoutNotify(set.GetValueI(parameter)); }
     }
 }
