@@ -45,8 +45,6 @@ namespace UnityEngine
         public virtual bool isDone { get; protected internal set; }
         public virtual float progress { get { return isDone ? 1f : 0f; } }
         public int priority { get; set; }
-        public event Action<AsyncOperation> completed;
-        protected void Complete() { isDone = true; completed?.Invoke(this); }
     }
 
     public sealed partial class Coroutine : YieldInstruction

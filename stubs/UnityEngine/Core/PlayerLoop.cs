@@ -24,8 +24,6 @@ namespace UnityEngine
 
         /// <summary>Set when Application.Quit went through; the console stops then.</summary>
         public static bool QuitRequested { get; internal set; }
-        /// <summary>Called between frames by the console; the start hooks its command reader here.</summary>
-        public static event Action BeforeFrame;
 
         /// <summary>Clears the scene and the clock, for a new scene in the same process (tests).</summary>
         public static void Reset()
@@ -38,7 +36,6 @@ namespace UnityEngine
             started.Clear();
             pendingDestroy.Clear();
             QuitRequested = false;
-            BeforeFrame = null;
             Time.Reset();
             Input.Reset();
             Application.ResetEvents();
@@ -185,7 +182,6 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, fixed steps, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
         public static void Frame()
         {
-            BeforeFrame?.Invoke();
             UnitySynchronizationContext.Run();
             if (Time.frameCount == 0) RuntimeInitializer.Run();
             Time.Advance();

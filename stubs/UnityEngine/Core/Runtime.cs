@@ -50,7 +50,6 @@ namespace UnityEngine
                 }
                 catch (IOException) { }
             }
-            Application.RaiseLog(text, type);
         }
 
         public static void Log(object message) { Write(LogType.Log, message?.ToString() ?? "Null"); }
@@ -95,16 +94,7 @@ namespace UnityEngine
 
         public static event Func<bool> wantsToQuit;
         public static event Action quitting;
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-
-        internal static void RaiseLog(string text, LogType type)
-        {
-            logMessageReceived?.Invoke(text, "", type);
-            logMessageReceivedThreaded?.Invoke(text, "", type);
-        }
-        internal static void ResetEvents() { wantsToQuit = null; quitting = null; logMessageReceived = null; logMessageReceivedThreaded = null; targetFrameRate = -1; }
+        internal static void ResetEvents() { wantsToQuit = null; quitting = null; targetFrameRate = -1; }
 
         /// <summary>Asks every wantsToQuit handler first; any false keeps the program running.</summary>
         public static void Quit()

@@ -40,9 +40,6 @@ namespace UnityEngine
     [RequireComponent(typeof(RectTransform))]
     public sealed partial class Canvas : Behaviour
     {
-        public delegate void WillRenderCanvases();
-        public static event WillRenderCanvases willRenderCanvases;
-
         float scaleFactorValue = 1f;
 
         public RenderMode renderMode { get; set; }

@@ -94,13 +94,11 @@ namespace UnityEngine.UI
 
         Sprite spriteValue;
         Sprite overrideSpriteValue;
-        float fillAmountValue = 1f;
 
         public Sprite sprite { get { return spriteValue; } set { if (spriteValue != value) { spriteValue = value; SetAllDirty(); } } }
         public Sprite overrideSprite { get { return activeSprite; } set { if (overrideSpriteValue != value) { overrideSpriteValue = value; SetAllDirty(); } } }
         Sprite activeSprite { get { return overrideSpriteValue != null ? overrideSpriteValue : spriteValue; } }
         public Type type { get; set; }
-        public float fillAmount { get { return fillAmountValue; } set { fillAmountValue = Mathf.Clamp01(value); SetVerticesDirty(); } }
         public override Texture mainTexture { get { return activeSprite != null ? activeSprite.texture : null; } }
         public float pixelsPerUnit
         {

@@ -8,7 +8,6 @@ namespace UnityEngine.UI
 {
     public partial class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum InputType { Standard, AutoCorrect, Password }
         public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
@@ -26,7 +25,6 @@ namespace UnityEngine.UI
         Text textComponentValue;
         Graphic placeholderValue;
         LineType lineTypeValue = LineType.SingleLine;
-        int characterLimitValue;
         bool allowInput, shouldActivateNextUpdate, wasCanceled;
         string originalText = "";
 
@@ -75,7 +73,6 @@ namespace UnityEngine.UI
                 }
                 value = sb.ToString();
             }
-            if (characterLimitValue > 0 && value.Length > characterLimitValue) value = value.Substring(0, characterLimitValue);
             if (m_Text == value) return;
             m_Text = value;
             caretPosition = selectionAnchorPosition = selectionFocusPosition = Math.Min(caretPosition, m_Text.Length);

@@ -13,7 +13,7 @@ namespace UnityEngine.UI
         [Serializable]
         public partial class SliderEvent : UnityEvent<float> { }
 
-        RectTransform fillRectValue, handleRectValue;
+        RectTransform handleRectValue;
         Direction directionValue = Direction.LeftToRight;
         float minValueValue, maxValueValue = 1f, valueValue;
         bool wholeNumbersValue;
@@ -57,17 +57,6 @@ namespace UnityEngine.UI
         void UpdateVisuals()
         {
             float n = normalizedValue;
-            if (fillRectValue != null)
-            {
-                var fillImage = fillRectValue.GetComponent<Image>();
-                var min = Vector2.zero;
-                var max = Vector2.one;
-                if (fillImage != null && fillImage.type == Image.Type.Filled) fillImage.fillAmount = n;
-                else if (reverseValue) min[axis] = 1 - n;
-                else max[axis] = n;
-                fillRectValue.anchorMin = min;
-                fillRectValue.anchorMax = max;
-            }
             if (handleRectValue != null)
             {
                 var min = Vector2.zero;
@@ -87,10 +76,10 @@ namespace UnityEngine.UI
 
         bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
 
-        // The pointer position taken in the local space of the handle's (or fill's) parent rect.
+        // The pointer position taken in the local space of the handle's parent rect.
         void UpdateDrag(PointerEventData eventData)
         {
-            var clickRect = (handleRectValue != null ? handleRectValue.parent : fillRectValue != null ? fillRectValue.parent : null) as RectTransform;
+            var clickRect = (handleRectValue != null ? handleRectValue.parent : null) as RectTransform;
             if (clickRect == null) return;
             var r = clickRect.rect;
             float size = axis == 0 ? r.width : r.height;
