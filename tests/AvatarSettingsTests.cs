@@ -108,10 +108,10 @@ namespace Tests
         }
 
         /// <summary>Adds a model file (a .vsfavatar is a bundle of the same model) to the list and loads it.</summary>
-        static void LoadVrm(SceneFixture s, string file = "a.vrm")
+        internal static void LoadVrm(SceneFixture s, string file = "a.vrm", VrmFiles vrm = null)
         {
             var path = Path.Combine(s.DataPath, file);
-            File.WriteAllBytes(path, new VrmFiles().Build());
+            File.WriteAllBytes(path, (vrm ?? new VrmFiles()).Build());
             PlayerConsole.Feed(path);
             if (file.EndsWith(".vsfavatar")) PlayerConsole.Feed("ok");
             s.Run("click Canvas/StartScreen/Avatars/Add");
@@ -147,28 +147,51 @@ namespace Tests
             Assert.True(s.Get<Toggle>("Canvas/Settings/Avatar/NoOffscreenUpdates").isOn);
         }
 
+        /// <summary>A bundle whose glTF nodes carry serialized components in their extras.</summary>
+        internal static VrmFiles Bundle(params (int node, string components)[] entries) =>
+            new VrmFiles { Edit = json => { foreach (var (node, components) in entries) json["nodes"][node]["extras"] = System.Text.Json.Nodes.JsonNode.Parse("{\"components\":" + components + "}"); } };
+
         [Fact]
-        public void EffectOverridesOfAModelChangeTheProfileWhileItIsLoaded()
+        public void BundleComponentsApplyWhileTheirModelIsLoaded()
         {
             using var s = Open();
-            var load = AssetBundle.modelLoader;
-            AssetBundle.modelLoader = path =>
-            {
-                var model = load(path);
-                model.AddComponent<VSF_SetEffectBloom>().bloomIntensity = 7f;
-                model.AddComponent<VSF_SetEffectGrain>().enabled = false;
-                return model;
-            };
-            try { LoadVrm(s, "fx.vsfavatar"); }
-            finally { AssetBundle.modelLoader = load; }
+            LoadVrm(s, "fx.vsfavatar", Bundle(
+                (0, "[{\"type\":\"VSeeFace.VSF_SetEffectBloom\",\"fields\":{\"bloomIntensity\":7,\"bloomColor\":{\"r\":1,\"g\":0,\"b\":0,\"a\":1}}}," +
+                    "{\"type\":\"VSeeFace.VSF_SetEffectColorGrading\",\"fields\":{\"colorGradingSaturation\":-50}},{\"type\":\"No.Such.Component\"}," +
+                    "{\"type\":\"VSeeFace.VSF_Configuration\",\"fields\":{\"disableDefaultReflectionProbe\":true,\"overrideModelHeight\":true,\"modelHeight\":1.98,\"modelGroundOffset\":-0.5}}]"),
+                (2, "[{\"type\":\"UnityEngine.Camera\"},{\"type\":\"VSeeFace.VSF_MainCamera\",\"fields\":{\"disableSetup\":true}}]"),
+                (7, "[{\"type\":\"VSeeFace.VSF_Static\"}]"),
+                (20, "[{\"type\":\"DokoDemoPainterPaintable\"}]")));
+            var loader = s.Get<AvatarLoader>("AvatarLoader");
+            Assert.Contains("No.Such.Component", File.ReadAllText(Path.Combine(s.DataPath, "Player.log")));
             var setup = s.Get<PostProcessingSetup>("PostProcessing");
             var bloom = setup.profile.GetSetting<Bloom>();
             Assert.True(setup.effectApplier && bloom.active);
-            Assert.Equal(7f, bloom.intensity.value);
-            Assert.False(setup.profile.GetSetting<Grain>().active);
+            Assert.Equal((7f, new Color(1, 0, 0, 1)), (bloom.intensity.value, bloom.color.value));
+            Assert.Equal(-50f, setup.profile.GetSetting<ColorGrading>().saturation.value);
+            Assert.False(s.Find("ReflectionProbe").activeSelf);
+            Assert.Equal(1.5f, loader.trackingSpace.localScale.x, 3);
+            Assert.Equal(0.5f, s.Find("AvatarContainer").transform.position.y, 3);
+            Assert.True(loader.avatar.GetComponentInChildren<DokoDemoPainterPaintable>().modelReady);
+            var camera = loader.avatar.GetComponentInChildren<VSF_MainCamera>();
+            Assert.Same(s.Get<CameraManager>("CameraAnchor/MainCamera"), camera.cameraManager);
+            camera.enabled = false;
+            camera.enabled = true;
+            Assert.Same(camera.GetComponent<Camera>(), CameraManager.GetActiveCam());
+
+            // The static part keeps its world pose while the head turns with tracking.
+            var head = loader.avatarAnimator.GetBoneTransform(HumanBodyBones.Head);
+            var jaw = head.Find("Jaw");
+            var (headPose, jawPose) = (head.rotation, jaw.rotation);
+            for (int i = 0; i < 30; i++) s.Track(yaw: i < 5 ? 0 : 20);
+            Assert.True(Quaternion.Angle(headPose, head.rotation) > 5f);
+            Assert.True(Quaternion.Angle(jawPose, jaw.rotation) < 0.01f);
+            s.Frames(80);
+            Assert.DoesNotContain("PostProcessingSetup.bloomIntensity=7", s.Settings);
 
             LoadVrm(s);
             Assert.False(setup.effectApplier);
+            Assert.True(s.Find("ReflectionProbe").activeSelf);
             Assert.Equal(setup.bloomIntensity, bloom.intensity.value);
             Assert.Equal(setup.enabledBloom, bloom.active);
             s.Run("click Canvas/Settings/Tabs/Camera", "set Canvas/Settings/Camera/Image/PostProcessing/bloomIntensity 1.25");

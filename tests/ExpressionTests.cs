@@ -175,23 +175,21 @@ namespace Tests
         }
 
         [Fact]
-        public void CustomAnimationsPlayWithTheExpressionWeights()
+        public void CustomAnimationsOfABundlePlayWithTheExpressionWeights()
         {
-            using var s = Open();
-            var model = new VRMImporterContext(new VRMData(new GlbFileParser(new VrmFiles().Write(s.DataPath)).Parse())).Load().Root;
-            var ik = model.AddComponent<RootMotion.FinalIK.VRIK>();
-            var pose = new AnimationClip { humanMotion = true };
-            model.AddComponent<VSeeFace.VSF_Animations>().animations = new[] { new VSeeFace.VSF_Animations.BlendshapeAnimPair { blendshapeName = "joy", animation = pose, disableIK = true } };
-            var driver = Driver(s);
-            model.AddComponent<VSeeFace.CustomAnimations>().vrmDriver = driver;
-            driver.vrmBlendShapeProxy = model.GetComponent<VRMBlendShapeProxy>();
-            s.Get<ExpressionSetup>("ExpressionSetup").SetupExpressions(model);
+            using var s = Open("HotkeySMIRK=1095\n");
+            AvatarSettingsTests.LoadVrm(s, "anim.vsfavatar", AvatarSettingsTests.Bundle((0, "[{\"type\":\"VSeeFace.VSF_Animations\",\"fields\":{\"animations\":[" +
+                "{\"blendshapeName\":\"Smirk\",\"animation\":{\"name\":\"Grin\"},\"disableIK\":true},{\"blendshapeName\":\"joy\",\"animation\":{\"name\":\"Jump\"}}]}}]")));
+            var ik = s.Get<AvatarLoader>("AvatarLoader").vrik;
             s.Frames(2);
             Assert.Equal(1f, ik.solver.IKPositionWeight);
             Press(s, "F4", "LeftControl", "LeftShift");
             s.Frames(20);
+            Assert.Equal(1f, ik.solver.IKPositionWeight);
+            Press(s, "G", "LeftAlt");
+            s.Frames(20);
             Assert.Equal(0f, ik.solver.IKPositionWeight);
-            Press(s, "F4", "LeftControl", "LeftShift");
+            Press(s, "G", "LeftAlt");
             s.Frames(20);
             Assert.Equal(1f, ik.solver.IKPositionWeight);
         }

@@ -114,6 +114,9 @@ namespace UniGLTF
 
         public GameObject Root { get { return gameObject; } }
 
+        /// <summary>The object of each glTF node, by node index.</summary>
+        public IReadOnlyList<Transform> Nodes;
+
         public void ShowMeshes() { foreach (var r in GetComponentsInChildren<Renderer>(true)) r.enabled = true; }
 
         public void EnableUpdateWhenOffscreen() { foreach (var r in GetComponentsInChildren<SkinnedMeshRenderer>(true)) r.updateWhenOffscreen = true; }

@@ -65,6 +65,7 @@ namespace VRM
                 foreach (var c in nodesJson[i]["children"] as JsonArray ?? new JsonArray())
                     nodes[Index(c, nodes.Length, "node")].SetParent(nodes[i], false);
             foreach (var t in nodes) if (t.parent == null) t.SetParent(root.transform, false);
+            instance.Nodes = nodes;
 
             var materials = new Dictionary<int, Material>();
             var meshNodes = new Dictionary<int, Transform>();
