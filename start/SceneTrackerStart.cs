@@ -12,7 +12,7 @@ namespace Start
         /// <summary>
         /// The tracker launcher with the start screen's camera, mode, fps and model choices, network
         /// tracking fields, start and benchmark buttons; the main screen with the face-tracking toggle,
-        /// the tracker error panel and edge warnings; the tracker and blink settings.
+        /// the settings button, the tracker error panel and edge warnings; the tracker and blink settings.
         /// </summary>
         static void BuildTrackerStart(Transform canvas)
         {
@@ -88,6 +88,7 @@ namespace Start
             var restartButton = Button(main.transform, "Restart", "Restart tracker");
             restartButton.onClick.AddListener(restart.Restart);
             toggleFaceTracking.related = new[] { restartButton.gameObject };
+            Button(main.transform, "OpenSettings", "Settings").onClick.AddListener(() => canvas.Find("Settings").gameObject.SetActive(true));
             startTracking.toggleFaceTracking = toggleFaceTracking;
 
             var benchmark = UI("Benchmark", canvas, typeof(PerformanceTuner));

@@ -170,6 +170,8 @@ namespace Tests
             s.Run("click Canvas/StartScreen/Start");
             s.Frames(6);
             Assert.True(s.Find("Canvas/Main").activeSelf);
+            s.Run("click Canvas/Main/OpenSettings");
+            Assert.True(s.Find("Canvas/Settings").activeSelf);
             Assert.Equal("Alpha", Title(Loader(s).avatar));
             Assert.Contains("AvatarFile=" + Path.Combine(s.DataPath, "a.vrm"), s.Settings);
         }
