@@ -52,9 +52,8 @@ namespace Start
             loader.animatorController = new RuntimeAnimatorController { name = "Avatar" };
             loader.modelCredits = Label(canvas, "ModelCredits", "Default character").gameObject;
 
-            // The preview: the models shown on a turntable far from the scene, with their camera rig.
+            // The preview: the models shown on a turntable at the origin, with their camera rig.
             var previewGo = new GameObject("AvatarPreview", typeof(AvatarPreview));
-            previewGo.transform.position = new Vector3(100f, 0f, 0f);
             var preview = previewGo.GetComponent<AvatarPreview>();
             loader.avatarPreview = preview;
             preview.previewController = new RuntimeAnimatorController { name = "Preview" };

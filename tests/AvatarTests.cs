@@ -83,6 +83,7 @@ namespace Tests
             var loader = Loader(s);
             Assert.False(s.Find("Character").activeSelf);
             Assert.Equal("Alpha", Title(loader.avatar));
+            Assert.Equal(Vector3.zero, loader.avatar.transform.position);
             var head = loader.avatarAnimator.GetBoneTransform(HumanBodyBones.Head);
             Assert.Equal(head.position.y / 1.32f, s.Find("TrackingSpace").transform.localScale.x, 3);
             Assert.NotEqual(startAnchor, anchor.position);
@@ -97,7 +98,9 @@ namespace Tests
                 s.OpenSettings("Avatar");
                 s.Run("set Canvas/Settings/Avatar/VMCSender/Port " + ((IPEndPoint)listener.Client.LocalEndPoint).Port, "set Canvas/Settings/Avatar/VMCSender/Send on");
                 IPEndPoint from = null;
-                Assert.Contains(uOSC.Osc.Parse(listener.Receive(ref from)), m => m.address == "/VMC/Ext/Blend/Val" && (string)m.values[0] == "Smirk");
+                var sent = uOSC.Osc.Parse(listener.Receive(ref from));
+                Assert.Contains(sent, m => m.address == "/VMC/Ext/Blend/Val" && (string)m.values[0] == "Smirk");
+                Assert.Equal(new object[] { "root", 0f, 0f, 0f }, sent.Single(m => m.address == "/VMC/Ext/Root/Pos").values.Take(4));
                 s.Run("set Canvas/Settings/Avatar/VMCSender/Send off");
             }
 
