@@ -95,6 +95,7 @@ namespace Start
             var load = Button(avatars.transform, "Load", "Load avatar");
             load.onClick.AddListener(loadButton.LoadSelectedAvatar);
             list.selectButton = load;
+            load.interactable = false; // until a file entry is selected
             var loadFile = Button(avatars.transform, "LoadFile", "Load avatar file");
             loadFile.onClick.AddListener(loadButton.Click);
             var startButton = start.Find("Start").GetComponent<Button>();

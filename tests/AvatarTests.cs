@@ -191,6 +191,7 @@ namespace Tests
             s.Run("set Canvas/StartScreen/Camera 1", "click Canvas/VRoidHub/Models/List/alice");
             var start = s.Get<Button>("Canvas/StartScreen/Start");
             Assert.False(start.interactable);
+            Assert.False(s.Get<Button>(Avatars + "Load").interactable);
             s.Run("click Canvas/VRoidHub/Conditions/Confirm");
             Assert.True(start.interactable);
             s.Run("click Canvas/StartScreen/Start");
