@@ -127,6 +127,7 @@ namespace Tests
             File.Copy(Path.Combine(s.DataPath, "a.vrm"), Path.Combine(s.DataPath, "c.vsfavatar"));
             Answer(s, "click " + Avatars + "Add", Path.Combine(s.DataPath, "c.vsfavatar"), "ok");
             s.Frames(1);
+            Assert.Contains("message box: VSFAvatar file\n  A .vsfavatar file is an avatar bundle", s.Output.ToString());
             Load(s, "c.vsfavatar");
             Assert.Equal("Alpha", Title(loader.avatar));
             Assert.False(s.Find("Character").activeSelf);
