@@ -52,9 +52,8 @@ namespace Start
             loader.animatorController = new RuntimeAnimatorController { name = "Avatar" };
             loader.modelCredits = Label(canvas, "ModelCredits", "Default character").gameObject;
 
-            // The preview: the models shown on a turntable far from the scene, with their camera rig.
+            // The preview: the models shown on a turntable at the origin, with their camera rig.
             var previewGo = new GameObject("AvatarPreview", typeof(AvatarPreview));
-            previewGo.transform.position = new Vector3(100f, 0f, 0f);
             var preview = previewGo.GetComponent<AvatarPreview>();
             loader.avatarPreview = preview;
             preview.previewController = new RuntimeAnimatorController { name = "Preview" };
@@ -96,6 +95,7 @@ namespace Start
             var load = Button(avatars.transform, "Load", "Load avatar");
             load.onClick.AddListener(loadButton.LoadSelectedAvatar);
             list.selectButton = load;
+            load.interactable = false; // until a file entry is selected
             var loadFile = Button(avatars.transform, "LoadFile", "Load avatar file");
             loadFile.onClick.AddListener(loadButton.Click);
             var startButton = start.Find("Start").GetComponent<Button>();

@@ -83,6 +83,7 @@ namespace Tests
             var loader = Loader(s);
             Assert.False(s.Find("Character").activeSelf);
             Assert.Equal("Alpha", Title(loader.avatar));
+            Assert.Equal(Vector3.zero, loader.avatar.transform.position);
             var head = loader.avatarAnimator.GetBoneTransform(HumanBodyBones.Head);
             Assert.Equal(head.position.y / 1.32f, s.Find("TrackingSpace").transform.localScale.x, 3);
             Assert.NotEqual(startAnchor, anchor.position);
@@ -97,7 +98,9 @@ namespace Tests
                 s.OpenSettings("Avatar");
                 s.Run("set Canvas/Settings/Avatar/VMCSender/Port " + ((IPEndPoint)listener.Client.LocalEndPoint).Port, "set Canvas/Settings/Avatar/VMCSender/Send on");
                 IPEndPoint from = null;
-                Assert.Contains(uOSC.Osc.Parse(listener.Receive(ref from)), m => m.address == "/VMC/Ext/Blend/Val" && (string)m.values[0] == "Smirk");
+                var sent = uOSC.Osc.Parse(listener.Receive(ref from));
+                Assert.Contains(sent, m => m.address == "/VMC/Ext/Blend/Val" && (string)m.values[0] == "Smirk");
+                Assert.Equal(new object[] { "root", 0f, 0f, 0f }, sent.Single(m => m.address == "/VMC/Ext/Root/Pos").values.Take(4));
                 s.Run("set Canvas/Settings/Avatar/VMCSender/Send off");
             }
 
@@ -124,6 +127,7 @@ namespace Tests
             File.Copy(Path.Combine(s.DataPath, "a.vrm"), Path.Combine(s.DataPath, "c.vsfavatar"));
             Answer(s, "click " + Avatars + "Add", Path.Combine(s.DataPath, "c.vsfavatar"), "ok");
             s.Frames(1);
+            Assert.Contains("message box: VSFAvatar file\n  A .vsfavatar file is an avatar bundle", s.Output.ToString());
             Load(s, "c.vsfavatar");
             Assert.Equal("Alpha", Title(loader.avatar));
             Assert.False(s.Find("Character").activeSelf);
@@ -170,6 +174,8 @@ namespace Tests
             s.Run("click Canvas/StartScreen/Start");
             s.Frames(6);
             Assert.True(s.Find("Canvas/Main").activeSelf);
+            s.Run("click Canvas/Main/OpenSettings");
+            Assert.True(s.Find("Canvas/Settings").activeSelf);
             Assert.Equal("Alpha", Title(Loader(s).avatar));
             Assert.Contains("AvatarFile=" + Path.Combine(s.DataPath, "a.vrm"), s.Settings);
         }
@@ -186,6 +192,7 @@ namespace Tests
             s.Run("set Canvas/StartScreen/Camera 1", "click Canvas/VRoidHub/Models/List/alice");
             var start = s.Get<Button>("Canvas/StartScreen/Start");
             Assert.False(start.interactable);
+            Assert.False(s.Get<Button>(Avatars + "Load").interactable);
             s.Run("click Canvas/VRoidHub/Conditions/Confirm");
             Assert.True(start.interactable);
             s.Run("click Canvas/StartScreen/Start");
