@@ -145,6 +145,7 @@ namespace Tests
             s.Run("button 0 up");
             Assert.True(image.gameObject.activeSelf);
             Assert.False(image.GetComponent<PropImage>().prop.gameObject.activeSelf);
+            Assert.Contains("\nProp(Clone) (inactive)\n", s.Run("tree"));
             Assert.False(s.Find("Canvas/DragHint").activeSelf);
 
             var second = Press(s, "a.png");

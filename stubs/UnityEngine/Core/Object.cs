@@ -94,6 +94,7 @@ namespace UnityEngine
                     CopyFields(from, (Component)pair.Value, map);
             copy.name = source.name + "(Clone)";
             if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
+            else PlayerLoop.AddRoot(copy);
             if (pose != null)
             {
                 copy.transform.position = pose.Item1;
