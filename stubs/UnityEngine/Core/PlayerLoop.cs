@@ -179,10 +179,10 @@ namespace UnityEngine
 
         static bool Live(MonoBehaviour b) { return !b.destroyed && b.enabledValue && b.gameObject.activeInHierarchy; }
 
-        /// <summary>Runs one frame: Start, fixed steps, Update, coroutines, LateUpdate, end of frame, destroys.</summary>
+        /// <summary>Runs one frame: Start, fixed steps, Update, coroutines, posted work, LateUpdate, end of frame, destroys.</summary>
         public static void Frame()
         {
-            UnitySynchronizationContext.Run();
+            UnitySynchronizationContext.Install();
             if (Time.frameCount == 0) RuntimeInitializer.Run();
             Time.Advance();
             Input.BeginFrame();
@@ -203,6 +203,7 @@ namespace UnityEngine
             foreach (var b in behaviours.ToArray()) if (Live(b) && started.Contains(b)) Send(b, "Update");
             foreach (var b in behaviours.ToArray()) if (!b.destroyed && b.gameObject.activeInHierarchy) b.RunInvokes();
             StepCoroutines(Phase.Update);
+            UnitySynchronizationContext.Run();
             foreach (var b in behaviours.ToArray()) if (Live(b) && started.Contains(b)) Send(b, "LateUpdate");
             Camera.RenderFrame();
             Profiling.Profiler.EndFrame();
