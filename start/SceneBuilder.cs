@@ -134,11 +134,6 @@ namespace Start
 
             var mode = Dropdown(panel, "IFacialMocapMode", "iFacialMocap", "FaceMotion3D");
             mode.gameObject.AddComponent<SettingDropdown>().settingName = "IFacialMocapMode";
-
-            var port = InputField(panel, "VMCPort", "");
-            var portSetting = port.gameObject.AddComponent<SettingInput>();
-            portSetting.settingName = "VMCPort";
-            portSetting.defaultValue = "39539";
         }
 
         static void BuildAbout(Transform panel)

@@ -49,29 +49,29 @@ namespace Tests
         public void SettingBindersRestoreWithoutSavingAndSaveChanges()
         {
             using var s = new SceneFixture(false);
-            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCPort=40000\n");
+            File.WriteAllText(Path.Combine(s.DataPath, "settings.ini"), "Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCReceiverPort=40000\n");
             s.Restart();
             s.Frames(100);
             Assert.True(s.Get<Toggle>("Canvas/Settings/General/Drift").isOn);
             Assert.Equal(2.5f, s.Get<Slider>("Canvas/Settings/General/WindStrength").value);
             Assert.Equal(1, s.Get<Dropdown>("Canvas/Settings/General/IFacialMocapMode").value);
-            Assert.Equal("40000", s.Get<InputField>("Canvas/Settings/General/VMCPort").text);
-            Assert.StartsWith("Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCPort=40000\n", s.Settings);
+            Assert.Equal("40000", s.Get<InputField>("Canvas/Settings/Avatar/VMCReceiver/Port").text);
+            Assert.StartsWith("Drift=1\nWindStrength=2.5\nIFacialMocapMode=1\nVMCReceiverPort=40000\n", s.Settings);
 
-            s.OpenSettings();
-            s.Run("set Canvas/Settings/General/Drift off", "set Canvas/Settings/General/WindStrength 3",
-                "set Canvas/Settings/General/IFacialMocapMode 0", "set Canvas/Settings/General/VMCPort 39540");
+            s.OpenSettings("Avatar");
+            s.Run("set Canvas/Settings/Avatar/VMCReceiver/Port 39540", "click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/Drift off",
+                "set Canvas/Settings/General/WindStrength 3", "set Canvas/Settings/General/IFacialMocapMode 0");
             Assert.DoesNotContain("WindStrength=3", s.Settings);
             s.Frames(80);
             Assert.Contains("Drift=0", s.Settings);
             Assert.Contains("WindStrength=3", s.Settings);
             Assert.Contains("IFacialMocapMode=0", s.Settings);
-            Assert.Contains("VMCPort=39540", s.Settings);
+            Assert.Contains("VMCReceiverPort=39540", s.Settings);
 
             s.Restart();
             Assert.False(s.Get<Toggle>("Canvas/Settings/General/Drift").isOn);
             Assert.Equal(3f, s.Get<Slider>("Canvas/Settings/General/WindStrength").value);
-            Assert.Equal("39540", s.Get<InputField>("Canvas/Settings/General/VMCPort").text);
+            Assert.Equal("39540", s.Get<InputField>("Canvas/Settings/Avatar/VMCReceiver/Port").text);
         }
 
         [Fact]
