@@ -146,6 +146,7 @@ namespace Start
             folder.onClick.AddListener(showFolder.OnClick);
             var ip = Label(panel, "IP", "IP:");
             ip.gameObject.AddComponent<ShowIP>().text = ip;
+            ip.gameObject.AddComponent<LocalizedStatic>().notLocalized = true;
         }
 
         // Small builders for UI objects, in the shape the engine's default controls have.

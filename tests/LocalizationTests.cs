@@ -20,8 +20,10 @@ namespace Tests
         public void PickingALanguageRetranslatesMovesTheOtherPickerAndPersists()
         {
             using var s = new SceneFixture();
+            s.OpenSettings("About");
             s.Run("set Canvas/LanguagePicker/Dropdown 1");
             Assert.Equal("Allgemein", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
+            Assert.StartsWith("IP: ", TextOf(s, "Canvas/Settings/About/IP"));
             Assert.Equal("Niedrig", s.Get<Dropdown>("Canvas/Settings/General/Quality").options[0].text);
             Assert.StartsWith("Deutsche", TextOf(s, "Canvas/Settings/About/Credits"));
             Assert.Equal("Danke, dass du dieses Programm benutzt!", TextOf(s, "Canvas/Settings/About/Thanks"));
