@@ -134,11 +134,6 @@ namespace Start
 
             var mode = Dropdown(panel, "IFacialMocapMode", "iFacialMocap", "FaceMotion3D");
             mode.gameObject.AddComponent<SettingDropdown>().settingName = "IFacialMocapMode";
-
-            var port = InputField(panel, "VMCPort", "");
-            var portSetting = port.gameObject.AddComponent<SettingInput>();
-            portSetting.settingName = "VMCPort";
-            portSetting.defaultValue = "39539";
         }
 
         static void BuildAbout(Transform panel)
@@ -151,6 +146,7 @@ namespace Start
             folder.onClick.AddListener(showFolder.OnClick);
             var ip = Label(panel, "IP", "IP:");
             ip.gameObject.AddComponent<ShowIP>().text = ip;
+            ip.gameObject.AddComponent<LocalizedStatic>().notLocalized = true;
         }
 
         // Small builders for UI objects, in the shape the engine's default controls have.
