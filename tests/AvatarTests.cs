@@ -195,10 +195,15 @@ namespace Tests
             Assert.False(s.Get<Button>(Avatars + "Load").interactable);
             s.Run("click Canvas/VRoidHub/Conditions/Confirm");
             Assert.True(start.interactable);
-            s.Run("click Canvas/StartScreen/Start");
+            // A file whose model has an expression the hub model lacks goes first: its rows go when the hub model comes.
+            PlayerConsole.Feed(new VrmFiles { Custom = { "Wink" } }.Write(s.DataPath));
+            s.Run("click " + Avatars + "LoadFile");
             for (int i = 0; i < 300 && Loader(s).avatar == null; i++) { Thread.Sleep(10); s.Frames(1); }
+            s.Run("click Canvas/StartScreen/Start");
+            for (int i = 0; i < 300 && Title(Loader(s).avatar) != "Alice"; i++) { Thread.Sleep(10); s.Frames(1); }
             Assert.Equal("Alice", Title(Loader(s).avatar));
             Assert.False(s.Find("Character").activeSelf);
+            Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(s.DataPath, "Player.log")));
         }
 
         [Fact]

@@ -81,7 +81,7 @@ namespace Tests
         [Fact]
         public void ModelListShowsModelsAndChosenConditionsNeedConfirming()
         {
-            using var s = new SceneFixture("");
+            using var s = new SceneFixture();
             Hub(s);
             SignIn(s);
             var list = "Canvas/VRoidHub/Models/List/";
@@ -98,15 +98,6 @@ namespace Tests
             Assert.False(VRoidAvatarInfo.instance.Approved());
             s.Run("click Canvas/VRoidHub/Conditions/Confirm");
             Assert.True(VRoidAvatarInfo.instance.Approved());
-
-            // The confirmed model loads after a file whose model has an expression the hub model lacks.
-            PlayerConsole.Feed(new VrmFiles { Custom = { "Wink" } }.Write(s.DataPath));
-            s.Run("click Canvas/StartScreen/Avatars/LoadFile");
-            for (int i = 0; i < 300 && s.Find("AvatarContainer/model") == null; i++) { System.Threading.Thread.Sleep(10); s.Frames(1); }
-            s.Run("click Canvas/StartScreen/Avatars/Load");
-            for (int i = 0; i < 300 && s.Find("AvatarContainer/VRM") == null; i++) { System.Threading.Thread.Sleep(10); s.Frames(1); }
-            Assert.Equal("Alice", s.Get<VRM.VRMMeta>("AvatarContainer/VRM").Meta.Title);
-            Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(s.DataPath, "Player.log")));
             s.Run("click " + list + "bob");
             Assert.False(VRoidAvatarInfo.instance.Approved());
         }
