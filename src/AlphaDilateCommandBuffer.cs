@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Keeps the transparent parts of the output usable: the image of the active camera, with the
 /// background image behind it and mirrored as set. While export is on, exportRT holds that frame
-/// at the output size for the virtual camera.
+/// at the virtual camera's 1280x720, whatever the window size.
 /// </summary>
 public class AlphaDilateCommandBuffer : MonoBehaviour
 {
@@ -56,9 +56,9 @@ public class AlphaDilateCommandBuffer : MonoBehaviour
             exportRT = null;
             return;
         }
-        if (exportRT == null || exportRT.width != Screen.width || exportRT.height != Screen.height)
+        if (exportRT == null)
         {
-            exportRT = new RenderTexture(Screen.width, Screen.height, 24);
+            exportRT = new RenderTexture(1280, 720, 24);
             lastFrame = null;
         }
         var frame = (cam.backgroundColor, background, mirrored);

@@ -196,17 +196,21 @@ namespace Tests
             finally { Environment.SetEnvironmentVariable("HOME", home); }
         }
 
-        [Fact]
-        public void VirtualCameraSendsOutputFramesOnBothReadPaths()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(4)]
+        public void VirtualCameraSendsOutputFramesOnBothReadPathsAtEachWindowSize(int resolution)
         {
             using var s = Open();
+            s.Run("click Canvas/Settings/Tabs/General", "set Canvas/Settings/General/Resolution " + resolution, "click Canvas/Settings/Tabs/Camera");
             var dilate = s.Find(P + "Image/Transparency").GetComponent<ToggleAlphaDilate>();
             var capture = s.Get<UnityCapture>("CameraAnchor/MainCamera");
             s.Run($"set {P}VirtualCamera/VirtualCam on");
             long frames = CaptureFrames(0), bytes = CaptureBytes(0);
             s.Frames(10);
             Assert.True(capture.lowLatency);
-            Assert.Equal(1280, dilate.alphaDilate.exportRT.width);
+            Assert.Equal((1280, 720), (dilate.alphaDilate.exportRT.width, dilate.alphaDilate.exportRT.height));
             Assert.InRange(CaptureFrames(0) - frames, 8, 10);
             Assert.Equal((CaptureFrames(0) - frames) * 1280 * 720 * 4, CaptureBytes(0) - bytes);
             s.Run($"set {P}VirtualCamera/LowLatency off");
