@@ -51,12 +51,15 @@ public partial class OpenSeeVRMDriver
 
     /// <summary>
     /// Called first in LateUpdate: true when the iPhone data replaced this frame's face, either
-    /// its blendshapes or, without tracker data, its eyes.
+    /// its blendshapes or, without tracker data, its eyes. The tracker's eyes still move the
+    /// bones where the phone's eyes are off.
     /// </summary>
     bool ApplyExternal()
     {
         if (vrmBlendShapeProxy == null)
             return false;
+        if (!iFacialMocapGaze)
+            ApplyExternalEyes();
         if (iFacialMocapBlendshapes && perfectSync != null)
         {
             foreach (var p in perfectSync)
@@ -69,11 +72,17 @@ public partial class OpenSeeVRMDriver
         return true;
     }
 
-    /// <summary>The eye rotations in degrees (pitch, yaw) on the eye bones' rest pose.</summary>
+    bool ifmEyesApplied;
+
+    /// <summary>
+    /// The eye rotations in degrees (pitch, yaw) on the eye bones' rest pose; once more after the
+    /// phone's eyes go off, so that the receiver's zero angles bring the bones back to rest.
+    /// </summary>
     void ApplyExternalEyes()
     {
-        if (!iFacialMocapGaze)
+        if (!iFacialMocapGaze && !ifmEyesApplied)
             return;
+        ifmEyesApplied = iFacialMocapGaze;
         foreach (var (eye, angles) in new[] { (leftEye, ifmLeftEye), (rightEye, ifmRightEye) })
         {
             if (eye == null)

@@ -116,7 +116,8 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
     {
         UpdateExpressions();
         UpdateLipSync();
-        if (ApplyExternal()) return;
+        bool external = ApplyExternal();
+        if (external && iFacialMocapGaze) return;
         if (vrmBlendShapeProxy == null || lastTime < 0)
             return;
         if (autoBlink || (lookingDown && autoBlinkLookingDown))
@@ -133,7 +134,7 @@ public partial class OpenSeeVRMDriver : MonoBehaviour
         wide = Mathf.Lerp(wide, wideTarget, 1f - mouthSmoothing);
         gaze = gazeTracking ? Vector2.Lerp(gaze, gazeTarget, 1f - gazeSmoothing) : Vector2.zero;
 
-        if (skipApply) goto eyes;
+        if (skipApply || external) goto eyes;
         Set(BlendShapePreset.Blink, blinkLinked ? blinkL : 0f);
         Set(BlendShapePreset.Blink_L, blinkLinked ? 0f : blinkL);
         Set(BlendShapePreset.Blink_R, blinkLinked ? 0f : blinkR);

@@ -73,14 +73,30 @@ namespace Tests
             var request = Encoding.UTF8.GetString(vts.Receive(ref from));
             Assert.Contains("\"iOSTrackingDataRequest\"", request);
             from.Port = int.Parse(Regex.Match(request, @"""ports"":\[(\d+)\]").Groups[1].Value);
-            Send(vts, "{\"FaceFound\":true,\"Rotation\":{\"x\":1,\"y\":2,\"z\":3},\"Position\":{\"x\":3,\"y\":6,\"z\":9},\"EyeLeft\":{},\"EyeRight\":{},\"BlendShapes\":[{\"k\":\"JawOpen\",\"v\":0.2}]}");
+            const string face = "{\"FaceFound\":true,\"Rotation\":{\"x\":1,\"y\":2,\"z\":3},\"Position\":{\"x\":3,\"y\":6,\"z\":9},\"EyeLeft\":{\"x\":9},\"EyeRight\":{\"x\":9},\"BlendShapes\":[{\"k\":\"JawOpen\",\"v\":0.2}]}";
+            Send(vts, face);
             Assert.True(Until(s, () => Math.Abs(Weight(s, BlendShapePreset.A) - 0.2f) < 0.01f));
             Assert.True(Vector3.Distance(s.Find("FacialMocap").transform.position, new Vector3(-0.2f, 0.4f, -0.6f)) < 1e-4f);
 
+            // Without a tracker, the eye bones go back to rest when the phone's eyes go off, or the phone.
+            var eye = s.Find("Character/Hips/Spine/Chest/Neck/Head/LeftEye").transform;
+            s.Run("set " + P + "Eyes off");
+            Assert.Equal(0f, Quaternion.Angle(eye.localRotation, Quaternion.identity), 2);
+            s.Run("set " + P + "Eyes on");
+            Assert.True(Quaternion.Angle(eye.localRotation, Quaternion.identity) > 1f);
             s.Run("set " + P + "On off");
+            Assert.Equal(0f, Quaternion.Angle(eye.localRotation, Quaternion.identity), 2);
             Assert.Equal(0f, Weight(s, BlendShapePreset.A));
             Assert.Null(ik.externalTarget);
             Assert.Contains("IFMEnabled=0", s.Settings);
+
+            // With the phone's blendshapes but not its eyes, the tracker's gaze moves the eye bones.
+            s.Run("set " + P + "Eyes off", "set " + P + "On on");
+            vts.Receive(ref from);
+            Send(vts, face);
+            Assert.True(Until(s, () => Math.Abs(Weight(s, BlendShapePreset.A) - 0.2f) < 0.01f));
+            s.Track(gazeX: 0.5f);
+            Assert.True(Quaternion.Angle(eye.localRotation, Quaternion.identity) > 1f);
         }
 
         [Fact]
