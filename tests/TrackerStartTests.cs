@@ -181,28 +181,42 @@ namespace Tests
         }
 
         [Fact]
-        public void TwoCopiesOnOneCameraShareOneTracker()
+        public void TwoCopiesOnOneCameraShareOneTrackerAndTheFollowerTakesOverWhenTheFirstQuits()
         {
             using var s = Started();
-            s.Run("set Canvas/StartScreen/Camera 1");
-            s.Run("click Canvas/StartScreen/Start");
-            WaitForData(s);
             string data = Path.Combine(s.DataPath, "copy");
             Directory.CreateDirectory(data);
             File.WriteAllText(Path.Combine(data, "settings.ini"), "TutorialDone=1\n");
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Start.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true };
             info.Environment["UNITY_PERSISTENT_DATA_PATH"] = data;
-            using var copy = Process.Start(info);
-            copy.StandardInput.Write("wait 5\nset Canvas/StartScreen/Camera 1\nwait 1\nclick Canvas/StartScreen/Start\nwait 400\ntree Canvas/Rate\nquit\n");
-            copy.StandardInput.Close();
-            copy.ErrorDataReceived += (o, e) => { };
-            copy.BeginErrorReadLine();
-            var output = copy.StandardOutput.ReadToEndAsync();
-            while (!copy.HasExited) { s.Frames(1); Thread.Sleep(5); }
-            Assert.Matches("TR\t[1-9][0-9]*\\\\n640x480", output.Result);
-            string log = File.ReadAllText(Path.Combine(data, "Player.log"));
-            Assert.Contains("tracked by another copy", log);
-            Assert.DoesNotContain("Starting face tracker", log);
+            using var first = Process.Start(info);
+            first.ErrorDataReceived += (o, e) => { };
+            first.BeginErrorReadLine();
+            first.BeginOutputReadLine();
+            first.StandardInput.Write("wait 5\nset Canvas/StartScreen/Camera 1\nwait 1\nclick Canvas/StartScreen/Start\nwait 600\nquit\n");
+            first.StandardInput.Close();
+            string firstLog = Path.Combine(data, "Player.log");
+            for (int i = 0; i < 1000 && !(File.Exists(firstLog) && File.ReadAllText(firstLog).Contains("Starting face tracker")); i++) Thread.Sleep(20);
+
+            // This copy follows: the first copy forwards its tracker's packets.
+            s.Run("set Canvas/StartScreen/Camera 1");
+            s.Run("click Canvas/StartScreen/Start");
+            string Rate() { for (int i = 0; i < 100; i++) { Thread.Sleep(10); s.Frames(1); } return s.Run("tree Canvas/Rate"); }
+            WaitForData(s);
+            Assert.Matches("TR\t[1-9][0-9]*\\\\n640x480", Rate());
+            Assert.Contains("tracked by another copy", Log(s));
+            Assert.DoesNotContain("Starting face tracker", Log(s));
+            Assert.False(s.Find("Canvas/Main/TrackerError").activeSelf);
+
+            // When the first quits, this copy leads with no tracker of its own until Restart starts one.
+            first.WaitForExit();
+            for (int i = 0; i < 400 && !s.Find("Canvas/Main/TrackerError").activeSelf; i++) s.Frames(1);
+            Assert.True(s.Find("Canvas/Main/TrackerError").activeSelf);
+            s.Run("click Canvas/Main/Restart");
+            WaitForData(s);
+            Assert.Contains("Starting face tracker", Log(s));
+            Assert.Matches("TR\t[1-9][0-9]*\\\\n640x480", Rate());
+            Assert.False(s.Find("Canvas/Main/TrackerError").activeSelf);
         }
     }
 }

@@ -26,7 +26,8 @@ namespace OpenSee
         bool following;
         int registeredCamera = -2;
 
-        public bool trackerAlive { get { return following || (process != IntPtr.Zero && OpenSeeProcessInterface.Alive(process)); } }
+        /// <summary>A follower's tracker is the leader's; once this copy leads, only its own process counts.</summary>
+        public bool trackerAlive { get { return (following && !InstanceManager.IsLeader()) || (process != IntPtr.Zero && OpenSeeProcessInterface.Alive(process)); } }
 
         public void SetOption(string name, string value) { options[name] = value; }
 
