@@ -18,6 +18,7 @@ public partial class OpenSeeVRMDriver
     public Vector2 ifmRightEye;
 
     Dictionary<string, float> perfectSync;
+    bool ifmEyesApplied;
 
     // Standard clips for the ARKit names when the model has no clip of that name.
     static readonly Dictionary<string, BlendShapePreset> standardClips = new Dictionary<string, BlendShapePreset> {
@@ -71,8 +72,6 @@ public partial class OpenSeeVRMDriver
         ApplyExternalEyes();
         return true;
     }
-
-    bool ifmEyesApplied;
 
     /// <summary>
     /// The eye rotations in degrees (pitch, yaw) on the eye bones' rest pose; once more after the
