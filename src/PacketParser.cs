@@ -94,9 +94,9 @@ public abstract class PacketParser
 		text = "";
 		while (pos < packetData.Length && packetData[pos] != until)
 		{
-			// Folds through charMap without a range check, so characters at 256 or above cannot be
-			// read here.
-			text = text + charMap[packetData[pos++]];
+			// Folds through charMap; characters at 256 or above are kept as they are.
+			text = text + (packetData[pos] < 256 ? charMap[packetData[pos]] : packetData[pos]);
+			pos++;
 		}
 		text = text.Trim();
 		return text.Length > 0;
@@ -107,7 +107,8 @@ public abstract class PacketParser
 		text = "";
 		while (pos < packetData.Length && packetData[pos] != until && packetData[pos] != until2)
 		{
-			text = text + charMap[packetData[pos++]];
+			text = text + (packetData[pos] < 256 ? charMap[packetData[pos]] : packetData[pos]);
+			pos++;
 		}
 		text = text.Trim();
 		return text.Length > 0;

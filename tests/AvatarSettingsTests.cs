@@ -52,6 +52,12 @@ namespace Tests
             var from = new IPEndPoint(IPAddress.Any, 0);
             Assert.Equal("FACEMOTION3D_OtherStreaming", Encoding.UTF8.GetString(fm3d.Receive(ref from)));
             void Send(UdpClient peer, string text) { var b = Encoding.UTF8.GetBytes(text); peer.Send(b, b.Length, from); }
+            string Log() => File.ReadAllText(Path.Combine(s.DataPath, "Player.log"));
+
+            // A malformed first packet leaves no data to apply.
+            Send(fm3d, "jawOpen-xx|");
+            Assert.True(Until(s, () => Log().Contains("Failed to parse")));
+            Assert.DoesNotContain("NullReferenceException", Log());
 
             // Eyes ease towards each packet's angles, so a few packets in a row.
             for (int i = 0; i < 10; i++)
@@ -277,7 +283,7 @@ namespace Tests
             Assert.Equal((0f, 1f, 0.5f, 0f, 0f, 0.4f, 1f, 0.3f), (b["EYEBLINKRIGHT"], b["EYEBLINKLEFT"], MathF.Round(b["MOUTHFUNNEL"], 3), b["MOUTHPUCKER"], b["JAWOPEN"], b["JAWRIGHT"], b["MOUTHSMILERIGHT"], b["CHEEKPUFF"]));
             Assert.False(b.ContainsKey("JAWLEFT"));
             p.mirror = true;
-            Assert.Equal(0.5f, Parse("eyeBlinkLeft-50|=")["EYEBLINKLEFT"]);
+            Assert.Equal(0.5f, Parse("Ŝmile-5|eyeBlinkLeft-50|=")["EYEBLINKLEFT"]);
             p.SetData("jawOpen-x|=");
             Assert.False(p.parse());
         }
