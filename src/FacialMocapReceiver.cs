@@ -525,6 +525,7 @@ public class FacialMocapReceiver : MonoBehaviour {
                         mocapData = data;
                     }
                 } catch {
+                    assure("VTube Studio tracking data", false);
                 }
                 return;
             }

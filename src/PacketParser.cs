@@ -53,12 +53,14 @@ public abstract class PacketParser
 
 	protected bool expect(string text)
 	{
+		int start = pos;
 		foreach (char c in text)
 		{
 			// A character matches either exactly or after case folding; characters at 256 or above
-			// must match exactly.
+			// must match exactly. On a mismatch pos goes back to where the text began.
 			if (pos >= packetData.Length || (c != packetData[pos] && packetData[pos] < 256 && c != charMap[packetData[pos]]))
 			{
+				pos = start;
 				return false;
 			}
 			pos++;

@@ -91,6 +91,10 @@ public class RateMonitor : MonoBehaviour
             }
             else
             {
+                // The baseline packet starts the first interval.
+                if (lastTrackingTime <= 0)
+                    lastReceived = time;
+
                 // With no new packet for over 0.25 s, the pending gap is counted as well so the
                 // shown rate falls toward zero when tracking stalls.
                 double t = time - lastReceived;
