@@ -302,9 +302,8 @@ public class PostProcessingSetup : VSeeFaceParameterSet, ISettingInit
     public override void NotifyChange()
     {
         // Post-processing stays on while any effect or SMAA is requested, or while effectApplier
-        // is set. Depth of field is not in this list, so enabling only DoF leaves the volume and
-        // layers disabled.
-        enabledPP = enabledSMAA || enabledBloom || enabledAmbientOcclusion || enabledLensDistortion || enabledChromaticAberration || enabledColorGrading || enabledGrain || enabledDot || effectApplier;
+        // is set.
+        enabledPP = enabledSMAA || enabledBloom || enabledAmbientOcclusion || enabledLensDistortion || enabledChromaticAberration || enabledColorGrading || enabledGrain || enabledDot || enabledDoF || effectApplier;
         volume.enabled = enabledPP;
         foreach (PostProcessLayer layer in layers)
         {

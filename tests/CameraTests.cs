@@ -134,6 +134,8 @@ namespace Tests
         {
             using var s = Open();
             var profile = s.Get<PostProcessVolume>("PostProcessing").sharedProfile;
+            s.Run($"set {P}Image/PostProcessing/enabledSMAA off", $"set {P}Image/PostProcessing/enabledDoF on");
+            Assert.True(s.Get<PostProcessVolume>("PostProcessing").enabled && profile.GetSetting<DepthOfField>().active);
             s.Run($"set {P}Image/PostProcessing/enabledBloom on", $"set {P}Image/PostProcessing/bloomIntensity 1.25");
             Assert.True(profile.GetSetting<Bloom>().active);
             Assert.Equal(1.25f, profile.GetSetting<Bloom>().intensity.value);
