@@ -59,7 +59,9 @@ public class Screenshot : MonoBehaviour
         RenderTexture.ReleaseTemporary(RenderTexture.active);
         // Restores the previous active target so other rendering isn't affected.
         RenderTexture.active = previous;
-        return tex2.EncodeToPNG();
+        byte[] png = tex2.EncodeToPNG();
+        Destroy(tex2);
+        return png;
     }
 
     public bool ScreenshotDone()
@@ -119,7 +121,7 @@ public class Screenshot : MonoBehaviour
         // The UI is hidden so it doesn't appear in the image.
         canvas.SetActive(false);
 
-        RenderTexture rt = RenderTexture.GetTemporary(3840, 2160, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB);
+        RenderTexture rt = RenderTexture.GetTemporary(3840, 2160, 24, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB);
         newCam.targetTexture = rt;
         newCam.Render();
 
