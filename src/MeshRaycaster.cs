@@ -33,13 +33,18 @@ public class MeshRaycaster : MonoBehaviour
 
         for( int i = 0; i < meshRenderer.Length; i++ )
         {
+            // The ID goes into the renderer's property block, as renderers may share a material.
+            // IDs start at 1 so that a pixel value of 0 means no surface was hit.
+            MaterialPropertyBlock block = new MaterialPropertyBlock();
+            meshRenderer[i].GetPropertyBlock(block);
+            block.SetFloat("_SurfaceID", i + 1);
+            meshRenderer[i].SetPropertyBlock(block);
+
             Material[] materials = meshRenderer[i].sharedMaterials;
             for( int j = 0; j < materials.Length; j++ )
             {
                 if( materials[j] != null )
                 {
-                    // IDs start at 1 so that a pixel value of 0 means no surface was hit.
-                    materials[j].SetFloat("_SurfaceID", i + 1);
                     if( !materials[j].HasProperty("_Color") )
                         materials[j].SetColor("_Color", Color.white);
 

@@ -97,12 +97,6 @@ namespace UnityEngine.Rendering.PostProcessing
     }
 
     public sealed partial class PropertySheet { public readonly MaterialPropertyBlock properties = new MaterialPropertyBlock(); }
-    public sealed partial class MaterialPropertyBlock
-    {
-        readonly Dictionary<string, object> values = new Dictionary<string, object>();
-        public void SetFloat(string name, float value) { values[name] = value; }
-        public void SetVector(string name, Vector4 value) { values[name] = value; }
-    }
     public sealed partial class PropertySheetFactory
     {
         readonly Dictionary<string, PropertySheet> sheets = new Dictionary<string, PropertySheet>();

@@ -26,6 +26,15 @@ namespace UnityEngine
         public Texture GetTexture(string name) { return Get<Texture>(name, null); }
     }
 
+    /// <summary>Per-renderer values that override its materials' ones.</summary>
+    public sealed partial class MaterialPropertyBlock
+    {
+        internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        public void SetFloat(string name, float value) { values[name] = value; }
+        public void SetVector(string name, Vector4 value) { values[name] = value; }
+        internal void CopyTo(MaterialPropertyBlock dest) { dest.values.Clear(); foreach (var p in values) dest.values[p.Key] = p.Value; }
+    }
+
     public partial class Shader : Object
     {
         static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
@@ -73,6 +82,9 @@ namespace UnityEngine
         public Material sharedMaterial { get { return sharedMaterials.Length > 0 ? sharedMaterials[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material material { get { return sharedMaterial; } set { sharedMaterial = value; } }
         public int sortingOrder { get; set; }
+        readonly MaterialPropertyBlock propertyBlock = new MaterialPropertyBlock();
+        public void GetPropertyBlock(MaterialPropertyBlock dest) { propertyBlock.CopyTo(dest); }
+        public void SetPropertyBlock(MaterialPropertyBlock properties) { properties.CopyTo(propertyBlock); }
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }
 
