@@ -61,6 +61,7 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
         if (this.spriteTexture == null)
         {
             spriteTexture = animatedTextures[0].texture;
+            animDelay = animatedTextures[0].delay;
         }
         spriteMaterial.SetTexture("_MainTex", spriteTexture);
         // Starts with the image aspect as the local X scale, so a 200x100 image gives a 2x1 quad.
@@ -109,8 +110,8 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
         else if (renderer is SkinnedMeshRenderer)
         {
             SkinnedMeshRenderer skinnedMeshRenderer = (renderer as SkinnedMeshRenderer);
-            // The triangle index is used as a vertex index and bounds-checked against vertexCount.
-            // Outside that range attachedBone stays as it was.
+            // The raycast gives the hit vertex, bounds-checked against vertexCount. Outside that
+            // range attachedBone stays as it was.
             if (triangleIndex < skinnedMeshRenderer.sharedMesh.vertexCount)
             {
                 BoneWeight boneWeight = skinnedMeshRenderer.sharedMesh.boneWeights[triangleIndex];
@@ -133,6 +134,11 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
                     attachedBone = skinnedMeshRenderer.bones[largestIndex];
                 }
             }
+        }
+        // With no bone to follow the paste fails as a miss does.
+        if (attachedBone == null)
+        {
+            return false;
         }
 
         Ray ray = mainCamera.ScreenPointToRay(Input.mousePosition);
