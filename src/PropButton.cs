@@ -48,16 +48,18 @@ public class PropButton : MonoBehaviour, IPointerDownHandler, IBeginDragHandler,
     {
         int width = 0;
         int height = 0;
-        if (!imagePath.EndsWith(".gif"))
+        if (!imagePath.EndsWith(".gif", System.StringComparison.OrdinalIgnoreCase))
         {
             UnityWebRequest request = UnityWebRequestTexture.GetTexture(new System.Uri(imagePath).AbsoluteUri);
             yield return request.SendWebRequest();
             if (request.isNetworkError)
             {
+                request.Dispose();
                 Destroy(gameObject);
                 yield break;
             }
             texture = DownloadHandlerTexture.GetContent(request);
+            request.Dispose();
             texture.wrapMode = TextureWrapMode.Clamp;
             width = texture.width;
             height = texture.height;
@@ -77,6 +79,7 @@ public class PropButton : MonoBehaviour, IPointerDownHandler, IBeginDragHandler,
                 if (animatedTextures.Count > 0)
                 {
                     image.texture = animatedTextures[0].texture;
+                    animDelay = animatedTextures[0].delay;
                 }
                 width = decoder.Width;
                 height = decoder.Height;

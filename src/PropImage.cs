@@ -115,9 +115,13 @@ public class PropImage : MonoBehaviour, IPointerDownHandler
                 else
                 {
                     // Adds to the size in the current sign direction of each axis, so scrolling
-                    // never undoes a mirror. Each scroll step changes the scale by 0.05.
-                    transform.localScale = transform.localScale + Vector3.Scale(Vector3.one * Input.mouseScrollDelta.y * 0.05f,
-                    new Vector3(Mathf.Sign(transform.localScale.x), Mathf.Sign(transform.localScale.y), 1));
+                    // never undoes a mirror. Each scroll step changes the scale by 0.05; a step
+                    // that would bring the size to zero or past it is not taken.
+                    if (Mathf.Min(Mathf.Abs(transform.localScale.x), Mathf.Abs(transform.localScale.y)) + Input.mouseScrollDelta.y * 0.05f > 0.025f)
+                    {
+                        transform.localScale = transform.localScale + Vector3.Scale(Vector3.one * Input.mouseScrollDelta.y * 0.05f,
+                        new Vector3(Mathf.Sign(transform.localScale.x), Mathf.Sign(transform.localScale.y), 1));
+                    }
                 }
             }
             if (Input.GetKeyDown(KeyCode.X))
