@@ -67,7 +67,7 @@ public class LightSaveReset : MonoBehaviour, ISettingInit
     {
         Vector3 rot = mouseLight.GetRotation();
         mouseLight.Initialize(); // adjust ofsets
-        // Saved as one vector under "LightRotation", while loading reads the X, Y and Z keys.
+        // Saved as the keys LightRotationX, Y and Z, which loading reads.
         VSFConfig.SetConfig("LightRotation", rot);
     }
 

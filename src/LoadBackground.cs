@@ -110,6 +110,12 @@ public class LoadBackground : MonoBehaviour, ISettingInit
             }
             unloadBtn.gameObject.SetActive(true);
             preview.gameObject.SetActive(true);
+            // The previously loaded image and its sprite are no longer used.
+            if (preview.sprite != null)
+            {
+                Destroy(preview.sprite.texture);
+                Destroy(preview.sprite);
+            }
             preview.sprite = Sprite.Create(
                 image,
                 new Rect(0, 0, image.width, image.height),

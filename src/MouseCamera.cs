@@ -103,11 +103,12 @@ public class MouseCamera : MonoBehaviour
     }
     public void Reset()
     {
+        // Reloads from config, so drags made since the last save are discarded. A preset cleared
+        // or incomplete since then goes back to the original view below.
+        if( gotCustom )
+            LoadCustom(true, customId);
         if( gotCustom )
         {
-            // Reloads from config, so drags made since the last save are discarded.
-            LoadCustom(true, customId);
-
             cameraAnchor.localRotation = originalRotation * Quaternion.AngleAxis(rotation.x, Vector3.up) * Quaternion.AngleAxis(rotation.y, Vector3.right);
             cameraAnchor.localScale = originalScale * scale;
             Vector3 newPos = originalPosition - position;

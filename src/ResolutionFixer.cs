@@ -49,7 +49,7 @@ public class ResolutionFixer : MonoBehaviour, ISettingInit
         }
 
         // A too-small resizable window is tolerated for 50 fixed steps before the target size is
-        // forced back.
+        // forced back; the count starts again each time the window gets too small.
         if (resizableWindow && (Screen.height < minHeight || Screen.width < minWidth))
         {
             if (grace < 0)
@@ -62,6 +62,8 @@ public class ResolutionFixer : MonoBehaviour, ISettingInit
                 Screen.SetResolution(targetWidth, targetHeight, false);
             }
         }
+        else
+            grace = -1;
     }
 
     private void Update()

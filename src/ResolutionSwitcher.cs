@@ -45,12 +45,11 @@ public class ResolutionSwitcher : MonoBehaviour, ISettingInit
         string configY = VSFConfig.GetConfig("ResY", "720");
 
         Resolution targetRes = Screen.currentResolution;
-        // Values outside 960 up to the desktop size fall back to 1280x720; unparsable text leaves
-        // x or y at 0 from TryParse.
-        if (configX != "" && int.TryParse(configX, out x) && (x < 960 || x > targetRes.width))
+        // Unparsable values and values outside 960 up to the desktop size fall back to 1280x720.
+        if (configX != "" && (!int.TryParse(configX, out x) || x < 960 || x > targetRes.width))
             x = 1280;
 
-        if (configY != "" && int.TryParse(configY, out y) && (y < 540 || y > targetRes.height))
+        if (configY != "" && (!int.TryParse(configY, out y) || y < 540 || y > targetRes.height))
             y = 720;
 
         // Set window to resizable if smaller than 1280x720

@@ -13,9 +13,8 @@ public class SetCameraOrientation : MonoBehaviour
     {
         if (landscape)
         {
-            // The angle is taken about the transform's current forward axis, so it depends on the
-            // existing orientation.
-            transform.localRotation = Quaternion.AngleAxis(-90f, transform.forward);
+            // A quarter turn about the camera's own viewing axis.
+            transform.localRotation = Quaternion.AngleAxis(90f, Vector3.forward);
         }
         else
         {
