@@ -56,7 +56,7 @@ public class ExpressionStabilizerAdjust : MonoBehaviour, ISettingInit, IDefaulta
     }
 
     /// <summary>
-    /// Debounced save after more than 60 physics steps; the slider's float value is written.
+    /// Debounced save after more than 60 physics steps; the applied integer value is written.
     /// </summary>
     private void FixedUpdate()
     {
@@ -64,7 +64,7 @@ public class ExpressionStabilizerAdjust : MonoBehaviour, ISettingInit, IDefaulta
         {
             if (changed)
             {
-                VSFConfig.SetConfig("ExpressionStabilizer", slider.value);
+                VSFConfig.SetConfig("ExpressionStabilizer", (int)slider.value);
                 changed = false;
             }
         }
