@@ -35,9 +35,10 @@ public class UpdateCheck : MonoBehaviour, VSeeFace.ILocalizedString
         else
         {
             string latest = www.text.Trim();
-            // Versions are compared as text, not as numbers. An empty reply never shows the
+            // Versions are compared part by part as numbers. An empty reply never shows the
             // notice.
-            if (latest != "" && string.Compare(latest, Application.version) == 1)
+            Version latestVersion, currentVersion;
+            if (Version.TryParse(latest, out latestVersion) && Version.TryParse(Application.version, out currentVersion) && latestVersion > currentVersion)
             {
                 updateNotice.gameObject.SetActive(true);
                 updateNotice.text = updateNotice.text.Replace("{version}", latest);

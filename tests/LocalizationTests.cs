@@ -161,12 +161,14 @@ namespace Tests
             finally { listener?.Close(); Environment.SetEnvironmentVariable("UNITY_URL_MAP", null); }
         }
 
-        [Fact]
-        public void NewerVersionShowsTheNotice()
+        [Theory]
+        [InlineData("1.5.0")]
+        [InlineData("1.10.0")]
+        public void NewerVersionShowsTheNotice(string latest)
         {
-            using var s = WithUpdateServer("1.5.0\n");
+            using var s = WithUpdateServer(latest + "\n");
             Assert.True(s.Find("Canvas/UpdateNotice").activeSelf);
-            Assert.Contains("(1.5.0)", TextOf(s, "Canvas/UpdateNotice"));
+            Assert.Contains("(" + latest + ")", TextOf(s, "Canvas/UpdateNotice"));
         }
 
         [Theory]
