@@ -64,6 +64,7 @@ public class Localizer : MonoBehaviour
 			var tagObjs = Glitchers.FindInterfaces.Find<LocalizedDropdownTag>(root);
 			foreach(var tagObj in tagObjs)
 			{
+				if(map.ContainsKey(tagObj.gameObject)) continue;
 				map.Add(tagObj.gameObject, "");
 				foreach(Dropdown.OptionData opt in tagObj.gameObject.GetComponent<Dropdown>().options)
 				{

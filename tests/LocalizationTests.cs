@@ -33,6 +33,7 @@ namespace Tests
             s.Restart();
             s.OpenSettings();
             Assert.Equal("Allgemein", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
+            Localizer.localizer.RefreshMap();
             s.Run("set Canvas/Settings/General/Language 0");
             Assert.Equal("General", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
             Assert.Equal("Low", s.Get<Dropdown>("Canvas/Settings/General/Quality").options[0].text);
