@@ -36,6 +36,7 @@ public class AudioPlayer : MonoBehaviour {
     }
 
     public void Stop() {
+        if (coroutine != null) StopCoroutine(coroutine);
         playing = false;
         openSeeVRMDriver.useCanned = false;
         openSeeVRMDriver.initializeLipSync = false;

@@ -54,6 +54,7 @@ public class MagicSliders : MonoBehaviour
             slider.value = defaultValues[slider];
             // Cleared so that a third click does not reset again at once.
             lastClickSlider = null;
+            return;
         }
         lastClickSlider = slider;
         lastClickTime = Time.time;

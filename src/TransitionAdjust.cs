@@ -57,7 +57,10 @@ public class TransitionAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
         // This fixed 150 is only what GetDefault reports; the slider itself starts from the
         // expression's current transition time.
         defaultValue = 150f;
-        slider.value = expressionData.transitionTime;
+        if (expressionData != null)
+        {
+            slider.value = expressionData.transitionTime;
+        }
     }
 
     private void OnChange()

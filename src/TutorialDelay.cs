@@ -31,6 +31,8 @@ public class TutorialDelay : MonoBehaviour {
             firstLaunch = true;
         }
         if (tutorial != null) {
+            // Start also runs from OnEnable, so a listener from that earlier call is replaced.
+            button.onClick.RemoveListener(OnClick);
             button.onClick.AddListener(OnClick);
         }
     }

@@ -39,8 +39,11 @@ public class VisemeGainAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
         });
 
         // Read before the saved value is applied, so GetDefault reports the driver's initial gain.
-        defaultValue = (float)openSeeVRMDriver.gain;
-        slider.value = defaultValue;
+        if (openSeeVRMDriver != null)
+        {
+            defaultValue = (float)openSeeVRMDriver.gain;
+            slider.value = defaultValue;
+        }
         string tmp = VSFConfig.GetConfig("VisemeGainOverdrive", "");
 
         float parsedValue;

@@ -39,8 +39,11 @@ public class VisemeSmoothingAdjust : MonoBehaviour, ISettingInit, IDefaultableFl
         });
 
         // Captured before the saved value is applied, so it stays the driver's initial smoothing.
-        defaultValue = (float)openSeeVRMDriver.visemeSmoothing;
-        slider.value = defaultValue;
+        if (openSeeVRMDriver != null)
+        {
+            defaultValue = (float)openSeeVRMDriver.visemeSmoothing;
+            slider.value = defaultValue;
+        }
         string tmp = VSFConfig.GetConfig("VisemeSmoothing", "");
 
         float parsedValue;

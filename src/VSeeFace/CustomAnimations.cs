@@ -220,10 +220,10 @@ namespace VSeeFace
 
                     float current = animationToGraph[animation].Key.GetInputWeight(animationToGraph[animation].Value);
 
-                    // Sums the weights from before this frame's update, so IK follows a frame
-                    // behind. Clips at 0.6 and 0.7 give 1.3, which clamps IK to 0.
+                    // Sums this frame's weights. Clips at 0.6 and 0.7 give 1.3, which clamps IK
+                    // to 0.
                     if (vsfanimations.animations[animation].disableIK)
-                        ikWeight += current;
+                        ikWeight += pair.Value;
 
                     // current blendshape value does not match avatar animation
                     if (pair.Value != current)

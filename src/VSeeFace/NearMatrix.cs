@@ -218,7 +218,7 @@ namespace VSeeFace
 						Dictionary<string, string> localEntry = table[newKey];
 						// For Spanish, an external text equal to the local Japanese text is
 						// swapped for the local English text.
-						if (localEntry.ContainsKey("ja") && target == localEntry["ja"] && language == "es")
+						if (localEntry.ContainsKey("ja") && target == localEntry["ja"] && language == "es" && localEntry.ContainsKey("en"))
 						{
 							target = localEntry["en"];
 						}
