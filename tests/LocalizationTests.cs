@@ -33,6 +33,7 @@ namespace Tests
             s.Restart();
             s.OpenSettings();
             Assert.Equal("Allgemein", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
+            Localizer.localizer.RefreshMap();
             s.Run("set Canvas/Settings/General/Language 0");
             Assert.Equal("General", TextOf(s, "Canvas/Settings/Tabs/General/Text"));
             Assert.Equal("Low", s.Get<Dropdown>("Canvas/Settings/General/Quality").options[0].text);
@@ -161,12 +162,14 @@ namespace Tests
             finally { listener?.Close(); Environment.SetEnvironmentVariable("UNITY_URL_MAP", null); }
         }
 
-        [Fact]
-        public void NewerVersionShowsTheNotice()
+        [Theory]
+        [InlineData("1.5.0")]
+        [InlineData("1.10.0")]
+        public void NewerVersionShowsTheNotice(string latest)
         {
-            using var s = WithUpdateServer("1.5.0\n");
+            using var s = WithUpdateServer(latest + "\n");
             Assert.True(s.Find("Canvas/UpdateNotice").activeSelf);
-            Assert.Contains("(1.5.0)", TextOf(s, "Canvas/UpdateNotice"));
+            Assert.Contains("(" + latest + ")", TextOf(s, "Canvas/UpdateNotice"));
         }
 
         [Theory]
