@@ -90,8 +90,8 @@ public class InstanceManager : MonoBehaviour
 					instanceID += 1;
 					shmemView.Write(8, ref instanceID);
 				}
-				// The mutex is only released on the success path; if a write throws, the catch
-				// marks the manager as failed.
+				// If a write throws, or the wait finds the mutex abandoned by a copy that died, the
+				// catch marks the manager as failed and releases the mutex.
 				mutex.ReleaseMutex();
 				initialized = true;
 			}
@@ -102,6 +102,7 @@ public class InstanceManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			try { mutex.ReleaseMutex(); } catch (ApplicationException) { }
 			failed = true;
 			UnityEngine.Debug.LogError("Initializing instance manager failed: " + e);
 		}
@@ -261,6 +262,7 @@ public class InstanceManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			try { mutex.ReleaseMutex(); } catch (ApplicationException) { }
 			failed = true;
 			isLeader = true;
 
@@ -276,14 +278,15 @@ public class InstanceManager : MonoBehaviour
 				return;
 			if (mutex.WaitOne(2000))
 			{
-				// When switching cameras, this copy is first removed from the old entry, clearing
-				// the leader fields too if it led, so the others can choose a new leader.
-				if (InstanceManager.cameraID != cameraID && cameraSlot >= 0)
+				// A registered copy is first removed from its entry, so setting the same camera again
+				// (a new port) takes no second slot. When switching cameras it clears the leader fields
+				// too if it led, so the others can choose a new leader.
+				if (cameraSlot >= 0)
 				{
 					// empty current leader and slot
 					int sharedStartByte = 12 + InstanceManager.cameraID * STRIDE;
 					int nullData = 0;
-					if (isLeader)
+					if (isLeader && InstanceManager.cameraID != cameraID)
 					{
 						shmemView.Write(sharedStartByte + 0, nullData);
 						shmemView.Write(sharedStartByte + 4, nullData);
@@ -350,6 +353,7 @@ public class InstanceManager : MonoBehaviour
 		}
 		catch (Exception e)
 		{
+			try { mutex.ReleaseMutex(); } catch (ApplicationException) { }
 			failed = true;
 			UnityEngine.Debug.LogError("Failed to set instance camera: " + e);
 		}

@@ -129,6 +129,8 @@ namespace Tests
             copy.WaitForExit();
             InstanceManager.SetCamera(5);
             Assert.True(InstanceManager.IsLeader());
+            // Setting the same camera again (a new port) keeps one follower record.
+            Assert.Equal(1, view.ReadInt32(12 + 5 * 1548 + 8));
             InstanceManager.SetCamera(-1);
         }
 

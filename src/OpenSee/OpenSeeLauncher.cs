@@ -45,7 +45,7 @@ namespace OpenSee
         public bool StartTracker()
         {
             StopTracker();
-            // Registering the same camera again would take a second slot in the InstanceManager.
+            // The camera is registered with the InstanceManager only when it changes.
             if (cameraIndex != registeredCamera)
             {
                 if (cameraIndex < 0) InstanceManager.SetNetworkTracking();
