@@ -378,7 +378,7 @@ public class SwitchTrackerOptions : MonoBehaviour, ILocalizedString
         } else {
             threads = 4;
         }
-        openSeeLauncher.SetOption("--max-threads", "1");
+        openSeeLauncher.SetOption("--max-threads", threads.ToString());
         openSeeLauncher.SetOption("--model", modelValue.ToString());
         // Model -1 without network tracking turns off gaze tracking, limits drawing to 30 points
         // and hides the disableForToaster objects.

@@ -45,11 +45,11 @@ namespace Tests
         [Fact]
         public void StartRunsTheTrackerWithTheChosenOptionsAndTheChoicesComeBack()
         {
-            using var s = Started();
+            using var s = Started("BestModelThreads1=3\n");
             s.Run("set Canvas/StartScreen/Camera 1", "set Canvas/StartScreen/Mode 2", "set Canvas/StartScreen/FPS 6", "set Canvas/StartScreen/Model 2");
             s.Run("click Canvas/StartScreen/Start");
             WaitForData(s);
-            Assert.Contains("-c 0 --ip 127.0.0.1 --port " + s.Get<OpenSee.OpenSee>("OpenSee").listenPort + " -W 1280 -H 720 -F 24 -D 1 --max-threads 1 --model 2 --gaze-tracking 1", Log(s));
+            Assert.Contains("-c 0 --ip 127.0.0.1 --port " + s.Get<OpenSee.OpenSee>("OpenSee").listenPort + " -W 1280 -H 720 -F 24 -D 1 --max-threads 3 --model 2 --gaze-tracking 1", Log(s));
             Assert.True(s.Find("Canvas/Main").activeSelf);
             Assert.False(s.Find("Canvas/StartScreen").activeSelf);
             Assert.Contains("CameraCapability" + Utility.HashString("Stand-in Camera") + "=2", s.Settings);
