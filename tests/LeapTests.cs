@@ -189,6 +189,8 @@ namespace Tests
             Assert.True(Quaternion.Angle(Quaternion.AngleAxis(45f, Vector3.up), setup.trackerBase.localRotation) < 0.01f);
             setup.SetValue("rotY", 0f, 0);
             Assert.Equal(Quaternion.identity, setup.trackerBase.localRotation);
+            setup.SetValue("rotX", -20f, -20);
+            Assert.True(Quaternion.Angle(Quaternion.AngleAxis(-20f, Vector3.left), setup.trackerBase.localRotation) < 0.01f);
         }
 
         [Fact]
