@@ -29,11 +29,12 @@ public class ToggleLeapMotion : MonoBehaviour, ISettingInit, IExpressionHolder, 
     }
 
     /// <summary>
-    /// Linear search by trigger name; returns null when none matches or before SettingInit has
-    /// built the list.
+    /// Linear search by trigger name; returns null when none matches. Calls SettingInit first so
+    /// the list exists even when asked before Start.
     /// </summary>
     public OpenSeeVRMDriver.OpenSeeVRMExpression GetExpression(string trigger)
     {
+        SettingInit();
         foreach (OpenSeeVRMDriver.OpenSeeVRMExpression expression in expressions)
         {
             if (expression.trigger == trigger)
