@@ -92,8 +92,8 @@ public class ToggleSyntheticGaze: MonoBehaviour, IAvatarProperty, ISettingInit
             avatarLoader.lookOverdrive.gameObject.SetActive(true);
             avatarLoader.openSeeVRMDriver.gazeTracking = false;
             VRMLookAtHead lookAt = avatarLoader.avatarAnimator.gameObject.GetComponent<VRMLookAtHead>();
-            // Checks lookAtTarget rather than lookAt, so a missing VRMLookAtHead throws here.
-            if (lookAtTarget != null)
+            // A model without a VRMLookAtHead is left alone.
+            if (lookAtTarget != null && lookAt != null)
             {
                 lookAt.enabled = true;
                 lookAt.UpdateType = UpdateType.LateUpdate;
