@@ -391,7 +391,7 @@ public class VMCReceiverManager : MonoBehaviour
     /// <summary>
     /// The primary calls this on its secondary. If the primary takes this server's port, the
     /// running server is stopped and marked bumped. Once the primary moves elsewhere, the mode is
-    /// applied again.
+    /// applied again and the server restarts in Update.
     /// </summary>
     protected void BumpPort(int port)
     {
@@ -413,6 +413,7 @@ public class VMCReceiverManager : MonoBehaviour
             if (bumped)
             {
                 bumped = false;
+                enabled = true;
                 SetMode();
                 CheckEnabled();
             }

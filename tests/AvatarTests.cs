@@ -263,6 +263,15 @@ namespace Tests
             Assert.Equal(0f, neck.localEulerAngles.y, 1);
             Assert.Equal(40f, spine.localEulerAngles.y, 1);
             Assert.Contains(HumanBodyBones.Head, s.Get<EVMC4U.ExternalReceiver>("VMCReceiver").skipBones);
+
+            // The second receiver stops while the first takes its port and listens again once the first moves on.
+            int port2;
+            using (var free = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port2 = ((IPEndPoint)free.Client.LocalEndPoint).Port;
+            s.Run("set " + vmc + "Port2 " + port2, "set " + vmc + "Receive2 on", "set " + vmc + "Port " + port2);
+            s.Frames(2);
+            s.Run("set " + vmc + "Port " + port);
+            s.Frames(2);
+            Assert.Throws<SocketException>(() => new UdpClient(new IPEndPoint(IPAddress.Loopback, port2)));
         }
     }
 }
