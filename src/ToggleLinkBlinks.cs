@@ -82,14 +82,15 @@ public class ToggleLinkBlinks : MonoBehaviour, ISettingInit
 
     void ApplyConfig()
     {
-        // Computed before the toggles are corrected below, so these use the values as clicked.
-        openSeeVRMDriver.allowWinking = smartWink.isOn && !toggle.isOn;
-        openSeeVRMDriver.linkBlinks = smartWink.isOn || toggle.isOn;
-
+        // Smart wink is cleared first where it is not offered, since nothing re-enters here then.
         if (!(trackerOptions.modelValue == 4 || trackerOptions.networkTracking))
         {
             smartWink.isOn = false;
         }
+
+        // Computed before linked blinks is corrected below, so these use its value as clicked.
+        openSeeVRMDriver.allowWinking = smartWink.isOn && !toggle.isOn;
+        openSeeVRMDriver.linkBlinks = smartWink.isOn || toggle.isOn;
 
         // Both cannot stay on together; smart wink wins and linked blinks is switched off, which
         // re-enters ApplyConfig through OnClick.
