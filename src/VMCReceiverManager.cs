@@ -440,8 +440,10 @@ public class VMCReceiverManager : MonoBehaviour
                     if (uServer.port != port)
                     {
                         // This component was changed.
-                        // Wake up so the server can be restarted.
+                        // Wake up so the server can be restarted. The old port is released at
+                        // once, so a secondary bumped from it can take it back.
                         enabled = true;
+                        uServer.OnDisable();
                     }
 
                     if (secondary != null)
