@@ -391,7 +391,7 @@ public class VMCReceiverManager : MonoBehaviour
     /// <summary>
     /// The primary calls this on its secondary. If the primary takes this server's port, the
     /// running server is stopped and marked bumped. Once the primary moves elsewhere, the mode is
-    /// applied again.
+    /// applied again and the server restarts in Update.
     /// </summary>
     protected void BumpPort(int port)
     {
@@ -413,6 +413,7 @@ public class VMCReceiverManager : MonoBehaviour
             if (bumped)
             {
                 bumped = false;
+                enabled = true;
                 SetMode();
                 CheckEnabled();
             }
@@ -439,8 +440,10 @@ public class VMCReceiverManager : MonoBehaviour
                     if (uServer.port != port)
                     {
                         // This component was changed.
-                        // Wake up so the server can be restarted.
+                        // Wake up so the server can be restarted. The old port is released at
+                        // once, so a secondary bumped from it can take it back.
                         enabled = true;
+                        uServer.OnDisable();
                     }
 
                     if (secondary != null)
