@@ -322,7 +322,6 @@ public class AvatarLoader : MonoBehaviour
             loadCallback(result, e);
         }
         loadCallback = null;
-        context = null;
         // Makes the hand controller wait 5 frames before it runs again, because the model it
         // drives has just changed.
         leapMotionSetup.handController.skip = 5;
@@ -970,6 +969,7 @@ public class AvatarLoader : MonoBehaviour
             // Reading Result rethrows any failure from the loading task, which then leads to the
             // fallback.
             avatar = task.Result;
+            context = avatar.GetComponent<RuntimeGltfInstance>();
             SetupAvatar();
         }
         catch (Exception ex)
@@ -986,7 +986,6 @@ public class AvatarLoader : MonoBehaviour
         }
         loadVRMButton.MarkBusy(true);
         leapMotionSetup.handController.skip = 5;
-        assetBundle = null;
         try
         {
             oldAvatar = avatar;
@@ -999,6 +998,7 @@ public class AvatarLoader : MonoBehaviour
             if (assetBundle != null)
             {
                 assetBundle.Unload(false);
+                assetBundle = null;
             }
             Resources.UnloadUnusedAssets();
 

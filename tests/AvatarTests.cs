@@ -131,6 +131,24 @@ namespace Tests
             Load(s, "c.vsfavatar");
             Assert.Equal("Alpha", Title(loader.avatar));
             Assert.False(s.Find("Character").activeSelf);
+
+            // A bundle kept for its video player is unloaded when the next file loads, so it loads again; a file's model gives up its resources then.
+            // With no entry selected, a failed load shows no box.
+            void LoadFile(string path, string title)
+            {
+                PlayerConsole.Feed(path);
+                s.Run("click " + Avatars + "LoadFile");
+                for (int i = 0; i < 300 && (loader.avatar == null || Title(loader.avatar) != title); i++) { Thread.Sleep(10); s.Frames(1); }
+                Assert.Equal(title, loader.avatar == null ? "the placeholder" : Title(loader.avatar));
+            }
+            var video = new VrmFiles { Title = "Video", Edit = j => j["nodes"][0]["extras"] = System.Text.Json.Nodes.JsonNode.Parse("{\"components\":[{\"type\":\"UnityEngine.Video.VideoPlayer\"}]}") }.Write(s.DataPath, "v.vsfavatar");
+            s.Run("click " + Avatars + "Remove");
+            LoadFile(video, "Video");
+            LoadFile(Path.Combine(s.DataPath, "b.vrm"), "Beta");
+            var resources = loader.avatar.GetComponent<UniGLTF.RuntimeGltfInstance>().Resources.ConvertAll(r => r.Item2);
+            Assert.NotEmpty(resources);
+            LoadFile(video, "Video");
+            Assert.All(resources, r => Assert.True(r == null));
         }
 
         [Fact]
