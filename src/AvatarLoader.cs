@@ -341,6 +341,7 @@ public class AvatarLoader : MonoBehaviour
         if (avatar != null)
         {
             Destroy(avatar);
+            avatar = null;
         }
         if (cecil != null)
         {
@@ -830,11 +831,14 @@ public class AvatarLoader : MonoBehaviour
     {
         try
         {
-            var data = new VRMData(new GlbFileParser(filename).Parse());
-            // Parsing and import run on the calling thread. Any failure while reading or importing
-            // leads to the fallback.
-            leapMotionSetup.handController.skip = 5;
-            CompleteLoad(new VRM.VRMImporterContext(data).Load());
+            using (var gltfData = new GlbFileParser(filename).Parse())
+            using (var importer = new VRM.VRMImporterContext(new VRMData(gltfData)))
+            {
+                // Parsing and import run on the calling thread. Any failure while reading or importing
+                // leads to the fallback.
+                leapMotionSetup.handController.skip = 5;
+                CompleteLoad(importer.Load());
+            }
         }
         catch (Exception e)
         {
@@ -935,7 +939,6 @@ public class AvatarLoader : MonoBehaviour
         }
         loadVRMButton.MarkBusy(true);
         leapMotionSetup.handController.skip = 5;
-        assetBundle = null;
         try
         {
             oldAvatar = avatar;
@@ -964,6 +967,7 @@ public class AvatarLoader : MonoBehaviour
             if (assetBundle != null)
             {
                 assetBundle.Unload(false);
+                assetBundle = null;
             }
             Resources.UnloadUnusedAssets();
             // Reading Result rethrows any failure from the loading task, which then leads to the

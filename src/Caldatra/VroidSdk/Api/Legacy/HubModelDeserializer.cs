@@ -173,6 +173,8 @@ namespace Caldatra.VroidSdk.Api.Legacy
             var context = new VRMImporterContext(vrmData, null, null, null);
             context.LoadAsync(null, null).ContinueWith(result =>
             {
+                // The loaded instance owns its meshes and textures; the importer is done either way.
+                context.Dispose();
                 if (result.Exception != null)
                 {
                     // Flatten unwraps AggregateException so the message comes from the real cause.
