@@ -322,7 +322,6 @@ public class AvatarLoader : MonoBehaviour
             loadCallback(result, e);
         }
         loadCallback = null;
-        context = null;
         // Makes the hand controller wait 5 frames before it runs again, because the model it
         // drives has just changed.
         leapMotionSetup.handController.skip = 5;
@@ -342,6 +341,7 @@ public class AvatarLoader : MonoBehaviour
         if (avatar != null)
         {
             Destroy(avatar);
+            avatar = null;
         }
         if (cecil != null)
         {
@@ -831,11 +831,14 @@ public class AvatarLoader : MonoBehaviour
     {
         try
         {
-            var data = new VRMData(new GlbFileParser(filename).Parse());
-            // Parsing and import run on the calling thread. Any failure while reading or importing
-            // leads to the fallback.
-            leapMotionSetup.handController.skip = 5;
-            CompleteLoad(new VRM.VRMImporterContext(data).Load());
+            using (var gltfData = new GlbFileParser(filename).Parse())
+            using (var importer = new VRM.VRMImporterContext(new VRMData(gltfData)))
+            {
+                // Parsing and import run on the calling thread. Any failure while reading or importing
+                // leads to the fallback.
+                leapMotionSetup.handController.skip = 5;
+                CompleteLoad(importer.Load());
+            }
         }
         catch (Exception e)
         {
@@ -936,7 +939,6 @@ public class AvatarLoader : MonoBehaviour
         }
         loadVRMButton.MarkBusy(true);
         leapMotionSetup.handController.skip = 5;
-        assetBundle = null;
         try
         {
             oldAvatar = avatar;
@@ -965,11 +967,13 @@ public class AvatarLoader : MonoBehaviour
             if (assetBundle != null)
             {
                 assetBundle.Unload(false);
+                assetBundle = null;
             }
             Resources.UnloadUnusedAssets();
             // Reading Result rethrows any failure from the loading task, which then leads to the
             // fallback.
             avatar = task.Result;
+            context = avatar.GetComponent<RuntimeGltfInstance>();
             SetupAvatar();
         }
         catch (Exception ex)
@@ -986,7 +990,6 @@ public class AvatarLoader : MonoBehaviour
         }
         loadVRMButton.MarkBusy(true);
         leapMotionSetup.handController.skip = 5;
-        assetBundle = null;
         try
         {
             oldAvatar = avatar;
@@ -999,6 +1002,7 @@ public class AvatarLoader : MonoBehaviour
             if (assetBundle != null)
             {
                 assetBundle.Unload(false);
+                assetBundle = null;
             }
             Resources.UnloadUnusedAssets();
 
