@@ -29,14 +29,15 @@ public class LoadVRMButton : MonoBehaviour
     }
 
     /// <summary>
-    /// Callback for every load path. The config is updated only when an avatar preview is selected.
+    /// Callback for every load path. The error box and config are for avatar files only, not for
+    /// VRoid Hub models, which leave selection null.
     /// </summary>
     void AvatarLoadDone (bool result, Exception e)
     {
         ready = true;
         MarkBusy(false);
         loadingMessage.SetActive(false);
-        if(AvatarSelect.selectedAvatar != null)
+        if(selection != null)
         {
             if( ! result )
             {
@@ -107,7 +108,7 @@ public class LoadVRMButton : MonoBehaviour
             {
                 try
                 {
-                    MarkBusy(false);
+                    MarkBusy(true);
                     if(loadFromPreview)
                     {
                         avatarLoader.LoadAvatarFromPreview(AvatarLoadDone);
@@ -117,8 +118,10 @@ public class LoadVRMButton : MonoBehaviour
                         avatarLoader.LoadAvatar(selection, AvatarLoadDone);
                     }
                 }
-                catch
+                catch(Exception e)
                 {
+                    Debug.LogError(e);
+                    AvatarLoadDone(false, e);
                 }
             }
         }
@@ -128,11 +131,13 @@ public class LoadVRMButton : MonoBehaviour
             gotVroid = false;
             try
             {
-                MarkBusy(false);
+                MarkBusy(true);
                 avatarLoader.LoadVRoidAvatar(AvatarLoadDone);
             }
-            catch
+            catch(Exception e)
             {
+                Debug.LogError(e);
+                AvatarLoadDone(false, e);
             }
         }
         // Reset on every tick, so a preview request applies to the next filename only.
@@ -158,6 +163,7 @@ public class LoadVRMButton : MonoBehaviour
         }
         else if(VRoidAvatarSelect.selectedAvatar != null)
         {
+            selection = null;
             gotVroid = true;
             ready = false;
         }

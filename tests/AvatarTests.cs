@@ -115,6 +115,7 @@ namespace Tests
 
             var broken = Path.Combine(s.DataPath, "broken.vrm");
             File.WriteAllText(broken, "not a model");
+            s.Run("click " + Avatars + "List/Default"); // no list entry selected: the box still shows
             Answer(s, "click " + Avatars + "LoadFile", broken, "ok");
             for (int i = 0; i < 300 && !s.Find("Character").activeSelf; i++) { Thread.Sleep(10); s.Frames(1); }
             Assert.True(s.Find("Character").activeSelf);
@@ -196,9 +197,11 @@ namespace Tests
             s.Run("click Canvas/VRoidHub/Conditions/Confirm");
             Assert.True(start.interactable);
             // A file whose model has an expression the hub model lacks goes first: its rows go when the hub model comes.
-            PlayerConsole.Feed(new VrmFiles { Custom = { "Wink" } }.Write(s.DataPath));
+            var file = new VrmFiles { Custom = { "Wink" } }.Write(s.DataPath);
+            PlayerConsole.Feed(file);
             s.Run("click " + Avatars + "LoadFile");
             for (int i = 0; i < 300 && Loader(s).avatar == null; i++) { Thread.Sleep(10); s.Frames(1); }
+            Assert.Contains("AvatarFile=" + file, s.Settings);
             s.Run("click Canvas/StartScreen/Start");
             for (int i = 0; i < 300 && Title(Loader(s).avatar) != "Alice"; i++) { Thread.Sleep(10); s.Frames(1); }
             Assert.Equal("Alice", Title(Loader(s).avatar));
