@@ -75,7 +75,10 @@ public class AvatarPreview : MonoBehaviour, ILocalizedString
             string error;
             if (!AvatarCheck.CheckAvatar(prefab, out error))
             {
-                assetBundle.Unload(true);
+                // Only a bundle opened here is unloaded; a reused one stays with AvatarLoader.
+                if (assetBundle != null)
+                    assetBundle.Unload(true);
+                assetBundle = null;
                 throw new InvalidDataException(error);
             }
             // A null context marks this avatar as a plain instance, which RemoveAvatarPreview
@@ -199,6 +202,7 @@ public class AvatarPreview : MonoBehaviour, ILocalizedString
             if (assetBundle != null) {
                 // Unload(false) releases the bundle but keeps assets already loaded from it alive.
                 assetBundle.Unload(false);
+                assetBundle = null;
             }
             if (context != null) {
                 context.Dispose();

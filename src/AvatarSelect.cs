@@ -116,7 +116,7 @@ public class AvatarSelect : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             selectedAvatar = null;
             avatarList.SaveList();
         }
-        selectButton.interactable = true;
+        selectButton.interactable = selectedAvatar != null;
     }
 
     public void OnPointerEnter(PointerEventData eventData)
