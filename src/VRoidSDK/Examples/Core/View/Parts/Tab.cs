@@ -17,9 +17,8 @@ namespace VRoidSDK.Examples.Core.View.Parts
             get => _activeIndex;
             set
             {
-                // Values above Count are ignored, but Count itself is accepted and leaves every
-                // item inactive; negatives also turn all items off.
-                if (value > _tabItems.Count)
+                // Values outside the items are ignored, so one item always stays active.
+                if (value < 0 || value >= _tabItems.Count)
                 {
                     return;
                 }
