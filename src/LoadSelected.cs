@@ -46,8 +46,9 @@ public class LoadSelected : MonoBehaviour
             saveCurrentButton.interactable = false;
             QuitCheck.dirty = false;
         }
-        catch
+        catch (Exception e)
         {
+            QuitCheck.MessageBox(QuitCheck.GetActiveWindow(), "Loading the expression model failed: " + e.Message, "Error", 8208);
         }
     }
 }

@@ -63,8 +63,9 @@ public class SaveSelected : MonoBehaviour, ISettingInit
                 QuitCheck.dirty = false;
                 return true;
             }
-            catch
+            catch (System.Exception e)
             {
+                QuitCheck.MessageBox(QuitCheck.GetActiveWindow(), "Saving the expression model failed: " + e.Message, "Error", 8208);
             }
         }
 
