@@ -134,7 +134,6 @@ namespace Tests
             Assert.False(s.Find("Character").activeSelf);
 
             // A bundle kept for its video player is unloaded when the next file loads, so it loads again; a file's model gives up its resources then.
-            // With no entry selected, a failed load shows no box.
             void LoadFile(string path, string title)
             {
                 PlayerConsole.Feed(path);
@@ -143,11 +142,13 @@ namespace Tests
                 Assert.Equal(title, loader.avatar == null ? "the placeholder" : Title(loader.avatar));
             }
             var video = new VrmFiles { Title = "Video", Edit = j => j["nodes"][0]["extras"] = System.Text.Json.Nodes.JsonNode.Parse("{\"components\":[{\"type\":\"UnityEngine.Video.VideoPlayer\"}]}") }.Write(s.DataPath, "v.vsfavatar");
-            s.Run("click " + Avatars + "Remove");
             LoadFile(video, "Video");
             LoadFile(Path.Combine(s.DataPath, "b.vrm"), "Beta");
             var resources = loader.avatar.GetComponent<UniGLTF.RuntimeGltfInstance>().Resources.ConvertAll(r => r.Item2);
             Assert.NotEmpty(resources);
+            // Should the reload fail, its error box is answered, so the test fails rather than waits.
+            int shown = s.Output.ToString().Length;
+            new Thread(() => { for (int i = 0; i < 500; i++, Thread.Sleep(10)) try { if (s.Output.ToString().IndexOf("message box", shown) >= 0) { PlayerConsole.Feed("ok"); return; } } catch (System.Exception) { } }) { IsBackground = true }.Start();
             LoadFile(video, "Video");
             Assert.All(resources, r => Assert.True(r == null));
         }
