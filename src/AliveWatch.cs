@@ -23,17 +23,17 @@ public class AliveWatch : MonoBehaviour {
         // The four guardians are indexed as top, bottom, right and left, so any other count skips
         // the edge warning completely.
         if (alphaDilateCommandBuffer != null && openSee != null && guardians != null && guardians.Length == 4) {
-            OpenSee.OpenSee.OpenSeeData[] model = openSee.trackingData;
+            OpenSee.OpenSee.OpenSeeData[] trackingData = openSee.trackingData;
             // Cleared every frame so the counts show only the current frame; with no tracking data
             // the guardian stays zero and the guardians are hidden.
             alphaDilateCommandBuffer.guardian = new Vector4(0,0,0,0);
-            if (model == null) {
-                model = new OpenSee.OpenSee.OpenSeeData[0];
+            if (trackingData == null) {
+                trackingData = new OpenSee.OpenSee.OpenSeeData[0];
             }
             foreach (GameObject guardian in guardians) {
                 guardian.SetActive(false);
             }
-            foreach (OpenSee.OpenSee.OpenSeeData openSeeData in model){
+            foreach (OpenSee.OpenSee.OpenSeeData openSeeData in trackingData){
                 // Check for suspicious tracking data
                 if (DetectWine.wineDetected) {
                     break;
