@@ -37,7 +37,7 @@ public class BlinkSmoothing : MonoBehaviour, ISettingInit, IDefaultableFloat
                 value = 0.995f;
             if (value < 0.005f)
                 value = 0.005f;
-            slider.value = (float)value;
+            slider.value = value;
         }
         OnChange();
     }

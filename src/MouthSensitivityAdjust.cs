@@ -40,7 +40,7 @@ public class MouthSensitivityAdjust : MonoBehaviour, ISettingInit, IDefaultableF
 
         // The default is taken from the driver before any saved value is applied, so GetDefault
         // reports the driver's own starting value.
-        defaultValue = 1f - (float) openSeeVRMDriver.mouthStabilizer;
+        defaultValue = 1f - openSeeVRMDriver.mouthStabilizer;
         slider.value = defaultValue;
         string tmp = VSFConfig.GetConfig("MouthSensitivity", "");
 
