@@ -42,10 +42,10 @@ public class MouthSensitivityAdjust : MonoBehaviour, ISettingInit, IDefaultableF
         // reports the driver's own starting value.
         defaultValue = 1f - openSeeVRMDriver.mouthStabilizer;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("MouthSensitivity", "");
+        string value = VSFConfig.GetConfig("MouthSensitivity", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (openSeeVRMDriver != null && value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             // Saved values are clamped to 0..1 so the stabilizer stays within 0..1.
             if (parsedValue > 1f)

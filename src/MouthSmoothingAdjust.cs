@@ -41,10 +41,10 @@ public class MouthSmoothingAdjust : MonoBehaviour, ISettingInit, IDefaultableFlo
         // smoothing.
         defaultValue = openSeeVRMDriver.mouthSmoothing;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("MouthSmoothing", "");
+        string value = VSFConfig.GetConfig("MouthSmoothing", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (openSeeVRMDriver != null && value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             if (parsedValue > 1f)
             {
