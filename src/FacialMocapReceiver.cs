@@ -159,23 +159,23 @@ public class FacialMocapReceiver : MonoBehaviour {
         if (needRestart && this.enabled) OnEnable();
     }
 
-    public void SetIFMEnabled(bool flag) {
-        ifmEnabled = flag;
+    public void SetIFMEnabled(bool enable) {
+        ifmEnabled = enable;
         ApplyState();
     }
 
-    public void SetReceiveBlendshapes(bool flag) {
-        setBlendShapes = flag;
+    public void SetReceiveBlendshapes(bool receive) {
+        setBlendShapes = receive;
         ApplyState();
     }
 
-    public void SetReceiveEyes(bool flag) {
-        setEyes = flag;
+    public void SetReceiveEyes(bool receive) {
+        setEyes = receive;
         ApplyState();        
     }
 
-    public void SetReceiveHead(bool flag) {
-        setHeadMovement = flag;
+    public void SetReceiveHead(bool receive) {
+        setHeadMovement = receive;
         ApplyState();
     }
 
@@ -189,9 +189,8 @@ public class FacialMocapReceiver : MonoBehaviour {
         mode = newMode;
     }
 
-    public void SetFaceMotion3D(bool flag) {
-        int newMode = flag ? 1 : 0;
-        SetMode(newMode);
+    public void SetFaceMotion3D(bool enable) {
+        SetMode(enable ? 1 : 0);
     }
 
     private void ApplyState() {
