@@ -142,8 +142,8 @@ public class LoadCamList : MonoBehaviour, VSeeFace.ILocalizedString
             }
         }
         {
-            int num = 0;
-            if (Port != "" && int.TryParse(Port, out num))
+            int portNumber = 0;
+            if (Port != "" && int.TryParse(Port, out portNumber))
             {
                 portText.text = Port;
             }
@@ -183,11 +183,11 @@ public class LoadCamList : MonoBehaviour, VSeeFace.ILocalizedString
             openSeeVRMDriver.eyeBlinker.smoothBlink = false;
         }
         {
-            float ga;
-            if(GazeStrength != "" && Utility.ParseFloat(GazeStrength, out ga))
+            float strength;
+            if(GazeStrength != "" && Utility.ParseFloat(GazeStrength, out strength))
             {
-                gazeStrengthAdjust.value = ga;
-                openSeeVRMDriver.gazeStrength = ga;
+                gazeStrengthAdjust.value = strength;
+                openSeeVRMDriver.gazeStrength = strength;
             }
         }
         openSeeVRMDriver.enabled = true;
