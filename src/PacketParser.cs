@@ -104,10 +104,10 @@ public abstract class PacketParser
 		return text.Length > 0;
 	}
 
-	protected bool getStringEquiv(char until, char until2, out string text)
+	protected bool getStringEquiv(char until, char altUntil, out string text)
 	{
 		text = "";
-		while (pos < packetData.Length && packetData[pos] != until && packetData[pos] != until2)
+		while (pos < packetData.Length && packetData[pos] != until && packetData[pos] != altUntil)
 		{
 			text = text + (packetData[pos] < 256 ? charMap[packetData[pos]] : packetData[pos]);
 			pos++;
@@ -266,8 +266,8 @@ public abstract class PacketParser
 		assure(text, expect(text));
 	}
 
-	protected void assureExpectChars(string text, string text2)
+	protected void assureExpectChars(string text, string altText)
 	{
-		assure(text, expect(text) || expect(text2));
+		assure(text, expect(text) || expect(altText));
 	}
 }
