@@ -320,9 +320,9 @@ public class InstanceManager : MonoBehaviour
 
 							// Stored as instance + 1 so that a zero value keeps meaning an empty
 							// slot.
-							int temp = instanceID + 1;
+							int storedInstance = instanceID + 1;
 							// our instance is 1 plus the found instance
-							shmemView.Write(sharedStartByte + 4 + 4 + 4 + i * 3 * 4, ref temp);
+							shmemView.Write(sharedStartByte + 4 + 4 + 4 + i * 3 * 4, ref storedInstance);
 							// write our pid and port
 							shmemView.Write(sharedStartByte + 4 + 4 + 4 + i * 3 * 4 + 4, ref pid);
 							shmemView.Write(sharedStartByte + 4 + 4 + 4 + i * 3 * 4 + 8, ref port);
