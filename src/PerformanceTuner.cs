@@ -59,21 +59,21 @@ public class PerformanceTuner : MonoBehaviour
         Tuple<float, int>[] bestResults = new Tuple<float, int>[7];
         for (int m = 0; m < 7; m++)
         {
-            int bestJ = 0;
-            float bestBest = averageBestResults[0][m];
+            int bestThreads = 0;
+            float bestFps = averageBestResults[0][m];
             for (int i = 0; i < benchmarkAttempts; i++)
             {
-                if (averageBestResults[i][m] > bestBest)
+                if (averageBestResults[i][m] > bestFps)
                 {
-                    bestJ = 1 + i;
-                    bestBest = averageBestResults[i][m];
+                    bestThreads = 1 + i;
+                    bestFps = averageBestResults[i][m];
                 }
             }
             // The reported thread count is the attempt index plus one, so a single attempt reports
             // 2 threads.
-            bestJ++;
-            Debug.Log("Model " + (3 - m) + ": " + bestJ + " threads, " + bestBest + " fps");
-            bestResults[m] = new Tuple<float, int>(bestBest, bestJ);
+            bestThreads++;
+            Debug.Log("Model " + (3 - m) + ": " + bestThreads + " threads, " + bestFps + " fps");
+            bestResults[m] = new Tuple<float, int>(bestFps, bestThreads);
         }
 
         int optimalFps = 30;
