@@ -70,7 +70,7 @@ public class PerformanceTuner : MonoBehaviour
                 }
             }
             // The reported thread count is the attempt index plus one, so a single attempt reports
-            // 2 threads.
+            // 1 thread.
             bestThreads++;
             Debug.Log("Model " + (3 - m) + ": " + bestThreads + " threads, " + bestFps + " fps");
             bestResults[m] = new Tuple<float, int>(bestFps, bestThreads);
