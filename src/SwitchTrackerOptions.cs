@@ -185,9 +185,9 @@ public class SwitchTrackerOptions : MonoBehaviour, ILocalizedString
         
         // A saved recommended frame rate is accepted from 4 up to 30, or up to 360 when the webcam
         // frame rate cap is disabled.
-        int minFpsCap = 30;
+        int fpsCap = 30;
         if (VSFConfig.GetConfig("DisableWebcamFPSCap", false)) {
-            minFpsCap = 360;
+            fpsCap = 360;
             disableFpsCap = true;
         }
 
@@ -203,7 +203,7 @@ public class SwitchTrackerOptions : MonoBehaviour, ILocalizedString
             }
         }
         string fpsData = VSFConfig.GetConfig("RecommendedFPS", "");
-        if (fpsData != "" && Int32.TryParse(fpsData, out int fpsValue) && fpsValue > 3 && fpsValue <= minFpsCap) {
+        if (fpsData != "" && Int32.TryParse(fpsData, out int fpsValue) && fpsValue > 3 && fpsValue <= fpsCap) {
             recommendedFps = fpsValue;
         }
         string fpsTimeData = VSFConfig.GetConfig("RecommendedFPSTime", "");
