@@ -152,9 +152,9 @@ public class SwitchTrackerOptions : MonoBehaviour, ILocalizedString
         if (textCamera != "" && int.TryParse(textCamera, out valueCamera) && valueCamera >= 0 && valueCamera < cameraDropdown.options.Count - cameraOffset && cameraDropdown.options[valueCamera + cameraOffset].text.Trim() == cameraName.Trim()) {
             cameraDropdown.value = valueCamera + cameraOffset;
         } else if (cameraName != "") {
-            // Starts at 1 to skip the placeholder. The network entry is matched by its unlocalized
-            // key because its shown text is localized.
-            for (int idx = 1; idx < cameraDropdown.options.Count; idx++) {
+            // Starts at cameraOffset to skip the placeholder. The network entry is matched by its
+            // unlocalized key because its shown text is localized.
+            for (int idx = cameraOffset; idx < cameraDropdown.options.Count; idx++) {
 
                 if (cameraDropdown.options[idx].text.Trim() == cameraName.Trim() ||
                     (idx == cameraDropdown.options.Count - cameraOffset &&
@@ -273,8 +273,8 @@ public class SwitchTrackerOptions : MonoBehaviour, ILocalizedString
         generalDropdown = dropdown;
         // Copies only the real cameras and leaves out the placeholder and the network entry. The
         // general dropdown's value is one less than cameraDropdown's.
-        generalDropdown.CopyOptions(cameraDropdown, 1, cameraDropdown.options.Count - 2);
-        generalDropdown.SetValue(cameraDropdown.value - 1);
+        generalDropdown.CopyOptions(cameraDropdown, cameraOffset, cameraDropdown.options.Count - 2);
+        generalDropdown.SetValue(cameraDropdown.value - cameraOffset);
     }
 
     /// <summary>
