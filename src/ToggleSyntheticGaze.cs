@@ -119,22 +119,22 @@ public class ToggleSyntheticGaze: MonoBehaviour, IAvatarProperty, ISettingInit
         {
             u.SetActive(!toggle.isOn);
         }
-        VRMLookAtHead l = avatarLoader.avatarAnimator.gameObject.GetComponent<VRMLookAtHead>();
+        VRMLookAtHead lookAtHead = avatarLoader.avatarAnimator.gameObject.GetComponent<VRMLookAtHead>();
         if (toggle.isOn)
         {
             VSFConfig.SetConfig("SyntheticGaze", mode.ToString());
-            if (l != null)
+            if (lookAtHead != null)
             {
-                l.enabled = true;
-                l.UpdateType = UpdateType.LateUpdate;
+                lookAtHead.enabled = true;
+                lookAtHead.UpdateType = UpdateType.LateUpdate;
                 // Other modes leave the previous target in place.
                 switch (mode)
                 {
                     case 1:
-                        l.Target = lookAtTarget;
+                        lookAtHead.Target = lookAtTarget;
                         break;
                     case 2:
-                        l.Target = lookAtCamera;
+                        lookAtHead.Target = lookAtCamera;
                         break;
                 }
             }
@@ -142,10 +142,10 @@ public class ToggleSyntheticGaze: MonoBehaviour, IAvatarProperty, ISettingInit
         else
         {
             VSFConfig.SetConfig("SyntheticGaze", "0");
-            if (l != null)
+            if (lookAtHead != null)
             {
-                l.enabled = false;
-                l.Target = null;
+                lookAtHead.enabled = false;
+                lookAtHead.Target = null;
             }
         }
 
