@@ -23,15 +23,15 @@ public class ToggleLookDownCompensation: MonoBehaviour, ISettingInit
         settingInitDone = true;
 
         toggle = GetComponent<Toggle>();
-        string v = VSFConfig.GetConfig("BlinkLookDownCompensation", "1");
-        string v2 = VSFConfig.GetConfig("LookDownCompensationType", "0");
+        string compensationValue = VSFConfig.GetConfig("BlinkLookDownCompensation", "1");
+        string typeValue = VSFConfig.GetConfig("LookDownCompensationType", "0");
 
         toggle.isOn = false;
-        if (v == "1")
+        if (compensationValue == "1")
         {
             toggle.isOn = true;
         }
-        if(v2 == "0")
+        if(typeValue == "0")
         {
             dropdown.value = 0;
         } else
