@@ -41,10 +41,10 @@ public class SmoothAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
         // smoothing.
         defaultValue = openSeeIKTarget.smooth;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("Smooth", "");
+        string value = VSFConfig.GetConfig("Smooth", "");
 
         float parsedValue;
-        if (tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             slider.value = parsedValue;
             openSeeIKTarget.smooth = parsedValue;
