@@ -205,7 +205,7 @@ public class FacialMocapReceiver : MonoBehaviour {
             toggleFaceTracking.SetEnableIFM(!setBlendShapes || !setEyes || !setHeadMovement);
             headIKWeightController.checkOpenSee = !setBlendShapes || !setEyes || !setHeadMovement;
             toggleSyntheticGaze.ifmMode = true;
-            translationAdjust.SetIMFMode(setHeadMovement);
+            translationAdjust.SetIFMMode(setHeadMovement);
         } else {
             if (this.enabled) {
                 this.enabled = false;
@@ -213,7 +213,7 @@ public class FacialMocapReceiver : MonoBehaviour {
             headIKWeightController.checkOpenSee = true;
             toggleFaceTracking.SetEnableIFM(true);
             toggleSyntheticGaze.ifmMode = false;
-            translationAdjust.SetIMFMode(false);
+            translationAdjust.SetIFMMode(false);
         }
         RunDisablers();
     }

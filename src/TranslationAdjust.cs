@@ -41,10 +41,10 @@ public class TranslationAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
 
         defaultValue = openSeeIKTarget.translationScale;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("TranslationScale", "");
+        string value = VSFConfig.GetConfig("TranslationScale", "");
 
         float parsedValue;
-        if (tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             slider.value = parsedValue;
             // With the factor set to 2, a saved value of 0.5 gives a scale of 1.0.
@@ -69,9 +69,9 @@ public class TranslationAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
     /// This switches the factor between 2 and 1 but does not reapply it; the new factor only takes
     /// effect on the next slider change.
     /// </summary>
-    public void SetIMFMode(bool flag)
+    public void SetIFMMode(bool ifmMode)
     {
-        if (flag)
+        if (ifmMode)
         {
             factor = 2f;
         }
