@@ -85,17 +85,17 @@ public class AvatarPreview : MonoBehaviour, ILocalizedString
             // destroys instead of disposing.
             context = null;
             avatar = Instantiate(prefab);
-            foreach (var av in avatar.GetComponentsInChildren<DokoDemoPainterPaintable>(true))
+            foreach (var paintable in avatar.GetComponentsInChildren<DokoDemoPainterPaintable>(true))
             {
-                av.modelReady = false;
+                paintable.modelReady = false;
             }
             AvatarLoader.MaybeUnloadBundle(avatar, ref assetBundle);
             AvatarPreviewCompleted(null);
         }
         else
         {
-            var meta = new VRM.VRMData(new GlbFileParser(filename).Parse());
-            context = new VRMImporterContext(meta).Load();
+            var vrmData = new VRM.VRMData(new GlbFileParser(filename).Parse());
+            context = new VRMImporterContext(vrmData).Load();
             AvatarPreviewCompleted(context);
         }
     }
@@ -122,21 +122,21 @@ public class AvatarPreview : MonoBehaviour, ILocalizedString
             // LastBone only marks the end of the enum and is not a real bone.
             if ((HumanBodyBones)bone == HumanBodyBones.LastBone)
                 continue;
-            var transform = animator.GetBoneTransform((HumanBodyBones)bone);
+            var boneTransform = animator.GetBoneTransform((HumanBodyBones)bone);
 
-            if (transform == null)
+            if (boneTransform == null)
                 continue;
 
             if ((HumanBodyBones)bone == HumanBodyBones.Hips) {
-                Vector3 position = transform.position;
+                Vector3 position = boneTransform.position;
                 position.x = 0.0f;
                 position.z = 0.0f;
-                transform.position = position;
+                boneTransform.position = position;
             }
 
-            if (Mathf.Abs(Quaternion.Angle(transform.localRotation, Quaternion.identity)) > 5f) {
+            if (Mathf.Abs(Quaternion.Angle(boneTransform.localRotation, Quaternion.identity)) > 5f) {
                 freezePoseWarning.SetActive(true);
-                Debug.LogWarning("Non-zero rotation bone: " + transform.name);
+                Debug.LogWarning("Non-zero rotation bone: " + boneTransform.name);
             }
         }
     }
@@ -160,11 +160,11 @@ public class AvatarPreview : MonoBehaviour, ILocalizedString
         armAngleAdjust.ApplyChanges(animator);
         Utility.SetLayerRecursively(avatar, 9);
 
-        float avatarHeadHeight;
-        float avatarScale = Utility.GetAvatarHeight(avatar, out avatarHeadHeight, true);
+        float floorHeight;
+        float avatarScale = Utility.GetAvatarHeight(avatar, out floorHeight, true);
         // Example: a returned scale of 1.6 becomes 1.6 * 0.9 * 0.5 = 0.72 on the rig.
         avatarScale *= 0.9f;
-        previewCameraContainer.localPosition = new Vector3(0f, avatarHeadHeight, 0f);
+        previewCameraContainer.localPosition = new Vector3(0f, floorHeight, 0f);
         previewCameraContainer.localScale = Vector3.one * (avatarScale * 0.5f);
         previewCameraContainer.localRotation = Quaternion.identity;
 
