@@ -40,10 +40,10 @@ public class NeckStiffnessAdjust : MonoBehaviour, IAvatarProperty, ISettingInit,
 
         defaultValue = 0.2f;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("NeckStiffness", "");
+        string value = VSFConfig.GetConfig("NeckStiffness", "");
 
         float parsedValue;
-        if (tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             // Saved values are clamped to 0..5.
             if (parsedValue > 5.0f)

@@ -40,11 +40,11 @@ public class ShoulderStiffnessAdjust : MonoBehaviour, IAvatarProperty, ISettingI
 
         defaultValue = 0.0f;
         slider.value = defaultValue;
-        string tmp = VSFConfig.GetConfig("ShoulderStiffness", "");
+        string value = VSFConfig.GetConfig("ShoulderStiffness", "");
 
         float parsedValue;
         // Saved values are clamped to 0..1.
-        if (tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             if (parsedValue > 1.0f)
             {
@@ -68,11 +68,11 @@ public class ShoulderStiffnessAdjust : MonoBehaviour, IAvatarProperty, ISettingI
     /// </summary>
     public void ApplyChanges()
     {
-        float v = 1.0f - slider.value;
-        avatarLoader.vrik.solver.leftArm.shoulderRotationWeight = v;
-        avatarLoader.vrik.solver.leftArm.shoulderTwistWeight = v;
-        avatarLoader.vrik.solver.rightArm.shoulderRotationWeight = v;
-        avatarLoader.vrik.solver.rightArm.shoulderTwistWeight = v;
+        float weight = 1.0f - slider.value;
+        avatarLoader.vrik.solver.leftArm.shoulderRotationWeight = weight;
+        avatarLoader.vrik.solver.leftArm.shoulderTwistWeight = weight;
+        avatarLoader.vrik.solver.rightArm.shoulderRotationWeight = weight;
+        avatarLoader.vrik.solver.rightArm.shoulderTwistWeight = weight;
     }
 
     private void OnChange()
