@@ -78,13 +78,12 @@ public class LoadVRMButton : MonoBehaviour
         try
         {
             directory = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            var config = VSFConfig.GetConfig("AvatarDirectory", directory);
-            if (System.IO.Directory.Exists(config))
+            var configuredDirectory = VSFConfig.GetConfig("AvatarDirectory", directory);
+            if (System.IO.Directory.Exists(configuredDirectory))
             {
-                directory = config;
+                directory = configuredDirectory;
             }
-            var t = new Thread(RequestFilename);
-            t.Start();
+            new Thread(RequestFilename).Start();
         }
         catch(Exception e)
         {
