@@ -442,8 +442,7 @@ public class AvatarLoader : MonoBehaviour
         // The container's position is set after parenting, so the model's feet end up at y = 0. A
         // floor offset of 0.05 moves the container down by 0.05.
         avatar.transform.SetParent(avatarContainer, false);
-        Vector3 position = new Vector3(0f, -floorOffset, 0f);
-        avatarContainer.position = position;
+        avatarContainer.position = new Vector3(0f, -floorOffset, 0f);
         avatarPos = avatar.transform.position;
         Transform hips = avatarAnimator.GetBoneTransform(HumanBodyBones.Hips);
         hipsPos = hips.position;
