@@ -47,10 +47,10 @@ public class PPEffectApplier : MonoBehaviour, IEffectApplier, IAvatarProperty, I
 		// saved as usual again once no override applies.
 		ppSetup.effectApplier = false;
 		applied = false;
-		List<IEffectOverride> list = FindInterfaces.Find<IEffectOverride>(model);
-        if (list != null)
+		List<IEffectOverride> foundOverrides = FindInterfaces.Find<IEffectOverride>(model);
+        if (foundOverrides != null)
         {
-            overrides = list.ToArray();
+            overrides = foundOverrides.ToArray();
             if (overrides.Length > 0)
             {
                 ppSetup.effectApplier = true;
