@@ -24,7 +24,7 @@ namespace Caldatra.VroidSdk.Api.Legacy
         /// </summary>
         public uint MaxCacheCount = 10;
         /// <summary>
-        /// Declared here but not read by the code shown.
+        /// Declared here but not read by HubModelDeserializer.
         /// </summary>
         public int DownloadTimeout = 300;
         /// <summary>
