@@ -92,9 +92,9 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
 
         UpdateOnTop(currentSettings.alwaysOnTop);
 
-        int triangleIndex;
+        int hitVertex;
         float hitDistance;
-        Renderer renderer = MeshRaycaster.Singleton.RaycastMesh(out triangleIndex, out hitDistance);
+        Renderer renderer = MeshRaycaster.Singleton.RaycastMesh(out hitVertex, out hitDistance);
         if (renderer == null)
         {
             return false;
@@ -112,9 +112,9 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
             SkinnedMeshRenderer skinnedMeshRenderer = (renderer as SkinnedMeshRenderer);
             // The raycast gives the hit vertex, bounds-checked against vertexCount. Outside that
             // range attachedBone stays as it was.
-            if (triangleIndex < skinnedMeshRenderer.sharedMesh.vertexCount)
+            if (hitVertex < skinnedMeshRenderer.sharedMesh.vertexCount)
             {
-                BoneWeight boneWeight = skinnedMeshRenderer.sharedMesh.boneWeights[triangleIndex];
+                BoneWeight boneWeight = skinnedMeshRenderer.sharedMesh.boneWeights[hitVertex];
                 // Strict greater-than comparisons mean ties fall back to boneIndex0.
                 int largestIndex = boneWeight.boneIndex0;
                 if (boneWeight.weight1 > boneWeight.weight0 && boneWeight.weight1 > boneWeight.weight2 && boneWeight.weight1 > boneWeight.weight3)
