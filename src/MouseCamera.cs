@@ -148,7 +148,7 @@ public class MouseCamera : MonoBehaviour
         {
             // Resetting mousePos on press makes the first drag frame produce a zero delta and
             // prevents a jump.
-            mousePos = 2 * new Vector2((float)Input.mousePosition.x/Screen.width, (float)Input.mousePosition.y/Screen.height) - offset;
+            mousePos = 2 * new Vector2(Input.mousePosition.x/Screen.width, Input.mousePosition.y/Screen.height) - offset;
 
             for(int i=0;i<3; i++)
             {
@@ -162,7 +162,7 @@ public class MouseCamera : MonoBehaviour
                 buttonPressed[i] = buttonPressed[i] && !Input.GetMouseButtonUp(i);
             }
         }
-        Vector2 currentPos = 2 * new Vector2((float)Input.mousePosition.x / Screen.width, (float)Input.mousePosition.y / Screen.height) - offset;
+        Vector2 currentPos = 2 * new Vector2(Input.mousePosition.x / Screen.width, Input.mousePosition.y / Screen.height) - offset;
         Vector2 diff = (currentPos - mousePos);
 
         float x = 1;
