@@ -80,10 +80,10 @@ public class MouseCamera : MonoBehaviour
         outValue = defaultValue;
         return false;
     }
-    public void LoadCustom(bool haveCustom, int num)
+    public void LoadCustom(bool haveCustom, int id)
     {
         gotCustom = haveCustom;
-        customId = num;
+        customId = id;
         // Id 0 uses no suffix, so its keys are e.g. "CustomCameraPosX".
         if ( customId > 0 )
             customIdStr = customId.ToString();
