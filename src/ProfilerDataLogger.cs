@@ -8,7 +8,7 @@ using UnityEngine.Profiling;
 /// </summary>
 public class ProfilerDataLogger : MonoBehaviour
 {
-    private int frameCount;
+    private int fileNumber;
 
     void Update()
     {
@@ -17,7 +17,7 @@ public class ProfilerDataLogger : MonoBehaviour
             // Stops any capture that is already running. The old file is left incomplete and the
             // new capture takes over the profiler settings.
             StopAllCoroutines();
-            frameCount++;
+            fileNumber++;
             StartCoroutine(DataLogger());
         }
     }
@@ -26,7 +26,7 @@ public class ProfilerDataLogger : MonoBehaviour
     {
         // The file number changes on each press and again after each finished capture. So every
         // capture gets a distinct name.
-        Profiler.logFile = Application.persistentDataPath + "/profilerData" + frameCount + ".log";
+        Profiler.logFile = Application.persistentDataPath + "/profilerData" + fileNumber + ".log";
         Profiler.enableBinaryLog = true;
         Profiler.enabled = true;
         for (int i = 0; i < 300; i++)
@@ -39,7 +39,7 @@ public class ProfilerDataLogger : MonoBehaviour
                 Profiler.enabled = true;
             }
         }
-        frameCount++;
+        fileNumber++;
         Profiler.enableBinaryLog = false;
         Profiler.enabled = false;
     }
