@@ -13,7 +13,7 @@ public class Screenshot : MonoBehaviour
     public AlphaDilateCommandBuffer alphaDilate;
     public Camera cam;
     public Camera cam2;
-    private int num = 0;
+    private int shotNumber = 0;
     private float timer = -1;
 
     void LateUpdate()
@@ -87,13 +87,13 @@ public class Screenshot : MonoBehaviour
             return;
 
         string dateTime = System.DateTime.Now.ToString("yyyyMMdd-HHmmss");
-        num += 1;
-        string target = Path.Combine(picDir, dateTime + "-" + num + "-VSeeFace.png");
+        shotNumber += 1;
+        string target = Path.Combine(picDir, dateTime + "-" + shotNumber + "-VSeeFace.png");
         // Raises the counter until the name is unused, so files aren't overwritten.
         while (File.Exists(target))
         {
-            num += 1;
-            target = Path.Combine(picDir, dateTime + "-" + num + "-VSeeFace.png");
+            shotNumber += 1;
+            target = Path.Combine(picDir, dateTime + "-" + shotNumber + "-VSeeFace.png");
         }
 
         MadGoatSSAA ssaa = cam.gameObject.GetComponent<MadGoatSSAA>();
