@@ -35,25 +35,25 @@ public class ToggleAntiAlias : MonoBehaviour, ISettingInit
 
         // Migrates the old 1-based setting: it is read once and then overwritten with "-1", so it
         // never migrates twice. An old value of 2 becomes level 1, which is 8 samples.
-        string tmp = VSFConfig.GetConfig("AntiAliasQuality", "-1");
+        string stored = VSFConfig.GetConfig("AntiAliasQuality", "-1");
         VSFConfig.SetConfig("AntiAliasQuality", "-1");
-        int intTmp;
-        string def = "0";
-        if (tmp != "-1" && tmp != "" && int.TryParse(tmp, out intTmp))
+        int parsed;
+        string defaultLevel = "0";
+        if (stored != "-1" && stored != "" && int.TryParse(stored, out parsed))
         {
-            if (intTmp >= 1 && intTmp < 5)
+            if (parsed >= 1 && parsed < 5)
             {
-                def = (intTmp - 1).ToString();
+                defaultLevel = (parsed - 1).ToString();
             }
         }
-        tmp = VSFConfig.GetConfig("AntiAliasQualityLevel", def);
-        if (tmp != "" && int.TryParse(tmp, out intTmp))
+        stored = VSFConfig.GetConfig("AntiAliasQualityLevel", defaultLevel);
+        if (stored != "" && int.TryParse(stored, out parsed))
         {
             // An out-of-range level resets the stored setting to 0, and the dropdown keeps index
             // 0.
-            if (intTmp >= 0 && intTmp < 4)
+            if (parsed >= 0 && parsed < 4)
             {
-                dropdown.value = intTmp;
+                dropdown.value = parsed;
             }
             else
             {
