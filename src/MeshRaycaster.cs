@@ -29,18 +29,18 @@ public class MeshRaycaster : MonoBehaviour
     public Renderer RaycastMesh(out int hitVertex, out float distance)
     {
         // With no loaded avatar (the default character is shown) there is no surface to find.
-        Renderer[] meshRenderer = loader.avatar != null ? loader.avatar.GetComponentsInChildren<Renderer>() : new Renderer[0];
+        Renderer[] renderers = loader.avatar != null ? loader.avatar.GetComponentsInChildren<Renderer>() : new Renderer[0];
 
-        for( int i = 0; i < meshRenderer.Length; i++ )
+        for( int i = 0; i < renderers.Length; i++ )
         {
             // The ID goes into the renderer's property block, as renderers may share a material.
             // IDs start at 1 so that a pixel value of 0 means no surface was hit.
             MaterialPropertyBlock block = new MaterialPropertyBlock();
-            meshRenderer[i].GetPropertyBlock(block);
+            renderers[i].GetPropertyBlock(block);
             block.SetFloat("_SurfaceID", i + 1);
-            meshRenderer[i].SetPropertyBlock(block);
+            renderers[i].SetPropertyBlock(block);
 
-            Material[] materials = meshRenderer[i].sharedMaterials;
+            Material[] materials = renderers[i].sharedMaterials;
             for( int j = 0; j < materials.Length; j++ )
             {
                 if( materials[j] != null )
@@ -83,7 +83,7 @@ public class MeshRaycaster : MonoBehaviour
         Color pixel = texture.GetPixel(0, 0);
         // Channels as read here: g holds the surface ID, r the vertex index and b the distance.
         int meshIndex = Mathf.RoundToInt(pixel.g);
-        if (meshIndex <= 0 || meshIndex > meshRenderer.Length)
+        if (meshIndex <= 0 || meshIndex > renderers.Length)
         {
             hitVertex = -1;
             distance = 0;
@@ -92,6 +92,6 @@ public class MeshRaycaster : MonoBehaviour
 
         hitVertex = Mathf.RoundToInt(pixel.r);
         distance = pixel.b;
-        return meshRenderer[meshIndex-1];
+        return renderers[meshIndex-1];
     }
 }
