@@ -106,11 +106,11 @@ public class PropButton : MonoBehaviour, IPointerDownHandler, IBeginDragHandler,
     {
         Destroy(transform.parent.gameObject);
         gameObject.SetActive(false);
-        foreach (var prop in createdProps)
+        foreach (var propImage in createdProps)
         {
-            if (prop != null)
+            if (propImage != null)
             {
-                prop.Delete();
+                propImage.Delete();
             }
         }
         window.SaveList();
