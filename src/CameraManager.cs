@@ -70,14 +70,14 @@ public class CameraManager : MonoBehaviour, ICameraManager
 		if (!seenCameras.Contains(cam))
 		{
 			// This camera hasn't been seen, so make a postprocessing stack for it.
-			PostProcessLayer temppp = cam.gameObject.AddComponent<PostProcessLayer>();
-			temppp.Init(postProcessResources);
+			PostProcessLayer postProcessLayer = cam.gameObject.AddComponent<PostProcessLayer>();
+			postProcessLayer.Init(postProcessResources);
 			// No antialiasing; stop NaNs from propagating into the image.
-			temppp.antialiasingMode = PostProcessLayer.Antialiasing.None;
-			temppp.stopNaNPropagation = true;
+			postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.None;
+			postProcessLayer.stopNaNPropagation = true;
 			// Match main camera's volume layer.
-			temppp.volumeLayer = mainCam.gameObject.GetComponent<PostProcessLayer>().volumeLayer;
-			temppp.volumeTrigger = cam.transform;
+			postProcessLayer.volumeLayer = mainCam.gameObject.GetComponent<PostProcessLayer>().volumeLayer;
+			postProcessLayer.volumeTrigger = cam.transform;
 			seenCameras.Add(cam);
 		}
 		if(mainCam != activeCam)
