@@ -88,19 +88,19 @@ public class Localizer : MonoBehaviour
 	{
 		Initialize();
 		enabled = false;
-		foreach(KeyValuePair<GameObject, string> obj in map)
+		foreach(KeyValuePair<GameObject, string> entry in map)
 		{
-			if(obj.Key == null) continue;
-			string localized = table.Get(obj.Value);
-			var text = obj.Key.gameObject.GetComponent<Text>();
-			var meshPro = obj.Key.gameObject.GetComponent<TextMeshProUGUI>();
-			var dropdownTag = obj.Key.gameObject.GetComponent<LocalizedDropdownTag>();
+			if(entry.Key == null) continue;
+			string localized = table.Get(entry.Value);
+			var text = entry.Key.gameObject.GetComponent<Text>();
+			var meshPro = entry.Key.gameObject.GetComponent<TextMeshProUGUI>();
+			var dropdownTag = entry.Key.gameObject.GetComponent<LocalizedDropdownTag>();
 			
-			var local = obj.Key.gameObject.GetComponent<LocalizedStatic>();
+			var local = entry.Key.gameObject.GetComponent<LocalizedStatic>();
 			if(local != null)
 			{
 				if(local.notLocalized) continue;
-				localized = local.Get(obj.Value, language);
+				localized = local.Get(entry.Value, language);
 			}
 			
 			if(text != null)
