@@ -216,25 +216,25 @@ namespace VSeeFace
                     if (!animationMap.ContainsKey(pair.Key)) 
                         continue;
 
-                    int animation = animationMap[pair.Key];
+                    int animationIndex = animationMap[pair.Key];
 
-                    float current = animationToGraph[animation].Key.GetInputWeight(animationToGraph[animation].Value);
+                    float current = animationToGraph[animationIndex].Key.GetInputWeight(animationToGraph[animationIndex].Value);
 
                     // Sums this frame's weights. Clips at 0.6 and 0.7 give 1.3, which clamps IK
                     // to 0.
-                    if (vsfanimations.animations[animation].disableIK)
+                    if (vsfanimations.animations[animationIndex].disableIK)
                         ikWeight += pair.Value;
 
                     // current blendshape value does not match avatar animation
                     if (pair.Value != current)
                     {
                         // update the value
-                        animationToGraph[animation].Key.SetInputWeight(animationToGraph[animation].Value, pair.Value);
+                        animationToGraph[animationIndex].Key.SetInputWeight(animationToGraph[animationIndex].Value, pair.Value);
 
                         // reset if animation is being disabled
                         if (current == 0)
                         {
-                            ((AnimationClipPlayable)animationToGraph[animation].Key.GetInput(animationToGraph[animation].Value))
+                            ((AnimationClipPlayable)animationToGraph[animationIndex].Key.GetInput(animationToGraph[animationIndex].Value))
                                  .SetTime(0);
                         }
                     }
