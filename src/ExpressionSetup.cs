@@ -88,18 +88,18 @@ public class ExpressionSetup : MonoBehaviour
             isToggle = toggleStr == "1";
         }
         string hotkeySerialized = VSFConfig.GetConfig("Hotkey" + trigger, "");
-        int result;
-        if (hotkeySerialized != "" && int.TryParse(hotkeySerialized, out result))
+        int hotkey;
+        if (hotkeySerialized != "" && int.TryParse(hotkeySerialized, out hotkey))
         {
             // A negative stored hotkey clears even a default hotkey. A key that IsGoodKey rejects
             // leaves the default unchanged.
-            if (result < 0)
+            if (hotkey < 0)
             {
                 hotkeyKey = -1;
             }
-            else if (hotkeyManager.IsGoodKey(result))
+            else if (hotkeyManager.IsGoodKey(hotkey))
             {
-                hotkeyManager.FromHotkey(result, out hotkeyKey, out hotkeyShift, out hotkeyControl, out hotkeyAlt);
+                hotkeyManager.FromHotkey(hotkey, out hotkeyKey, out hotkeyShift, out hotkeyControl, out hotkeyAlt);
             }
         }
         if (preset == BlendShapePreset.Unknown)
