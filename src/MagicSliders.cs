@@ -21,19 +21,19 @@ public class MagicSliders : MonoBehaviour
     /// </summary>
     static bool StoreDefaultValue(Slider slider)
     {
-        IDefaultableFloat idf = slider.GetComponent<IDefaultableFloat>();
-        if(idf == null) {
+        IDefaultableFloat defaultable = slider.GetComponent<IDefaultableFloat>();
+        if(defaultable == null) {
             Debug.LogError("Not found on "+Utility.GetGameObjectPath(slider.transform));
             return false;
         }
-        defaultValues[slider] = idf.GetDefault();
+        defaultValues[slider] = defaultable.GetDefault();
         return true;
     }
 
-    public static void SetDisplay (bool v)
+    public static void SetDisplay (bool active)
     {
         if(display == null) return;
-        display.SetActive(v);
+        display.SetActive(active);
     }
     public static void UpdateSliderDisplay (Slider slider)
     {
@@ -68,7 +68,6 @@ public class MagicSliders : MonoBehaviour
         slider.onValueChanged.AddListener((float n) => UpdateSliderDisplay(slider));
         if(StoreDefaultValue(slider))
         {
-            var trackers = slider.gameObject.GetComponentsInChildren<Transform>();
             var magic = slider.gameObject.AddComponent<MagicSliderEvent>();
             magic.slider = slider;
             magic.hideFlags = HideFlags.HideInInspector | HideFlags.DontSaveInEditor | HideFlags.DontSaveInBuild;
