@@ -20,16 +20,16 @@ public class AdjustVerticalLayoutSize : MonoBehaviour {
             Start();
         }
         for (int i = 0; i < rect.childCount; i++) {
-            Transform v = rect.transform.GetChild(i);
+            Transform child = rect.transform.GetChild(i);
             // Inactive children are skipped, and spacing is added only between visible children,
             // so n visible rows add n-1 gaps.
-            if (v.gameObject.activeSelf) {
+            if (child.gameObject.activeSelf) {
                 if (!first) {
                     y += layout.spacing;
                 }
                 first = false;
-                RectTransform r = v.gameObject.GetComponent<RectTransform>();
-                y += r.rect.height;
+                RectTransform childRect = child.gameObject.GetComponent<RectTransform>();
+                y += childRect.rect.height;
             }
         }
         // A total below 0.1 usually means the children have no layout yet, so the height is kept

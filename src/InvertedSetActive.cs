@@ -3,10 +3,10 @@ using UnityEngine;
 public class InvertedSetActive : MonoBehaviour
 {
 	/// <summary>
-	/// Shows the object when the flag is false and hides it when the flag is true.
+	/// Shows the object when inactive is false and hides it when inactive is true.
 	/// </summary>
-	public void SetInactive(bool flag)
+	public void SetInactive(bool inactive)
 	{
-        gameObject.SetActive(!flag);
+        gameObject.SetActive(!inactive);
 	}
 }

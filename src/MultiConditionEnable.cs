@@ -12,14 +12,14 @@ public class MultiConditionEnable : MonoBehaviour
 
     private void Check()
     {
-        int num = 0;
-        if (v1) ++num;
-        if (v2) ++num;
-        if (v3) ++num;
-        if (v4) ++num;
-        if (v5) ++num;
+        int trueCount = 0;
+        if (v1) ++trueCount;
+        if (v2) ++trueCount;
+        if (v3) ++trueCount;
+        if (v4) ++trueCount;
+        if (v5) ++trueCount;
 
-        if( num >= threshold )
+        if( trueCount >= threshold )
             gameObject.SetActive( true );
         else
             gameObject.SetActive( false );

@@ -16,11 +16,11 @@ public class SetExpressionName : MonoBehaviour
         textField.text = GetName(expressionName);
     }
 
-    public static string GetName(ExpressionName en)
+    public static string GetName(ExpressionName expressionName)
     {
         // Underscores become spaces and text is lowercased first, e.g. "BLINK_L" becomes "Blink
         // L"; invariant culture keeps this the same on every locale.
-        return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(en.expression.Replace("_", " ").ToLower());
+        return CultureInfo.InvariantCulture.TextInfo.ToTitleCase(expressionName.expression.Replace("_", " ").ToLower());
     }
 
     public static string GetName(OpenSeeVRMExpression expressionData)

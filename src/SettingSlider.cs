@@ -32,11 +32,11 @@ public class SettingSlider : MonoBehaviour, ISettingInit, IDefaultableFloat
         slider = GetComponent<Slider>();
         // A stored value that fails to parse falls back to the default. Both are clamped into the
         // slider range.
-        string v = VSFConfig.GetConfig(settingName, defaultValue.ToString());
-        float f;
-        if(v != "" && float.TryParse(v, out f))
+        string stored = VSFConfig.GetConfig(settingName, defaultValue.ToString());
+        float parsed;
+        if(stored != "" && float.TryParse(stored, out parsed))
         {
-            slider.SetValue(Mathf.Clamp(f, slider.minValue, slider.maxValue));
+            slider.SetValue(Mathf.Clamp(parsed, slider.minValue, slider.maxValue));
         }
         else
         {

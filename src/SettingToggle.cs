@@ -24,14 +24,14 @@ public class SettingToggle : MonoBehaviour, ISettingInit
         settingInitDone = true;
 
         toggle = GetComponent<Toggle>();
-        string v = "";
-        if (defaultValue) v = "1";
+        string fallback = "";
+        if (defaultValue) fallback = "1";
         // "uninitialized" marks a key with no stored value.
         if (defaultFromSetting != "" && VSFConfig.GetConfig(settingName, "uninitialized") == "uninitialized" && VSFConfig.GetConfig(defaultFromSetting, "uninitialized") != "uninitialized")
         {
-            v = VSFConfig.GetConfig(defaultFromSetting, v);
+            fallback = VSFConfig.GetConfig(defaultFromSetting, fallback);
         }
-        if (VSFConfig.GetConfig(settingName, v) == "1")
+        if (VSFConfig.GetConfig(settingName, fallback) == "1")
         {
             toggle.SetValue(true);
         } else
