@@ -41,13 +41,13 @@ public class VisemeGainAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
         // Read before the saved value is applied, so GetDefault reports the driver's initial gain.
         if (openSeeVRMDriver != null)
         {
-            defaultValue = (float)openSeeVRMDriver.gain;
+            defaultValue = openSeeVRMDriver.gain;
             slider.value = defaultValue;
         }
-        string tmp = VSFConfig.GetConfig("VisemeGainOverdrive", "");
+        string savedValue = VSFConfig.GetConfig("VisemeGainOverdrive", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
         {
             if (parsedValue > 3.0f)
             {

@@ -41,13 +41,13 @@ public class VisemeSmoothingAdjust : MonoBehaviour, ISettingInit, IDefaultableFl
         // Captured before the saved value is applied, so it stays the driver's initial smoothing.
         if (openSeeVRMDriver != null)
         {
-            defaultValue = (float)openSeeVRMDriver.visemeSmoothing;
+            defaultValue = openSeeVRMDriver.visemeSmoothing;
             slider.value = defaultValue;
         }
-        string tmp = VSFConfig.GetConfig("VisemeSmoothing", "");
+        string savedValue = VSFConfig.GetConfig("VisemeSmoothing", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
         {
             if (parsedValue > 1f)
             {

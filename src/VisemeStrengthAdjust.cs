@@ -42,10 +42,10 @@ public class VisemeStrengthAdjust : MonoBehaviour, ISettingInit, IDefaultableFlo
         slider.value = defaultValue;
         // The fallback here is "0", not empty, so a missing key still parses and sets the factor
         // to 1.
-        string tmp = VSFConfig.GetConfig("MouthReduction", "0");
+        string savedValue = VSFConfig.GetConfig("MouthReduction", "0");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && tmp != "" && Utility.ParseFloat(tmp, out parsedValue))
+        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
         {
             slider.value = parsedValue;
             openSeeVRMDriver.visemeFactor = 1f - parsedValue;
@@ -59,7 +59,7 @@ public class VisemeStrengthAdjust : MonoBehaviour, ISettingInit, IDefaultableFlo
             return;
         }
 
-        openSeeVRMDriver.visemeFactor = 1f - (float) slider.value;
+        openSeeVRMDriver.visemeFactor = 1f - slider.value;
         // Restarts the countdown before the save.
         count = 0;
         changed = true;
