@@ -37,14 +37,14 @@ public class ToggleAudioLipSync : MonoBehaviour, ISettingInit
             OnClick();
         });
 
-        string tmp = VSFConfig.GetConfig("AudioLipSync", "");
+        string audioLipSync = VSFConfig.GetConfig("AudioLipSync", "");
         // With no saved value, both the toggle and the driver keep their scene state.
-        if (tmp == "1")
+        if (audioLipSync == "1")
         {
             toggle.isOn = true;
             openSeeVRMDriver.lipSync = true;
         }
-        else if (tmp == "0")
+        else if (audioLipSync == "0")
         {
             toggle.isOn = false;
             openSeeVRMDriver.lipSync = false;

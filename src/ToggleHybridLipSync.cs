@@ -27,8 +27,8 @@ public class ToggleHybridLipSync : MonoBehaviour, ISettingInit
         // toggle.
         toggle.onValueChanged.AddListener((a) => { OnClick(); });
         // Defaults to on when nothing is stored.
-        string audioLipSync = VSFConfig.GetConfig("HybridLipSync", "1");
-        if (audioLipSync == "1")
+        string hybridLipSync = VSFConfig.GetConfig("HybridLipSync", "1");
+        if (hybridLipSync == "1")
         {
             toggle.isOn = true;
         }
