@@ -56,8 +56,7 @@ public class ToggleExpressionDetection : MonoBehaviour, ISettingInit
         settingInitDone = true;
         // Collected once, so calibration objects created later are not shown or hidden by
         // SetExpressionDetection.
-        var interfaceFinder = Glitchers.FindInterfaces.Find<TagCalibration>();
-        taggedObjects = interfaceFinder.ToArray();
+        taggedObjects = Glitchers.FindInterfaces.Find<TagCalibration>().ToArray();
 
         toggle = GetComponent<Toggle>();
         string conf = VSFConfig.GetConfig("ExpressionDetection", "");
@@ -88,24 +87,24 @@ public class ToggleExpressionDetection : MonoBehaviour, ISettingInit
             simpleToggle.isOn = false;
             toggle.isOn = false;
         }
-        string conf2 = VSFConfig.GetConfig("SimpleExpressionSmoothing", "");
-        float conf2Value;
-        if (conf2 != "" && Utility.ParseFloat(conf2, out conf2Value))
+        string savedSmoothing = VSFConfig.GetConfig("SimpleExpressionSmoothing", "");
+        float parsedValue;
+        if (savedSmoothing != "" && Utility.ParseFloat(savedSmoothing, out parsedValue))
         {
             // Out-of-range values are ignored and the slider keeps its scene default, which is
             // still pushed to the detector.
-            if (conf2Value >= 0.01f && conf2Value <= 0.99f)
+            if (parsedValue >= 0.01f && parsedValue <= 0.99f)
             {
-                simpleSmoothing.value = conf2Value;
+                simpleSmoothing.value = parsedValue;
             }
         }
         openSeeExpression.simpleSmoothing = simpleSmoothing.value;
-        string conf3 = VSFConfig.GetConfig("SimpleExpressionSensitivity", "");
-        if (conf3 != "" && Utility.ParseFloat(conf3, out conf2Value))
+        string savedSensitivity = VSFConfig.GetConfig("SimpleExpressionSensitivity", "");
+        if (savedSensitivity != "" && Utility.ParseFloat(savedSensitivity, out parsedValue))
         {
-            if (conf2Value >= 0.01f && conf2Value <= 5f)
+            if (parsedValue >= 0.01f && parsedValue <= 5f)
             {
-                simpleSensitivity.value = conf2Value;
+                simpleSensitivity.value = parsedValue;
             }
         }
         openSeeExpression.simpleSensitivity = simpleSensitivity.value;
