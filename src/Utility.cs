@@ -68,25 +68,25 @@ public static class Utility
     {
         float floorHeight = avatar.transform.position.y;
         float maxHeight = avatar.transform.position.y;
-        var go = avatar.GetComponent<VSeeFace.VSF_Configuration>();
-        if (go != null && go.overrideModelHeight)
+        var configuration = avatar.GetComponent<VSeeFace.VSF_Configuration>();
+        if (configuration != null && configuration.overrideModelHeight)
         {
             Debug.Log("Overriding model height.");
-            minBoneHeight = go.modelGroundOffset;
-            minHeight = go.modelGroundOffset;
-            return go.modelHeight;
+            minBoneHeight = configuration.modelGroundOffset;
+            minHeight = configuration.modelGroundOffset;
+            return configuration.modelHeight;
         }
         // Without an animator this stays 0.
         minBoneHeight = 0;
         var animator = avatar.GetComponent<Animator>();
         if (animator != null)
         {
-            foreach (HumanBodyBones i in Enum.GetValues(typeof(HumanBodyBones)))
+            foreach (HumanBodyBones bone in Enum.GetValues(typeof(HumanBodyBones)))
             {
                 // LastBone is not a real bone, so it is excluded before GetBoneTransform.
-                if (i >= 0 && i < HumanBodyBones.LastBone)
+                if (bone >= 0 && bone < HumanBodyBones.LastBone)
                 {
-                    var t = animator.GetBoneTransform(i);
+                    var t = animator.GetBoneTransform(bone);
                     if (t == null)
                     {
                         continue;
@@ -128,14 +128,14 @@ public static class Utility
 
     public static float GetAvatarHeight(GameObject avatar, bool includeRenderers = false)
     {
-        float f;
-        return GetAvatarHeight(avatar, out f, includeRenderers);
+        float minHeight;
+        return GetAvatarHeight(avatar, out minHeight, includeRenderers);
     }
 
     public static float GetAvatarHeight(GameObject avatar, out float minHeight, bool includeRenderers = false)
     {
-        float f;
-        return GetAvatarHeight(avatar, out minHeight, out f, includeRenderers);
+        float minBoneHeight;
+        return GetAvatarHeight(avatar, out minHeight, out minBoneHeight, includeRenderers);
     }
 
     public static string HashString(string text)
@@ -208,11 +208,11 @@ public static class Utility
         {
             return;
         }
-        var gsbl = (HumanBodyBones[])Enum.GetValues(typeof(HumanBodyBones));
+        var bones = (HumanBodyBones[])Enum.GetValues(typeof(HumanBodyBones));
         // ind counts only bones below LastBone, in the same order as RestoreHumanoid, so the slots
         // line up. Missing bones still advance ind.
         int ind = 0;
-        foreach (var boneEnum in gsbl)
+        foreach (var boneEnum in bones)
         {
             if (boneEnum < HumanBodyBones.LastBone)
             {
@@ -233,9 +233,9 @@ public static class Utility
         {
             return;
         }
-        var gsbl = (HumanBodyBones[])Enum.GetValues(typeof(HumanBodyBones));
+        var bones = (HumanBodyBones[])Enum.GetValues(typeof(HumanBodyBones));
         int ind = 0;
-        foreach (var boneEnum in gsbl)
+        foreach (var boneEnum in bones)
         {
             if (boneEnum < HumanBodyBones.LastBone)
             {
