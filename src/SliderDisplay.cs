@@ -29,10 +29,10 @@ public class SliderDisplay : MonoBehaviour
         {
             rect = GetComponent<RectTransform>();
         }
-        var c = new Vector3[4];
-        slider.handleRect.GetWorldCorners(c);
+        var corners = new Vector3[4];
+        slider.handleRect.GetWorldCorners(corners);
         // GetWorldCorners returns bottom-left, top-left, top-right, bottom-right, so corners 1 and
         // 2 are the top edge.
-        rect.transform.position = new Vector3((c[1].x + c[2].x) / 2, c[1].y, rect.transform.position.z);
+        rect.transform.position = new Vector3((corners[1].x + corners[2].x) / 2, corners[1].y, rect.transform.position.z);
     }
 }
