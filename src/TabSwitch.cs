@@ -20,7 +20,7 @@ public class TabSwitch : MonoBehaviour
 
     void OnClick()
     {
-        GetComponent<Image>().color = new Color(1, 1, 1, 1);
+        GetComponent<Image>().color = Color.white;
         foreach (var other in others) {
             other.color = new Color(0.8f, 0.8f, 0.8f, 1f);
         }
