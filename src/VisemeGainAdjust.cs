@@ -44,10 +44,10 @@ public class VisemeGainAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
             defaultValue = openSeeVRMDriver.gain;
             slider.value = defaultValue;
         }
-        string savedValue = VSFConfig.GetConfig("VisemeGainOverdrive", "");
+        string value = VSFConfig.GetConfig("VisemeGainOverdrive", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
+        if (openSeeVRMDriver != null && value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             if (parsedValue > 3.0f)
             {

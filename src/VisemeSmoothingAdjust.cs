@@ -44,10 +44,10 @@ public class VisemeSmoothingAdjust : MonoBehaviour, ISettingInit, IDefaultableFl
             defaultValue = openSeeVRMDriver.visemeSmoothing;
             slider.value = defaultValue;
         }
-        string savedValue = VSFConfig.GetConfig("VisemeSmoothing", "");
+        string value = VSFConfig.GetConfig("VisemeSmoothing", "");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
+        if (openSeeVRMDriver != null && value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             if (parsedValue > 1f)
             {

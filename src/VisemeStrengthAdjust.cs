@@ -42,10 +42,10 @@ public class VisemeStrengthAdjust : MonoBehaviour, ISettingInit, IDefaultableFlo
         slider.value = defaultValue;
         // The fallback here is "0", not empty, so a missing key still parses and sets the factor
         // to 1.
-        string savedValue = VSFConfig.GetConfig("MouthReduction", "0");
+        string value = VSFConfig.GetConfig("MouthReduction", "0");
 
         float parsedValue;
-        if (openSeeVRMDriver != null && savedValue != "" && Utility.ParseFloat(savedValue, out parsedValue))
+        if (openSeeVRMDriver != null && value != "" && Utility.ParseFloat(value, out parsedValue))
         {
             slider.value = parsedValue;
             openSeeVRMDriver.visemeFactor = 1f - parsedValue;
