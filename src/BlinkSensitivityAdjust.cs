@@ -34,13 +34,13 @@ public class BlinkSensitivityAdjust : MonoBehaviour, ISettingInit, IDefaultableF
         // Without a driver the saved value is not restored, only the default shown.
         if (openSeeVRMDriver != null && value != "")
         {
-            float threshold;
-            if(Utility.ParseFloat(value, out threshold))
+            float sensitivity;
+            if(Utility.ParseFloat(value, out sensitivity))
             {
                 // Negative values are raised to 0 so thresholds never drop below their base.
-                if (threshold < 0)
-                    threshold = 0;
-                slider.value = threshold;
+                if (sensitivity < 0)
+                    sensitivity = 0;
+                slider.value = sensitivity;
             }
         }
         OnChange();
