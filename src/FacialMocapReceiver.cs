@@ -540,20 +540,20 @@ public class FacialMocapReceiver : MonoBehaviour {
             data.hasEyeL = false;
             data.hasEyeR = false;
 
-            char expect;
+            char next;
             // Unknown sections are read up to | and skipped.
-            while (peek(out expect)) {
-                if (expect == 'h') {
+            while (peek(out next)) {
+                if (next == 'h') {
                     assureExpect("head#");
                     assure("head rotation", getVector3(out data.headRot));
                     data.hasHeadRot = true;
-                    if (peek(out expect) && expect == ',') {
+                    if (peek(out next) && next == ',') {
                         assureExpect(",");
                         assure("head position", getVector3(out data.headPos));
                         data.hasHeadPos = true;
                     }
                     assureExpect("|");
-                } else if (expect == 'l') {
+                } else if (next == 'l') {
                     assureExpect("leftEye#");
                     // leftEye is stored as eyeR on purpose, the same side swap used for
                     // blendshapes.
@@ -561,7 +561,7 @@ public class FacialMocapReceiver : MonoBehaviour {
                     data.eyeR.y *= -1.0f;
                     data.hasEyeL = true;
                     assureExpect("|");
-                } else if (expect == 'r') {
+                } else if (next == 'r') {
                     assureExpect("rightEye#");
                     assure("rightEye rotation", getVector3(out data.eyeL));
                     data.eyeL.y *= -1.0f;
