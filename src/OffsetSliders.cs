@@ -13,7 +13,7 @@ public class OffsetSliders : MonoBehaviour
     public float gazeX = 1f;
     public float gazeY = 1f;
     float eyebrow = 1f;
-    bool wasMirror = false;
+    bool mirrored = false;
     bool offsetsEnabled = true;
 
     public void SetEnabled(bool v)
@@ -32,7 +32,7 @@ public class OffsetSliders : MonoBehaviour
 
     public void NotifyMirror(bool isMirror)
     {
-        wasMirror = isMirror;
+        mirrored = isMirror;
         ApplyChanges();
     }
 
@@ -56,7 +56,7 @@ public class OffsetSliders : MonoBehaviour
     {
         if (offsetsEnabled)
         {
-            vrmDriver.gazeCenter = new Vector2(wasMirror ? -gazeX : gazeX, gazeY);
+            vrmDriver.gazeCenter = new Vector2(mirrored ? -gazeX : gazeX, gazeY);
             vrmDriver.eyebrowZero = eyebrow;
         }
         else
