@@ -67,12 +67,12 @@ public class InstanceManager : MonoBehaviour
 			if (mutex.WaitOne(2000))
 			{
 				// check magic
-				byte[] test = new byte[8];
+				byte[] storedMagic = new byte[8];
 				shmemView = shmem.CreateViewAccessor(0, SHMEM_LEN);
-				shmemView.ReadArray<byte>(0, test, 0, 8);
+				shmemView.ReadArray<byte>(0, storedMagic, 0, 8);
 				// Without the magic the mapping was just created, so it is zeroed and the id
 				// counter restarts at 0; otherwise this copy takes the next id.
-				if(!test.SequenceEqual(MAGIC))
+				if(!storedMagic.SequenceEqual(MAGIC))
 				{
 					// shmem is empy, clean it and setup instance count
 					byte[] empty = new byte[SHMEM_LEN];
