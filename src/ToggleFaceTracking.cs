@@ -63,10 +63,10 @@ public class ToggleFaceTracking : MonoBehaviour
         }
     }
 
-    public void SetEnableVMC(bool flag)
+    public void SetEnableVMC(bool enable)
     {
-        vmcValue = flag;
-        if (haveManual && flag == manualValue)
+        vmcValue = enable;
+        if (haveManual && enable == manualValue)
         {
             vmcAbsorbManual = true;
         }
@@ -78,10 +78,10 @@ public class ToggleFaceTracking : MonoBehaviour
         ApplyState();
     }
 
-    public void SetEnableIFM(bool flag)
+    public void SetEnableIFM(bool enable)
     {
-        ifmValue = flag;
-        if (haveManual && flag == manualValue)
+        ifmValue = enable;
+        if (haveManual && enable == manualValue)
         {
             ifmAbsorbManual = true;
         }
@@ -93,10 +93,10 @@ public class ToggleFaceTracking : MonoBehaviour
         ApplyState();
     }
 
-    public void SetEnableExpression(bool flag)
+    public void SetEnableExpression(bool enable)
     {
-        expValue = flag;
-        if (haveManual && flag == manualValue)
+        expValue = enable;
+        if (haveManual && enable == manualValue)
         {
             expAbsorbManual = true;
         }
@@ -125,14 +125,14 @@ public class ToggleFaceTracking : MonoBehaviour
         ApplyState();
     }
 
-    public void SetEnableManual(bool flag)
+    public void SetEnableManual(bool enable)
     {
-        manualValue = flag;
+        manualValue = enable;
         haveManual = true;
         // A source that has not reported yet counts as agreeing with the manual choice.
-        vmcAbsorbManual = (!haveVMC || vmcValue == flag);
-        ifmAbsorbManual = (!haveIFM || ifmValue == flag);
-        expAbsorbManual = (!haveExp || expValue == flag);
+        vmcAbsorbManual = (!haveVMC || vmcValue == enable);
+        ifmAbsorbManual = (!haveIFM || ifmValue == enable);
+        expAbsorbManual = (!haveExp || expValue == enable);
         ApplyState();
     }
 
