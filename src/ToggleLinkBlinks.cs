@@ -44,8 +44,8 @@ public class ToggleLinkBlinks : MonoBehaviour, ISettingInit
             OnClick();
         });
 
-        string v = VSFConfig.GetConfig(prefix + "LinkBlinks", defaultValue);
-        if(v == "1")
+        string linkBlinksValue = VSFConfig.GetConfig(prefix + "LinkBlinks", defaultValue);
+        if(linkBlinksValue == "1")
         {
             toggle.isOn = true;
         } else
@@ -62,8 +62,8 @@ public class ToggleLinkBlinks : MonoBehaviour, ISettingInit
                 OnClickSmartWink();
             });
 
-            string swV = VSFConfig.GetConfig(swPrefix + "SmartWink", "1");
-            if (swV == "1")
+            string smartWinkValue = VSFConfig.GetConfig(swPrefix + "SmartWink", "1");
+            if (smartWinkValue == "1")
             {
                 smartWink.isOn = true;
             }
