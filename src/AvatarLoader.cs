@@ -151,12 +151,12 @@ public class AvatarLoader : MonoBehaviour
     /// </summary>
     public void AdjustTrackingSpace(float height, float baseY)
     {
-        float avatarHeight = avatarAnimator.GetBoneTransform(HumanBodyBones.Head).position.y / 1.32f;
+        float scale = avatarAnimator.GetBoneTransform(HumanBodyBones.Head).position.y / 1.32f;
         if (baseY < -0.25f)
         {
-            avatarHeight = height / 1.32f;
+            scale = height / 1.32f;
         }
-        trackingSpace.localScale = new Vector3(avatarHeight, avatarHeight, avatarHeight);
+        trackingSpace.localScale = new Vector3(scale, scale, scale);
     }
 
     public void SetupCamera()
@@ -654,9 +654,9 @@ public class AvatarLoader : MonoBehaviour
         customAnimations.jawMask = jawMask;
 
         cameraManager.Reinitialize();
-        foreach (var cameraCapture in avatar.GetComponentsInChildren<VSF_MainCamera>(true))
+        foreach (var mainCamera in avatar.GetComponentsInChildren<VSF_MainCamera>(true))
         {
-            cameraCapture.cameraManager = cameraManager;
+            mainCamera.cameraManager = cameraManager;
         }
 
         // Reports success only after every subsystem has been pointed at the new model.
@@ -1059,9 +1059,9 @@ public class AvatarLoader : MonoBehaviour
     /// Unloads the bundle but keeps the objects already created from it, and clears the caller's
     /// reference. It does nothing if the object has any video player.
     /// </summary>
-    public static void MaybeUnloadBundle(GameObject obj, ref AssetBundle bundle)
+    public static void MaybeUnloadBundle(GameObject avatar, ref AssetBundle bundle)
     {
-        if (obj.GetComponentsInChildren<UnityEngine.Video.VideoPlayer>(true).Length > 0)
+        if (avatar.GetComponentsInChildren<UnityEngine.Video.VideoPlayer>(true).Length > 0)
         {
             // Note: This is insufficient to stop a second avatar from playing audio or video,
             // but it's better than just letting both avatars break.
