@@ -57,8 +57,8 @@ public class AvatarSelect : MonoBehaviour, IPointerEnterHandler, IPointerExitHan
             }
             else
             {
-                var vrm = new GlbFileParser(filename).Parse();
-                using (var context = new VRMImporterContext(new VRMData(vrm)))
+                var gltfData = new GlbFileParser(filename).Parse();
+                using (var context = new VRMImporterContext(new VRMData(gltfData)))
                 {
                     var meta = context.ReadMeta(true);
                     nameText.text = meta.Title;
