@@ -44,12 +44,12 @@ public class ResolutionSwitcher : MonoBehaviour, ISettingInit
         string configX = VSFConfig.GetConfig("ResX", "1280");
         string configY = VSFConfig.GetConfig("ResY", "720");
 
-        Resolution targetRes = Screen.currentResolution;
+        Resolution desktopRes = Screen.currentResolution;
         // Unparsable values and values outside 960 up to the desktop size fall back to 1280x720.
-        if (configX != "" && (!int.TryParse(configX, out x) || x < 960 || x > targetRes.width))
+        if (configX != "" && (!int.TryParse(configX, out x) || x < 960 || x > desktopRes.width))
             x = 1280;
 
-        if (configY != "" && (!int.TryParse(configY, out y) || y < 540 || y > targetRes.height))
+        if (configY != "" && (!int.TryParse(configY, out y) || y < 540 || y > desktopRes.height))
             y = 720;
 
         // Set window to resizable if smaller than 1280x720
@@ -112,11 +112,11 @@ public class ResolutionSwitcher : MonoBehaviour, ISettingInit
 
     public void ApplyChanges()
     {
-        Resolution targetRes = Screen.currentResolution;
+        Resolution desktopRes = Screen.currentResolution;
 
         // Sizes below 960x540 or larger than the desktop force resizable mode and are not written
         // to the config.
-        if (x < 960 || y < 540 || x > targetRes.width || y > targetRes.height)
+        if (x < 960 || y < 540 || x > desktopRes.width || y > desktopRes.height)
         {
             // Set window to resizable if smaller than 960 x 540,
             // or can't fit on the current desktop
