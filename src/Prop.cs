@@ -328,9 +328,9 @@ public class Prop : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHand
     private void CalculateScale()
     {
         sprite.rotation = Quaternion.LookRotation(mainCamera.transform.position - sprite.position, transform.up);
-        Vector3 cameraPosition = Vector3.ProjectOnPlane(mainCamera.transform.position - sprite.position, transform.up).normalized;
+        Vector3 cameraDirection = Vector3.ProjectOnPlane(mainCamera.transform.position - sprite.position, transform.up).normalized;
 
-        float billboardY = Vector3.Dot(transform.forward, cameraPosition);
+        float billboardY = Vector3.Dot(transform.forward, cameraDirection);
         billboardY = Mathf.Sign(billboardY) * Mathf.Sqrt(Mathf.Abs(billboardY));
         sprite.localScale = Vector3.Scale(spriteScale, new Vector3(billboardY, 1f, 1f)) * propScale;
     }
