@@ -53,14 +53,14 @@ public class Screenshot : MonoBehaviour
         // Blit into an sRGB ARGB32 target so ReadPixels gets 8-bit colour for PNG.
         RenderTexture.active = RenderTexture.GetTemporary(tex.width, tex.height, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB);
         Graphics.Blit(tex, RenderTexture.active);
-        Texture2D tex2 = new Texture2D(tex.width, tex.height, TextureFormat.RGBA32, false);
-        tex2.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
-        tex2.Apply();
+        Texture2D readback = new Texture2D(tex.width, tex.height, TextureFormat.RGBA32, false);
+        readback.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
+        readback.Apply();
         RenderTexture.ReleaseTemporary(RenderTexture.active);
         // Restores the previous active target so other rendering isn't affected.
         RenderTexture.active = previous;
-        byte[] png = tex2.EncodeToPNG();
-        Destroy(tex2);
+        byte[] png = readback.EncodeToPNG();
+        Destroy(readback);
         return png;
     }
 
