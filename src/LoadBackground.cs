@@ -86,10 +86,10 @@ public class LoadBackground : MonoBehaviour, ISettingInit
         };
         // Starts in the Pictures folder unless the last used folder still exists.
         var path = System.Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
-        var config = VSFConfig.GetConfig("BackgroundDirectory", path);
-        if (System.IO.Directory.Exists(config))
+        var configuredDirectory = VSFConfig.GetConfig("BackgroundDirectory", path);
+        if (System.IO.Directory.Exists(configuredDirectory))
         {
-            path = config;
+            path = configuredDirectory;
         }
         var selection = ShellFileDialogs.FileOpenDialog.ShowSingleSelectDialog(System.IntPtr.Zero,
             "Load image", path, null, filters, 0);
