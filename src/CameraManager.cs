@@ -187,11 +187,11 @@ public class CameraManager : MonoBehaviour, ICameraManager
 		spoutExport = GetComponent<SpoutExport>();
 
 		// Load the capture card bg if it exists
-		string tempbg = VSFConfig.GetConfig("CaptureCardBG", "");
+		string captureCardBg = VSFConfig.GetConfig("CaptureCardBG", "");
 		Color outBg;
 		// An empty or unparsable value keeps the default grey; a valid colour replaces it and
 		// turns alpha dilation off.
-		if(tempbg != "" && ColorUtility.TryParseHtmlString(tempbg, out outBg))
+		if(captureCardBg != "" && ColorUtility.TryParseHtmlString(captureCardBg, out outBg))
 		{
 			bgColor = outBg;
 			alphaDilate.actuallyDisabled = true;
