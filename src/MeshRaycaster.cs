@@ -82,8 +82,8 @@ public class MeshRaycaster : MonoBehaviour
 
         Color pixel = texture.GetPixel(0, 0);
         // Channels as read here: g holds the surface ID, r the vertex index and b the distance.
-        int meshIndex = Mathf.RoundToInt(pixel.g);
-        if (meshIndex <= 0 || meshIndex > renderers.Length)
+        int surfaceId = Mathf.RoundToInt(pixel.g);
+        if (surfaceId <= 0 || surfaceId > renderers.Length)
         {
             hitVertex = -1;
             distance = 0;
@@ -92,6 +92,6 @@ public class MeshRaycaster : MonoBehaviour
 
         hitVertex = Mathf.RoundToInt(pixel.r);
         distance = pixel.b;
-        return renderers[meshIndex-1];
+        return renderers[surfaceId-1];
     }
 }
