@@ -69,11 +69,11 @@ public class MouseCamera : MonoBehaviour
     }
     bool GetFloat(string type, float defaultValue, out float outValue)
     {
-        float tmpOut = 0f;
+        float parsed = 0f;
         string valueStr = VSFConfig.GetConfig("CustomCamera" + customIdStr + type, "");
-        if ( valueStr != "" && Utility.ParseFloat(valueStr, out tmpOut) )
+        if ( valueStr != "" && Utility.ParseFloat(valueStr, out parsed) )
         {
-            outValue = tmpOut;
+            outValue = parsed;
             return true;
         }
 
@@ -125,8 +125,7 @@ public class MouseCamera : MonoBehaviour
         cameraAnchor.localRotation = originalRotation;
         cameraAnchor.localScale = originalScale;
 
-        Vector3 pos = new Vector3(originalPosition.x, originalPosition.y, originalPosition.z*factor);
-        cam.localPosition = pos;
+        cam.localPosition = new Vector3(originalPosition.x, originalPosition.y, originalPosition.z*factor);
     }
     public Vector3 GetRotation()
     {
