@@ -45,7 +45,7 @@ public class FocalLengthAdjust : MonoBehaviour, ISettingInit, IDefaultableFloat
                 if (focalLength >= 5 && focalLength <= 900)
                     slider.value = focalLength;
                 else
-                    VSFConfig.SetConfig("FocalLength", "85");
+                    VSFConfig.SetConfig("FocalLength", defaultValue.ToString());
             }
         }
         UpdateFocalLength();
