@@ -25,8 +25,8 @@ public class TabSwitch : MonoBehaviour
             other.color = new Color(0.8f, 0.8f, 0.8f, 1f);
         }
         goOn.SetActive(true);
-        foreach (var ggoOff in goOff) {
-            ggoOff.SetActive(false);
+        foreach (var go in goOff) {
+            go.SetActive(false);
         }
     }
 }
