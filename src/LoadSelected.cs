@@ -26,10 +26,10 @@ public class LoadSelected : MonoBehaviour
             new ShellFileDialogs.Filter ("All files", new string[] { "*" })
         };
         var path = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-        var config = VSFConfig.GetConfig("ModelFileDirectory", path);
-        if (System.IO.Directory.Exists(config))
+        var configuredDirectory = VSFConfig.GetConfig("ModelFileDirectory", path);
+        if (System.IO.Directory.Exists(configuredDirectory))
         {
-            path = config;
+            path = configuredDirectory;
         }
         var selection = ShellFileDialogs.FileOpenDialog.ShowSingleSelectDialog(System.IntPtr.Zero,
             "Load OpenSeeExpression model", path, null, filters, 0);
