@@ -19,14 +19,14 @@ public class PickAudio : MonoBehaviour
             new ShellFileDialogs.Filter("Audio files", new string[]{ "ogg", "wav" }),
             new ShellFileDialogs.Filter("All files", new string[]{ "*" }),
         };
-        string defaultDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
-        string startDirectory = VSFConfig.GetConfig("AudioFileDirectory", defaultDirectory);
-        if (System.IO.Directory.Exists(startDirectory))
+        string directory = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+        string configuredDirectory = VSFConfig.GetConfig("AudioFileDirectory", directory);
+        if (System.IO.Directory.Exists(configuredDirectory))
         {
-            defaultDirectory = startDirectory;
+            directory = configuredDirectory;
         }
         // The starting folder is the last used folder if it still exists, otherwise Documents.
-        string fileToLoad = ShellFileDialogs.FileOpenDialog.ShowSingleSelectDialog(IntPtr.Zero, "Load audio file", defaultDirectory, null, filters, 0);
+        string fileToLoad = ShellFileDialogs.FileOpenDialog.ShowSingleSelectDialog(IntPtr.Zero, "Load audio file", directory, null, filters, 0);
         if (fileToLoad != null && fileToLoad != "" && System.IO.Directory.Exists(Path.GetDirectoryName(fileToLoad)) && System.IO.File.Exists(fileToLoad))
         {
             audioPlayer.Play(fileToLoad);
