@@ -40,25 +40,25 @@ public class SaveSelected : MonoBehaviour, ISettingInit
         filters[1] = new Filter("All files", new string[] { "*" });
 
         string directory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-        string existing = VSFConfig.GetConfig("ModelFileDirectory", directory);
-        if (Directory.Exists(existing))
-            directory = existing;
+        string configuredDirectory = VSFConfig.GetConfig("ModelFileDirectory", directory);
+        if (Directory.Exists(configuredDirectory))
+            directory = configuredDirectory;
 
-        string result = FileSaveDialog.ShowDialog(System.IntPtr.Zero, "Save OpenSeeExpression model", directory, null, filters, 0);
+        string selection = FileSaveDialog.ShowDialog(System.IntPtr.Zero, "Save OpenSeeExpression model", directory, null, filters, 0);
 
-        if (result != null && result != "" && Directory.Exists(Path.GetDirectoryName(result)))
+        if (selection != null && selection != "" && Directory.Exists(Path.GetDirectoryName(selection)))
         {
             try
             {
                 // Appends the extension when missing, compared case-insensitively.
-                if (Path.GetExtension(result).ToLower() != ".osemodel")
-                    result += ".osemodel";
+                if (Path.GetExtension(selection).ToLower() != ".osemodel")
+                    selection += ".osemodel";
 
                 byte[] data = openSeeExpression.SaveToBytes();
-                File.WriteAllBytes(result, data);
-                VSFConfig.SetConfig("ModelFile", result);
-                VSFConfig.SetConfig("ModelFileDirectory", Path.GetDirectoryName(result));
-                saveCurrent.path = result;
+                File.WriteAllBytes(selection, data);
+                VSFConfig.SetConfig("ModelFile", selection);
+                VSFConfig.SetConfig("ModelFileDirectory", Path.GetDirectoryName(selection));
+                saveCurrent.path = selection;
                 saveCurrentButton.interactable = true;
                 QuitCheck.dirty = false;
                 return true;
